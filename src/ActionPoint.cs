@@ -1,0 +1,28 @@
+using UnityEngine;
+
+/// <summary>
+/// Stored in the action_points table.
+/// </summary>
+public class ActionPoint : BaseEntity {
+
+    public ActionPoint() {
+
+        tableName = "action_points";
+
+    }
+
+    public int quantity { get; set; }
+    public int user_id { get; set; }
+    public string reason { get; set; }
+    public int time_stamp { get; set; }
+    /*********************************
+	 * Database Methods
+	 *********************************/
+    public override BaseEntity findLocalRecord<T>(string where) {
+
+        // Ignores the where argument. The base method then matches on id.
+        return base.findLocalRecord<ActionPoint>(null);
+
+    }
+
+}

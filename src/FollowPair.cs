@@ -1,0 +1,19 @@
+/// <summary>
+/// Records that one user follows another.
+/// </summary>
+public class FollowPair : BaseEntity
+{
+    public FollowPair()
+    {
+        tableName = "follow_pair";
+    }
+
+    public int follower_id { get; set; }
+    public int followee_id { get; set; }
+
+    public override BaseEntity findLocalRecord<T>(string where)
+    {
+        // Ignores where and always searches as FollowPair.
+        return base.findLocalRecord<FollowPair>(null);
+    }
+}

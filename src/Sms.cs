@@ -1,0 +1,26 @@
+/// <summary>
+/// Outgoing text message record with its price and status.
+/// </summary>
+public class SMS : BaseEntity
+{
+    public SMS()
+    {
+        tableName = "sms";
+    }
+
+    public int user_id { get; set; }
+
+    public string sid { get; set; }
+
+    public string uri { get; set; }
+
+    public string status { get; set; }
+
+    public float price { get; set; }
+
+    public override BaseEntity findLocalRecord<T>(string where)
+    {
+        // Ignores where and always searches as SMS.
+        return base.findLocalRecord<SMS>(null);
+    }
+}
