@@ -102,7 +102,7 @@ public class CampaignDripsPanel : ScratchBehaviour
 		CampaignDripTile.drips.Clear();
 		
 		// Look up stored drips
-		CampaignDrip[] storedDrips = CampaignDrip.selectAll(campaign.id);
+		CampaignDrip[] storedDrips = campaign.getCampaignDrips();
 		
 		foreach(CampaignDrip drip in campaign.getCampaignDrips())
 		{

@@ -370,7 +370,7 @@ public class CampaignEdit : ScratchBehaviour {
 			return;
 		}
 
-        var calendar = loadPrefab<iGUICalendar>("Custom Components/iGUI Calendar/iGUICalendar");
+        var calendar = this.loadPrefab<iGUICalendar>("Custom Components/iGUI Calendar/iGUICalendar");
 
         calendar.initialize(base.transform.parent.GetComponent<iGUIContainer>());
         calendar.onDateSelected += (DateTime date) =>

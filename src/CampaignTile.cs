@@ -28,6 +28,6 @@ public class CampaignTile : ListBoxPrefabTile
 	public override void onRecycle (BaseEntity entity)
 	{
 		base.onRecycle (entity);
-		Begin ();
+		Begin (null);
 	}
 }

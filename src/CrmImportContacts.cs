@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 
-using Contacts;
 using iGUI;
 using System.Linq;
 

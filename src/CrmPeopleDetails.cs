@@ -72,7 +72,7 @@ public class CrmPeopleDetails : ScratchBehaviour {
     lblReferralHeading.label.text = lblReferralHeading.label.text.ToUpper();
     Contact[] referrals = contact.getReferrals();
     foreach(Contact c in referrals) { 
-      var item = loadPrefab<ContactTile>("Content Panels/crm/etc/Contact Tile");
+      var item = this.loadPrefab<ContactTile>("Content Panels/crm/etc/Contact Tile");
       item.initialize(lstReferrals, c);
     }
     
@@ -87,9 +87,9 @@ public class CrmPeopleDetails : ScratchBehaviour {
 
     Campaign[] campaigns = BaseEntity.selectAll<Campaign>();
     foreach(Campaign campaign in campaigns) { 
-      var item = loadPrefab<CampaignListItem>("Content Panels/crm/etc/Campaign List Item");
+      var item = this.loadPrefab<CampaignListItem>("Content Panels/crm/etc/Campaign List Item");
       // Campaigns with no subscription for this contact get a null subscription.
-      item.initialize(lstInterests, campaign, campaignSubscriptions.ContainsKey(campaign.id.Value) ? campaignSubscriptions[campaign.id.Value] : null);
+      item.initialize(lstInterests, campaign, new object[]{ campaignSubscriptions.ContainsKey(campaign.id.Value) ? campaignSubscriptions[campaign.id.Value] : null });
     }
     
       // Moving the slider flags the contact for forward sync and saves it locally only when the

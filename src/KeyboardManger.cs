@@ -1,5 +1,4 @@
 using UnityEngine;
-using U3DXT.iPhone.SQLite;
 using iGUI;
 
 public class KeyboardManger : MonoBehaviour 

@@ -4,7 +4,7 @@ using System.Linq;
 using JsonFx.Json;
 using UnityEngine;
 using iGUI;
-using KeyboardManger;
+using static KeyboardManger;
 
 /// <summary>
 /// A class for assigning entity fields to widget value, 

@@ -1,7 +1,4 @@
 using System;
-using U3DXT.iOS.Image;
-using U3DXTCore;
-using U3DXTPersonal;
 using UnityEngine;
 using iGUI;
 using JsonFx.Json;

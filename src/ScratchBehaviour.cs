@@ -6,7 +6,6 @@ using System.Reflection;
 using UnityEngine;
 using JsonFx.Json;
 using iGUI;
-using U3DXT.iPhone.SQLite;
 
 public abstract class ScratchBehaviour : MonoBehaviour
 {

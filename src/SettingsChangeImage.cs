@@ -1,6 +1,5 @@
 using iGUI;
 using UnityEngine;
-using Utilities;
 
 public class SettingsChangeImage : ScratchBehaviour
 {

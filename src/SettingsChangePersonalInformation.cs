@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using iGUI;
 using UnityEngine;
-using Utilities;
 
 public class SettingsChangePersonalInformation : ScratchBehaviour
 {

@@ -1,7 +1,4 @@
 using iGUI;
-using U3DXT.iOS.Native.Foundation;
-using U3DXT.iOS.Native.MessageUI;
-using U3DXT.iOS.Native.UIKit;
 using UnityEngine;
 
 public class SettingsIndex : ScratchBehaviour

@@ -1,7 +1,6 @@
 using System;
 using iGUI;
 using UnityEngine;
-using Utilities;
 
 public class SmsBucket : ScratchBehaviour
 {

@@ -1,5 +1,4 @@
 using iGUI;
-using Utilities;
 
 public class SocialFollowers : ScratchBehaviour
 {
@@ -23,7 +22,7 @@ public class SocialFollowers : ScratchBehaviour
 		
 		foreach (User user in users) {
 			FollowerTile tile = Extensions.loadPrefab<FollowerTile> (this, "Content Panels/social/etc/Follower Tile");
-			tile.initialize (lstList, user, true);
+			tile.initialize (lstList, user, new object[]{ true });
 		}
 		
 		refresh ();

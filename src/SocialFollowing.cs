@@ -1,5 +1,4 @@
 using iGUI;
-using Utilities;
 
 public class SocialFollowing : ScratchBehaviour
 {
@@ -23,7 +22,7 @@ public class SocialFollowing : ScratchBehaviour
 		
 		foreach (User user in users) {
 			FollowerTile tile = Extensions.loadPrefab<FollowerTile> (this, "Content Panels/social/etc/Follower Tile");
-			tile.initialize (lstList, user, false);
+			tile.initialize (lstList, user, new object[]{ false });
 			// The count drops by one whatever isFollowing is, because on this screen every toggle
 			// is an unfollow that removes the tile.
 			tile.onFollowStatusChanged += (isFollowing) => 

@@ -1,5 +1,4 @@
 using iGUI;
-using Utilities;
 
 public class SocialIndex : ScratchBehaviour
 {

@@ -1,8 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
-using SimpleJSON;
 using JsonFx.Json;
-using iData;
 using iGUI;
 
 public class UserChangePassword : ScratchBehaviour

@@ -1,7 +1,5 @@
 using UnityEngine;
-using SimpleJSON;
 using JsonFx.Json;
-using iData;
 using iGUI;
 
 

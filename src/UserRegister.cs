@@ -1,9 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System.Linq;
-using SimpleJSON;
 using JsonFx.Json;
-using iData;
 using iGUI;
 
 public class UserRegister : ScratchBehaviour

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using JsonFx.Json;
-using U3DXT.iPhone.SQLite;
 
 public class Validation
 {

@@ -1,0 +1,45 @@
+-- Local SQLite schema (Database.sqlightSchema). Run before every full sync (Router.syncIndex): the
+-- local database is a copy of the signed-in account's server data, so every table is rebuilt empty.
+-- Columns: the BaseEntity columns, then every public property each entity's insert() writes.
+DROP TABLE IF EXISTS `users`;
+CREATE TABLE `users` ( `id` INTEGER NULL, `local_id` INTEGER, `requires_forward_sync` INTEGER DEFAULT 0, `requires_forward_delete` INTEGER DEFAULT 0, `is_busy` INTEGER DEFAULT 0, `username` TEXT, `email` TEXT, `display_name` TEXT, `state` INTEGER, `company` TEXT, `full_name` TEXT, `first_name` TEXT, `last_name` TEXT, `phone_number` TEXT, `facebook` TEXT, `linkedin` TEXT, `twitter` TEXT, `title` TEXT, `time_zone` TEXT, `avatar_location` TEXT, `website_url` TEXT, `registration_stamp` INTEGER, `sms_bucket` REAL, `sms_tokens` REAL, `is_beta` INTEGER, `is_archived` INTEGER, `is_linked` INTEGER, `locale` TEXT );
+DROP TABLE IF EXISTS `companies`;
+CREATE TABLE `companies` ( `id` INTEGER NULL, `local_id` INTEGER, `requires_forward_sync` INTEGER DEFAULT 0, `requires_forward_delete` INTEGER DEFAULT 0, `is_busy` INTEGER DEFAULT 0, `name` TEXT, `time_zone` TEXT, `website_url` TEXT, `is_sms_enabled` INTEGER );
+DROP TABLE IF EXISTS `contacts`;
+CREATE TABLE `contacts` ( `id` INTEGER NULL, `local_id` INTEGER, `requires_forward_sync` INTEGER DEFAULT 0, `requires_forward_delete` INTEGER DEFAULT 0, `is_busy` INTEGER DEFAULT 0, `first_name` TEXT, `last_name` TEXT, `phone_type` TEXT, `phone_number_norm` TEXT, `email` TEXT, `contact_owner_id` INTEGER, `company_id` INTEGER, `facebook` TEXT, `linkedin` TEXT, `twitter` TEXT, `geo_location` TEXT, `notes` TEXT, `is_blacklisted` INTEGER, `local_creation_stamp` INTEGER, `linked_user_id` INTEGER NULL, `contact_progress` INTEGER, `referral_id` INTEGER NULL, `phone_number` TEXT );
+DROP TABLE IF EXISTS `hash_tags`;
+CREATE TABLE `hash_tags` ( `id` INTEGER NULL, `local_id` INTEGER, `requires_forward_sync` INTEGER DEFAULT 0, `requires_forward_delete` INTEGER DEFAULT 0, `is_busy` INTEGER DEFAULT 0, `tag` TEXT, `user_id` INTEGER, `is_group` INTEGER, `description` TEXT );
+DROP TABLE IF EXISTS `contact_group_subscriptions`;
+CREATE TABLE `contact_group_subscriptions` ( `id` INTEGER NULL, `local_id` INTEGER, `requires_forward_sync` INTEGER DEFAULT 0, `requires_forward_delete` INTEGER DEFAULT 0, `is_busy` INTEGER DEFAULT 0, `hash_tag_id` INTEGER, `contact_id` INTEGER, `user_id` INTEGER );
+DROP TABLE IF EXISTS `group_campaign_subscriptions`;
+CREATE TABLE `group_campaign_subscriptions` ( `id` INTEGER NULL, `local_id` INTEGER, `requires_forward_sync` INTEGER DEFAULT 0, `requires_forward_delete` INTEGER DEFAULT 0, `is_busy` INTEGER DEFAULT 0, `campaign_id` INTEGER, `hash_tag_id` INTEGER );
+DROP TABLE IF EXISTS `campaign`;
+CREATE TABLE `campaign` ( `id` INTEGER NULL, `local_id` INTEGER, `requires_forward_sync` INTEGER DEFAULT 0, `requires_forward_delete` INTEGER DEFAULT 0, `is_busy` INTEGER DEFAULT 0, `type` TEXT, `name` TEXT, `keyword` TEXT, `description` TEXT, `attached_files` TEXT, `additional_message` TEXT, `time_zone` TEXT, `campaign_delivery_date` INTEGER, `campaign_stop_date` INTEGER, `cron_string` TEXT, `company` TEXT, `user_id` INTEGER NULL );
+DROP TABLE IF EXISTS `campaign_drips`;
+CREATE TABLE `campaign_drips` ( `id` INTEGER NULL, `local_id` INTEGER, `requires_forward_sync` INTEGER DEFAULT 0, `requires_forward_delete` INTEGER DEFAULT 0, `is_busy` INTEGER DEFAULT 0, `campaign_id` INTEGER, `drip_days` INTEGER, `drip_time` TEXT, `drip_message` TEXT );
+DROP TABLE IF EXISTS `campaign_subscriptions`;
+CREATE TABLE `campaign_subscriptions` ( `id` INTEGER NULL, `local_id` INTEGER, `requires_forward_sync` INTEGER DEFAULT 0, `requires_forward_delete` INTEGER DEFAULT 0, `is_busy` INTEGER DEFAULT 0, `campaign_id` INTEGER, `contact_id` INTEGER, `group_id` INTEGER NULL, `group_subscription_id` INTEGER NULL, `subscription_date` INTEGER NULL, `next_drip_id` INTEGER NULL, `next_drip_date` INTEGER NULL );
+DROP TABLE IF EXISTS `calendar_events`;
+CREATE TABLE `calendar_events` ( `id` INTEGER NULL, `local_id` INTEGER, `requires_forward_sync` INTEGER DEFAULT 0, `requires_forward_delete` INTEGER DEFAULT 0, `is_busy` INTEGER DEFAULT 0, `name` TEXT, `description` TEXT, `schedule_date` INTEGER, `company` TEXT, `owner_id` INTEGER, `group_id` INTEGER NULL, `location` TEXT, `guest_name` TEXT, `guest_phone` TEXT );
+DROP TABLE IF EXISTS `calendar_subscriptions`;
+CREATE TABLE `calendar_subscriptions` ( `id` INTEGER NULL, `local_id` INTEGER, `requires_forward_sync` INTEGER DEFAULT 0, `requires_forward_delete` INTEGER DEFAULT 0, `is_busy` INTEGER DEFAULT 0, `calendar_event_id` INTEGER, `user_id` INTEGER NULL, `contact_id` INTEGER NULL, `has_confirmed_subscription` INTEGER NULL );
+DROP TABLE IF EXISTS `conversation_messages`;
+CREATE TABLE `conversation_messages` ( `id` INTEGER NULL, `local_id` INTEGER, `requires_forward_sync` INTEGER DEFAULT 0, `requires_forward_delete` INTEGER DEFAULT 0, `is_busy` INTEGER DEFAULT 0, `conversation_id` INTEGER NULL, `user_id` INTEGER NULL, `contact_id` INTEGER NULL, `message` TEXT, `timestamp` INTEGER NULL, `is_read` INTEGER );
+DROP TABLE IF EXISTS `conversation_subscriptions`;
+CREATE TABLE `conversation_subscriptions` ( `id` INTEGER NULL, `local_id` INTEGER, `requires_forward_sync` INTEGER DEFAULT 0, `requires_forward_delete` INTEGER DEFAULT 0, `is_busy` INTEGER DEFAULT 0, `conversation_id` INTEGER NULL, `user_id` INTEGER NULL, `contact_id` INTEGER NULL, `timestamp` INTEGER NULL );
+DROP TABLE IF EXISTS `internal_messages`;
+CREATE TABLE `internal_messages` ( `id` INTEGER NULL, `local_id` INTEGER, `requires_forward_sync` INTEGER DEFAULT 0, `requires_forward_delete` INTEGER DEFAULT 0, `is_busy` INTEGER DEFAULT 0, `is_retrieved` INTEGER, `is_read` INTEGER, `from_user_id` INTEGER, `to_user_id` INTEGER, `subject` TEXT, `message` TEXT, `timestamp` INTEGER );
+DROP TABLE IF EXISTS `teams`;
+CREATE TABLE `teams` ( `id` INTEGER NULL, `local_id` INTEGER, `requires_forward_sync` INTEGER DEFAULT 0, `requires_forward_delete` INTEGER DEFAULT 0, `is_busy` INTEGER DEFAULT 0, `name` TEXT, `owner_id` INTEGER, `is_verified` INTEGER, `subscription_id` INTEGER );
+DROP TABLE IF EXISTS `map_markers`;
+CREATE TABLE `map_markers` ( `id` INTEGER NULL, `local_id` INTEGER, `requires_forward_sync` INTEGER DEFAULT 0, `requires_forward_delete` INTEGER DEFAULT 0, `is_busy` INTEGER DEFAULT 0, `contact_id` INTEGER, `user_id` INTEGER, `latitude` REAL, `longitude` REAL, `notes` TEXT );
+DROP TABLE IF EXISTS `action_points`;
+CREATE TABLE `action_points` ( `id` INTEGER NULL, `local_id` INTEGER, `requires_forward_sync` INTEGER DEFAULT 0, `requires_forward_delete` INTEGER DEFAULT 0, `is_busy` INTEGER DEFAULT 0, `quantity` INTEGER, `user_id` INTEGER, `reason` TEXT, `time_stamp` INTEGER );
+DROP TABLE IF EXISTS `feed_items`;
+CREATE TABLE `feed_items` ( `id` INTEGER NULL, `local_id` INTEGER, `requires_forward_sync` INTEGER DEFAULT 0, `requires_forward_delete` INTEGER DEFAULT 0, `is_busy` INTEGER DEFAULT 0, `user_id` INTEGER, `time_stamp` INTEGER, `title` TEXT, `description` TEXT, `visibility` TEXT );
+DROP TABLE IF EXISTS `follow_pair`;
+CREATE TABLE `follow_pair` ( `id` INTEGER NULL, `local_id` INTEGER, `requires_forward_sync` INTEGER DEFAULT 0, `requires_forward_delete` INTEGER DEFAULT 0, `is_busy` INTEGER DEFAULT 0, `follower_id` INTEGER, `followee_id` INTEGER );
+DROP TABLE IF EXISTS `logs`;
+CREATE TABLE `logs` ( `id` INTEGER NULL, `local_id` INTEGER, `requires_forward_sync` INTEGER DEFAULT 0, `requires_forward_delete` INTEGER DEFAULT 0, `is_busy` INTEGER DEFAULT 0, `eventString` TEXT, `ip` TEXT, `stamp` INTEGER );
+DROP TABLE IF EXISTS `sms`;
+CREATE TABLE `sms` ( `id` INTEGER NULL, `local_id` INTEGER, `requires_forward_sync` INTEGER DEFAULT 0, `requires_forward_delete` INTEGER DEFAULT 0, `is_busy` INTEGER DEFAULT 0, `user_id` INTEGER, `sid` TEXT, `uri` TEXT, `status` TEXT, `price` REAL );
