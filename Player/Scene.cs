@@ -33,13 +33,26 @@ public static class Scene
 		foreach (string line in nesting)
 		{
 			string[] names = line.Replace(":", "").Split(' ');
-			Transform parent = layout.transform.Find(names[0]);
+			Transform parent = find(layout.transform, names[0]);
 			for (int i = 1; i < names.Length; i++)
-				layout.transform.Find(names[i]).parent = parent;
+				find(layout.transform, names[i]).parent = parent;
 		}
 		root.btnClickConsumer.clickCallback += e => root.btnClickConsumer_Click(root.btnClickConsumer);
 		root.btnHamburger.clickCallback += e => root.btnHamburger_Click(root.btnHamburger);
 		root.btnPlus.clickCallback += e => root.btnPlus_Click(root.btnPlus);
 		return root;
+	}
+
+	static Transform find(Transform parent, string name)
+	{
+		if (parent.name == name)
+			return parent;
+		foreach (Transform child in parent)
+		{
+			Transform found = find(child, name);
+			if (found != null)
+				return found;
+		}
+		return null;
 	}
 }

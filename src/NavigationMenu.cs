@@ -23,5 +23,15 @@ public class NavigationMenu : MonoBehaviour
 
 	void Start()
 	{
+		// One tile per entry: its name, the key of its label and the panel it opens.
+		foreach (string[] entry in _navMenuList)
+		{
+			NavigationTile tile = this.loadPrefab<NavigationTile>("Custom Components/Navigation Tile");
+			tile.name = entry[0];
+			tile.LabelText = entry[1];
+			tile.PanelToLoad = entry[2];
+			tile.transform.parent = NavigationListBox.transform;
+		}
+		NavigationListBox.refreshRect();
 	}
 }

@@ -120,6 +120,11 @@ namespace UnityEngine
 					Type ft = f.FieldType;
 					if (!typeof(MonoBehaviour).IsAssignableFrom(ft) || ft.IsAbstract || ft.ContainsGenericParameters || f.GetValue(c) != null)
 						continue;
+					if (typeof(iGUIRoot).IsAssignableFrom(ft))
+					{
+						f.SetValue(c, c.GetComponent(ft));
+						continue;
+					}
 					if (!typeof(iGUIElement).IsAssignableFrom(ft))
 					{
 						f.SetValue(c, build(ft.Name, ft).GetComponent(ft));

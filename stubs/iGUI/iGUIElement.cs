@@ -232,12 +232,17 @@ namespace iGUI
 				return;
 			if (blocked)
 			{
+				// The element laid over this one: the one its userData links to (the app's bind keeps its tap button
+				// there), else a sibling on a higher layer with the same position and size.
 				iGUIElement p = parentElement, over = null;
-				if (p != null)
+				System.Reflection.FieldInfo link = userData == null ? null : userData.GetType().GetField("button");
+				if (link != null)
+					over = link.GetValue(userData) as iGUIElement;
+				if (over == null && p != null)
 					foreach (iGUIElement s in p.childElements)
 						if (s != this && !s.passive && s.selfShown && s.drawLayer > drawLayer && sameRect(s.positionAndSize, positionAndSize))
 							over = s;
-				if (over != null && !over.blocked)
+				if (over != null && over.isVisible && !over.blocked)
 					over.tapped();
 				return;
 			}
