@@ -44,7 +44,7 @@ public class SyncIndex : ScratchBehaviour {
 		lblSyncText.label.text = "ALL DONE!";
 		// A sync that ends with no current user, or with a report, drops the stored password and
 		// session token and returns to login.
-		if (User.currentUser == null) {
+		if (syncReport == null && User.currentUser == null) {
 			clearAuthentication();
 			Alert.show(root,
 				Language.getString("Error.Sync"),

@@ -15,6 +15,8 @@ public sealed class Phone : IDisposable
 	public readonly BackendServer Server = new BackendServer();
 	public readonly string AppData = Directory.CreateTempSubdirectory("phone").FullName;
 	public string ServiceUrl;
+	// Further settings for the Player (e.g. PHONE_CONTACTS).
+	public readonly Dictionary<string, string> Settings = new Dictionary<string, string>();
 
 	public Phone(bool serverUp = true)
 	{
@@ -34,6 +36,8 @@ public sealed class Phone : IDisposable
 		{ RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false };
 		start.Environment["APP_DATA"] = AppData;
 		start.Environment["SERVICE_URL"] = ServiceUrl;
+		foreach (KeyValuePair<string, string> setting in Settings)
+			start.Environment[setting.Key] = setting.Value;
 		using (Process player = Process.Start(start))
 		{
 			foreach (string command in commands)
