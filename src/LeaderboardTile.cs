@@ -26,6 +26,7 @@ public class LeaderboardTile : ListBoxPrefabTile {
 		lblTitle.label.text = user.title;
 		lblTodayCount.label.text = user.pointsToday.ToString();
 		lblWeekCount.label.text = user.pointsThisWeek.ToString();
+		StartCoroutine(getAvatarImage());
 	}
 
 	IEnumerator getAvatarImage() {
