@@ -203,8 +203,9 @@ public class RequestRules : RulesBase, IDisposable
 	{
 		silent.Start();
 		Environment.SetEnvironmentVariable("SERVICE_URL", "http://127.0.0.1:" + ((IPEndPoint)silent.LocalEndpoint).Port + "/");
-		Router.instance.wwwHandshakeTimeout = 0.02f;
+		Router.instance.wwwHandshakeTimeout = 0.04f;
 		Send("ok");
+		Engine.Frame();
 		Engine.Frame();
 		Assert.Empty(got);
 		Engine.RunUntilIdle();
