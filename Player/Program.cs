@@ -67,6 +67,7 @@ public class Player
 					Input.SimulateTouches(new Touch { phase = TouchPhase.Ended });
 					GestureManager.gestureId = 0;
 					break;
+				case "push": ScratchBehaviour.scratchInstance.onPushPayload(line.Trim().Substring(5)); break; // the phone's notification service hands in a payload
 				case "wait":
 					if (words.Length > 1)
 						for (int i = int.Parse(words[1]); i > 0; i--)

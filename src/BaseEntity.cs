@@ -354,7 +354,7 @@ public class BaseEntity {
 
     public virtual ForwardSyncState forwardSync() {
 
-        if (this.requires_forward_sync != 1)
+        if (this.requires_forward_sync != 1 && this.requires_forward_delete != 1)
             return ForwardSyncState.NoSyncNeeded;
 
         if (this.is_busy == 1)

@@ -43,13 +43,13 @@ public class CalendarEventAttendeeTile : ListBoxPrefabTile
 	
 	public static void reset()
 	{
+		// A new list replaces the old one, so tiles left over from earlier forms are forgotten.
+		tiles = new List<CalendarEventAttendeeTile>();
+		
 		if(instance == null)
 			return;
 		
 		instance.listBox.removeAll();
-		
-		// A new list replaces the old one, so tiles left over from earlier forms are forgotten.
-		tiles = new List<CalendarEventAttendeeTile>();
 		
 		ScratchBehaviour.refresh();
 	}

@@ -42,6 +42,8 @@ public class CalendarForm : ScratchBehaviour {
 		
 		user = User.currentUser;
 		
+		CalendarEventAttendeeTile.reset();
+		
 		contacts = BaseEntity.selectAll<Contact>("first_name");
 		
 		lstSearchResults.enabled = false;

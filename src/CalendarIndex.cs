@@ -77,14 +77,14 @@ public class CalendarIndex : ScratchBehaviour {
 	}
 
 	/// <summary>
-	/// Epoch taken as local midnight, so local dates compare with stored seconds; the int result
+	/// A local date as true Unix seconds, so local dates compare with stored seconds; the int result
 	/// overflows after 2038.
 	/// </summary>
 	private int ConvertToTimestamp(DateTime value)
 	{
 		//create Timespan by subtracting the value provided from
 		//the Unix Epoch
-		TimeSpan span = (value - new DateTime(1970, 1, 1, 0, 0, 0, 0).ToLocalTime());
+		TimeSpan span = (value.ToUniversalTime() - new DateTime(1970, 1, 1, 0, 0, 0, 0));
 		
 		//return the total seconds (which is a UNIX timestamp)
 		return (int)span.TotalSeconds;

@@ -40,9 +40,8 @@ public class CalendarEventTile : PrefabTile {
 		
 		@event = (CalendarEvent)entity;
 		
-		// The seconds are added to a plain epoch without converting zones, so the date shown is
-		// the date as stored.
-		DateTime dt = new System.DateTime (1970, 1, 1, 0, 0, 0, 0).AddSeconds (@event.schedule_date);
+		// The stored Unix seconds are shown as the local date.
+		DateTime dt = Utilities.getEpoch(@event.schedule_date).ToLocalTime();
 
 		lblDay.label.text = dt.ToString("dd");
 		lblMonth.label.text = dt.ToString("MMM");

@@ -58,8 +58,8 @@ public class CampaignDripTile : ListBoxPrefabTile
 
 
 		//toggle remove button
-		//can't remove drip if it's part of a default campaign
-		if (campaign.user_id == null) {
+		//can't remove drip if it's part of a default campaign (stored, with no user; a new one has neither yet)
+		if (campaign.user_id == null && campaign.id != null) {
 			btnRemove.enabled = false;
 		}
 		btnRemove.clickCallback += delegate(iGUIElement a) {
@@ -88,14 +88,16 @@ public class CampaignDripTile : ListBoxPrefabTile
             Language.getString ("Campaigns.DeleteDripConfirmation"), null,
             "Cancel",
             delegate {
-				// On confirm the drip leaves the tile list and the campaign's temporary drips, and
-				// is flagged for delete so the sync removes it.
+				// On confirm the drip leaves the tile list and the campaign's temporary drips; a
+				// stored one is flagged for delete so the sync removes it.
 				drips.Remove (this);
 				campaign.tempCampaignDrips.Remove (drip);
 				listBox.removeElement (container);
 				adjustLabels ();
-				drip.requires_forward_delete = 1;
-				drip.forwardSync ();
+				if (drip.id != null) {
+					drip.requires_forward_delete = 1;
+					drip.forwardSync ();
+				}
 				ScratchBehaviour.refresh ();
 			}, null);
 	}

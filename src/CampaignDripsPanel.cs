@@ -102,9 +102,9 @@ public class CampaignDripsPanel : ScratchBehaviour
 		CampaignDripTile.drips.Clear();
 		
 		// Look up stored drips
-		CampaignDrip[] storedDrips = campaign.getCampaignDrips();
+		CampaignDrip[] storedDrips = campaign.id == null ? new CampaignDrip[0] : campaign.getCampaignDrips();
 		
-		foreach(CampaignDrip drip in campaign.getCampaignDrips())
+		foreach(CampaignDrip drip in storedDrips)
 		{
 			CampaignDripTile tile = this.loadPrefab<CampaignDripTile>("Content Panels/campaign/etc/Campaign Drip Tile");	
 			tile.initialize(listBox,drip,new object[]{campaign});

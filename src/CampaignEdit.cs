@@ -491,9 +491,9 @@ public class CampaignEdit : ScratchBehaviour {
 
 			CampaignDrip cd = ct.drip;
 
-			// Drips with an id are already saved; only new ones are linked to this campaign and
-			// inserted, so a second submit does not duplicate them.
-			if (cd.id.HasValue) continue;
+			// Drips with an id are already saved, and tiles of another campaign's drips session are
+			// not this campaign's; only this campaign's new ones are linked to it and inserted.
+			if (cd.id.HasValue || ct.campaign != campaign) continue;
 			try {
 				cd.campaign_id = campaign.id.Value;
 				cd.requires_forward_sync = 1;

@@ -47,8 +47,8 @@ public class CampaignSubscription : BaseEntity {
 	 * Forcibly sets the where
 	 */
 	public override int update(string where = null, bool explicitClause = false) {
-		// The where argument is always replaced by the key pair.
-		return base.update("`contact_id` = " + contact_id + " AND `campaign_id` = " + campaign_id, true);
+		// Without a where argument the key pair is the match.
+		return where != null ? base.update(where, explicitClause) : base.update("`contact_id` = " + contact_id + " AND `campaign_id` = " + campaign_id, true);
 	}
 	
 	/**
@@ -117,8 +117,8 @@ public class CampaignSubscription : BaseEntity {
 		}
 		
 		form.AddField("value", "true");
-		// No callback is given, so no server id is written back here.
-		StartCoroutine(Router.genericRoute("crm/jquery-update-campaign-subscription/", form));
+		// The reply releases the lock; no server id comes back.
+		StartCoroutine(Router.genericRoute("crm/jquery-update-campaign-subscription/", form, onForwardSync));
 		
 		return BaseEntity.ForwardSyncState.NoSyncNeeded;
 	}

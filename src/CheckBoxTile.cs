@@ -109,10 +109,10 @@ public class CheckBoxTile<T> : ListBoxPrefabTile where T : BaseEntity
 
 	public static List<T> getSelectedEntities(iGUIScrollView scrollView)
 	{
-		// Throws if no tile has begun yet, because data is null until Begin converts it.
+		// Nothing is selected until a tile has begun, because data is null until Begin converts it.
 		CheckBoxData<T> data = scrollView.getData<T>() as CheckBoxData<T>;
 
-		return data.selectedItems;
+		return data == null ? new List<T>() : data.selectedItems;
 	}
 	public static void setSelectedEntities(iGUIScrollView scrollView, List<T> list)
 	{

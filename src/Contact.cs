@@ -249,12 +249,8 @@ public class Contact : BaseEntity {
 		return Database.queryEntity<Contact>("SELECT * FROM `" + tableName + "` WHERE `id` = " + _referralId)[0];
 	}
 	
-	/// <summary>
-	/// hash_tags starts out as an empty list, not null, so this refresh branch does not run for a
-	/// new instance.
-	/// </summary>
 	public HashTag[] getHashTags() {
-		if (hash_tags == null) {
+		if (hash_tags.Count == 0) {
 			refreshAllGroupsAndHashTags();
 		}
 		

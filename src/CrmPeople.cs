@@ -98,16 +98,16 @@ public class CrmPeople : ScratchBehaviour
 		tag = tag == "All" ? string.Empty : tag;
 		var contact = new Contact ();
 		var type = contact.GetType ();
-		// Changes the key into a property name, e.g. "First Name" becomes "first_name"; ordering
-		// is still by full_name regardless.
+		// Changes the key into a property name, e.g. "First Name" becomes "first_name", and keeps
+		// the contacts carrying the tag ("Untagged" or "#tag", as getHashTagsAsString writes them).
 		var prop = type.GetProperty (key.Replace (" ", "_").ToLower ());
-		sortedContacts = (Contact[])contacts.OrderBy (c => c.full_name).ToArray ();
+		sortedContacts = (Contact[])contacts.Where (c => tag == string.Empty || (c.getHashTagsAsString () + "#").ToLower ().Contains (tag.ToLower () + "#")).OrderBy (c => Convert.ToString (prop.GetValue (c, null))).ToArray ();
 	}
 
 	void placeTiles ()
 	{
 		// Contacts flagged for deletion are hidden from the list.
-		lstContacts.setTileList<Contact> ((sortedContacts.Where (x => x.requires_forward_delete == 0).OrderBy (x=>x.full_name)).ToList(), contactTilePrefab);
+		lstContacts.setTileList<Contact> ((sortedContacts.Where (x => x.requires_forward_delete == 0)).ToList(), contactTilePrefab);
 		ScratchBehaviour.refresh ();
 	}
 }

@@ -166,10 +166,9 @@ void SubmitUpdate(iGUI.iGUIElement e)
       // the 10th gives the 12th at 09:30.
       var nextDripInMinutes = DateTime.Now.AddDays(_drips[0].drip_days);
       string[] timeSplitted = _drips[0].drip_time.Split(':');
-      // The third part of the time is replaced by 0 or 1 and used as seconds, so an AM/PM marker
-      // never shifts the hour. Fewer than three parts throws.
-      timeSplitted[2] = timeSplitted[2].ToUpper() == "AM" ? 0.ToString() : 1.ToString();
-      TimeSpan dripTime = new TimeSpan(Convert.ToInt32(timeSplitted[0]), Convert.ToInt32(timeSplitted[1]), Convert.ToInt32(timeSplitted[2]));
+      // The third part is AM or PM and turns the 12-hour time into 24 hours ("12:00:AM" is 0:00,
+      // "3:30:PM" 15:30). Fewer than three parts throws.
+      TimeSpan dripTime = new TimeSpan(Convert.ToInt32(timeSplitted[0]) % 12 + (timeSplitted[2].ToUpper() == "PM" ? 12 : 0), Convert.ToInt32(timeSplitted[1]), 0);
       nextDripInMinutes = nextDripInMinutes.Date + dripTime;
       var nextDripDateEpoched = Epoch.dateTimeToEpoch(nextDripInMinutes);
 

@@ -230,10 +230,9 @@ public abstract class ScratchBehaviour : MonoBehaviour
 	{
 		initSearchKeyboard();
 
-		// The element type is taken from the first item, so an empty list throws here. Every
-		// orderBy name must be a public readable property, or GetProperty returns null and this
-		// throws.
-		Type type = inputList[ 0 ].GetType();
+		// Every orderBy name must be a public readable property, or GetProperty returns null and
+		// this throws.
+		Type type = typeof( T );
 
 		List<MethodInfo> properties = orderBy.Select( m => type.GetProperty( m ).GetGetMethod() ).ToList();
 
@@ -246,7 +245,7 @@ public abstract class ScratchBehaviour : MonoBehaviour
 				List<T> results = new List<T>();
 
 				foreach( MethodInfo property in properties )
-					results.AddRange( inputList.Where( r => !results.Contains( r ) && property.Invoke( r, null ).ToString().ToLower().Contains( text.ToLower() ) ).OrderBy( r => property.Invoke( r, null ) ).ToList() );
+					results.AddRange( inputList.Where( r => !results.Contains( r ) && Convert.ToString( property.Invoke( r, null ) ).ToLower().Contains( text.ToLower() ) ).OrderBy( r => property.Invoke( r, null ) ).ToList() );
 
 				searchResultCallback( text, results );
 			}

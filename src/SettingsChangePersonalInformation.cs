@@ -61,10 +61,12 @@ public class SettingsChangePersonalInformation : ScratchBehaviour
 
 	void OnConfirmLangChangeAction ()
 	{
-		// Stores the display text; only "español" selects the Spanish file, and any other text
-		// selects en-US.
+		// Stores the chosen language's stored value; only "español" selects the Spanish file, and
+		// any other text selects en-US.
 		user.locale = ddlLanguage.options [ddlLanguage.selectedIndex].text;
-		user.update ();
+		User stored = User.currentUser;
+		stored.locale = locales [user.locale];
+		stored.update ();
 
 		string languageFile = string.Empty;
 

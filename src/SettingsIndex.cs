@@ -81,5 +81,6 @@ public class SettingsIndex : ScratchBehaviour
 
 	void emailDebugData (iGUIElement e)
 	{
+		gameObject.AddComponent<SendDatabaseForDebug> ();
 	}
 }

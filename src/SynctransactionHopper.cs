@@ -84,9 +84,9 @@ public class SynctransactionHopper : MonoBehaviour {
 
     private void onResponse(Response response, List<SyncTransaction> transactions) {
 
-        // A null data field means the whole batch failed. No entity is removed, and the
-        // transactions are not put back in the queue.
-        if (response.data == null) {
+        // A null response (a failed re-sign-in) or data field means the whole batch failed. No
+        // entity is removed, and the transactions are not put back in the queue.
+        if (response == null || response.data == null) {
 
             // reset the is_busy flag on all entities that hangs off the transactions that failed so they can attempt to resync again later.
             foreach (var transaction in transactions) {

@@ -67,7 +67,8 @@ public class TeamsIndex : ScratchBehaviour {
 	}
 
 	public void onTeamInviteDeclined(Team team) {
-		remoteTeams.Remove(team);
+		mergedTeams.Remove(team);
+		sortTeams();
 		initTiles();
 	}
 

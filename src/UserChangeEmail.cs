@@ -40,6 +40,8 @@ public class UserChangeEmail : ScratchBehaviour
         if (response.responseType == "success")
         {
             LoadingIndicator.hide();
+            user.email = txtNewEmail.value;
+            user.update();
 
             Root.goBack(true);
             Alert.show(root, Language.getString("_Global.Email") + " " + Language.getString("_Global.UpdateSuccessful"), "OK");

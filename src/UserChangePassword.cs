@@ -44,6 +44,7 @@ public class UserChangePassword : ScratchBehaviour
 	{
 		if (response.responseType == "success") {
 			LoadingIndicator.hide();
+			PlayerPrefs.SetString(UserLogin.LAST_PASSWORD, txtNewPassword.value);
 			Root.goBack(true);
 			Alert.show(root, Language.getString("_Global.Password") + " " + Language.getString("_Global.UpdateSuccessful"), "OK", null, null, null);
 		} else {

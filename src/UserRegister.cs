@@ -88,7 +88,6 @@ public class UserRegister : ScratchBehaviour
 	{
 		ValidatedForm validatedForm = new ValidatedForm();
 		
-		txtVerifyPassword.setValue(txtPassword.value);
 		txtOrganizationID.setValue("default");
 		
 		validatedForm.add("full_name", txtName.value, new ValidatedForm.ValidationType[] {

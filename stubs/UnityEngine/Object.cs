@@ -118,9 +118,14 @@ namespace UnityEngine
 
 		public Component AddComponent(Type type)
 		{
+			// As in Unity, the components a type requires ([RequireComponent]) come with it.
+			foreach (RequireComponent required in type.GetCustomAttributes(typeof(RequireComponent), true))
+				if (GetComponent(required.m_Type0) == null)
+					AddComponent(required.m_Type0);
 			Component c = (Component)Activator.CreateInstance(type, true);
 			c.go = this;
 			components.Add(c);
+			Resources.Defaults(c);
 			Resources.BuildFields(c);
 			if (live)
 				Engine.activate(c);
@@ -307,8 +312,11 @@ namespace UnityEngine
 	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
 	public sealed class RequireComponent : Attribute
 	{
+		public Type m_Type0;
+
 		public RequireComponent(Type requiredComponent)
 		{
+			m_Type0 = requiredComponent;
 		}
 	}
 }

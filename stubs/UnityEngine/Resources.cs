@@ -30,7 +30,9 @@ namespace UnityEngine
 			return asset;
 		}
 
-		// A prefab file <path>.txt: its class, then lines `Component`, `field = value` or `childName: Type`; no file: the type itself.
+		// A prefab file <path>.txt: its class, then lines `Component`, `field = value`, `childName: Type` (added to that child if
+		// one is built already, e.g. from a field) or `parent > child child...` (nesting as the designer placed them); no file:
+		// the type itself.
 		static Object load(string path, Type type)
 		{
 			string full = Path.Combine(AppContext.BaseDirectory, "Resources", path), dir = Path.GetDirectoryName(full), name = Path.GetFileName(full);
@@ -44,15 +46,44 @@ namespace UnityEngine
 			GameObject go = build(name, main);
 			foreach (string line in lines.Skip(1))
 			{
-				int eq = line.IndexOf('='), colon = line.IndexOf(':');
-				if (eq > 0)
+				int eq = line.IndexOf('='), colon = line.IndexOf(':'), into = line.IndexOf('>');
+				if (into > 0)
+					foreach (string child in line.Substring(into + 1).Split(' ', StringSplitOptions.RemoveEmptyEntries))
+						descendant(go.transform, child).parent = descendant(go.transform, line.Substring(0, into).Trim());
+				else if (eq > 0)
 					setField(go, line.Substring(0, eq).Trim(), line.Substring(eq + 1).Trim());
+				else if (colon > 0 && go.transform.Find(line.Substring(0, colon).Trim()) != null)
+					go.transform.Find(line.Substring(0, colon).Trim()).gameObject.AddComponent(findType(line.Substring(colon + 1).Trim()));
 				else if (colon > 0)
 					build(line.Substring(0, colon).Trim(), findType(line.Substring(colon + 1).Trim())).transform.parent = go.transform;
 				else
 					go.AddComponent(findType(line));
 			}
 			return go.GetComponent(type);
+		}
+
+		// The child of that name, else the nearest deeper one.
+		static Transform descendant(Transform t, string name)
+		{
+			List<Transform> level = new List<Transform> { t };
+			while (level.Count > 0)
+			{
+				level = level.SelectMany(x => x.children).ToList();
+				Transform found = level.Find(x => x.name == name);
+				if (found != null)
+					return found;
+			}
+			return null;
+		}
+
+		// Inspector values a component type has in every prefab unless the prefab sets others: Resources/Inspector/<Type>.txt,
+		// lines `field = value` (e.g. the tile height that Unity's tile prefabs carry).
+		internal static void Defaults(Component c)
+		{
+			string file = Path.Combine(AppContext.BaseDirectory, "Resources", "Inspector", c.GetType().Name + ".txt");
+			if (c.GetType().Assembly != typeof(Resources).Assembly && File.Exists(file))
+				foreach (string line in File.ReadAllLines(file).Where(l => l.IndexOf('=') > 0))
+					setField(c.gameObject, line.Substring(0, line.IndexOf('=')).Trim(), line.Substring(line.IndexOf('=') + 1).Trim());
 		}
 
 		static Type findType(string name)
@@ -70,12 +101,26 @@ namespace UnityEngine
 		{
 			if (value.Length > 1 && value.StartsWith("\"") && value.EndsWith("\""))
 				value = value.Substring(1, value.Length - 2);
+			// `child/field = value` sets a field of a child element; a drop-down's options are listed as `a,b,c`.
+			if (field.Contains('/'))
+			{
+				go = descendant(go.transform, field.Substring(0, field.LastIndexOf('/'))).gameObject;
+				field = field.Substring(field.LastIndexOf('/') + 1);
+			}
 			foreach (Component c in go.components)
 			{
 				FieldInfo f = c.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
 				if (f != null)
 				{
-					f.SetValue(c, f.FieldType.IsEnum ? Enum.Parse(f.FieldType, value) : Convert.ChangeType(value, f.FieldType, CultureInfo.InvariantCulture));
+					float[] n = f.FieldType == typeof(Rect) ? value.Split(',').Select(t => float.Parse(t, CultureInfo.InvariantCulture)).ToArray() : null;
+					f.SetValue(c, n != null ? new Rect(n[0], n[1], n[2], n[3]) : f.FieldType == typeof(List<GUIContent>) ? value.Split(',').Select(t => new GUIContent(t.Trim())).ToList()
+						: f.FieldType.IsEnum ? Enum.Parse(f.FieldType, value) : Convert.ChangeType(value, f.FieldType, CultureInfo.InvariantCulture));
+					return;
+				}
+				PropertyInfo p = c.GetType().GetProperty(field);
+				if (p != null && p.CanWrite)
+				{
+					p.SetValue(c, Convert.ChangeType(value, p.PropertyType, CultureInfo.InvariantCulture));
 					return;
 				}
 			}
@@ -127,10 +172,13 @@ namespace UnityEngine
 					}
 					if (!typeof(iGUIElement).IsAssignableFrom(ft))
 					{
-						f.SetValue(c, build(ft.Name, ft).GetComponent(ft));
+						// A child named after the field (a `childName: Type` line) holds a part of the prefab; else a prefab reference
+						// (its own file Resources/Prefabs/<Type>.txt if there is one).
+						Transform part = descendant(c.transform, f.Name);
+						f.SetValue(c, part != null && part.GetComponent(ft) != null ? part.GetComponent(ft) : load("Prefabs/" + ft.Name, ft));
 						continue;
 					}
-					Transform existing = c.transform.Find(f.Name);
+					Transform existing = descendant(c.transform, f.Name);
 					Component child = c.gameObject.components.Find(x => x.GetType() == ft) ?? (existing == null ? null : existing.GetComponent(ft));
 					if (child == null)
 					{
@@ -149,8 +197,8 @@ namespace UnityEngine
 			}
 		}
 
-		// Instantiate: a fresh build of the same component types with the plain serialized values copied over, and
-		// copies of the children that are not built from fields.
+		// Instantiate: copies of the children (which the fields then find), a fresh build of the same component types
+		// with the plain serialized values copied over (of the stand-ins' own components only drop-down options).
 		internal static GameObject Clone(GameObject source)
 		{
 			GameObject go = copyTree(source, source.name + "(Clone)");
@@ -161,17 +209,19 @@ namespace UnityEngine
 		static GameObject copyTree(GameObject source, string name)
 		{
 			GameObject go = new GameObject(name, false);
+			foreach (Transform child in source.transform.children)
+				copyTree(child.gameObject, child.name).transform.parent = go.transform;
 			foreach (Component c in source.components)
 				if (!(c is Transform))
 					go.AddComponent(c.GetType());
 			for (int i = 1; i < source.components.Count; i++)
-				if (source.components[i].GetType().Assembly != typeof(Resources).Assembly)
-					foreach (FieldInfo f in fields(source.components[i].GetType()))
-						if (!typeof(Component).IsAssignableFrom(f.FieldType) && f.FieldType != typeof(GameObject) && !typeof(Delegate).IsAssignableFrom(f.FieldType))
-							f.SetValue(go.components[i], copy(f.GetValue(source.components[i])));
-			foreach (Transform child in source.transform.children)
-				if (!go.transform.children.Exists(t => t.name == child.name))
-					copyTree(child.gameObject, child.name).transform.parent = go.transform;
+			{
+				if (source.components[i] is Behaviour)
+					((Behaviour)go.components[i]).enabled = ((Behaviour)source.components[i]).enabled;
+				foreach (FieldInfo f in fields(source.components[i].GetType()))
+					if (source.components[i].GetType().Assembly != typeof(Resources).Assembly ? !typeof(Component).IsAssignableFrom(f.FieldType) && f.FieldType != typeof(GameObject) && !typeof(Delegate).IsAssignableFrom(f.FieldType) : f.FieldType == typeof(List<GUIContent>))
+						f.SetValue(go.components[i], copy(f.GetValue(source.components[i])));
+			}
 			return go;
 		}
 

@@ -1,0 +1,142 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net.Http;
+using System.Text.Json;
+using System.Text.RegularExpressions;
+using Xunit;
+
+// Messages (issue 10): conversations list, start, open and reply, receive (polling and push), leave, times.
+public class MessagesTests
+{
+	static readonly string[] SignIn = { "type txtUsername ann", "type txtPassword secret1", "tap btnLogin" };
+	static readonly string[] OpenList = { "tap btnHamburger", "tap Messages/Button" };
+
+	static Phone NewPhone()
+	{
+		Phone phone = new Phone();
+		phone.Register("ann", "secret1");
+		phone.Register("zoe", "secret2");
+		phone.Server.SetPaid("ann", true);
+		return phone;
+	}
+
+	// Signs in on the backend as another user; returns the session cookie.
+	static string Cookie(Phone phone, string user, string password)
+	{
+		using (HttpClient http = new HttpClient())
+		{
+			HttpResponseMessage r = http.PostAsync(phone.Server.Url + "user/authenticate/1", new FormUrlEncodedContent(new Dictionary<string, string> { { "identity", user }, { "credential", password } })).Result;
+			return r.Headers.GetValues("Set-Cookie").First().Split(';')[0];
+		}
+	}
+
+	static JsonElement Send(Phone phone, string cookie, string conversationId, string message, params string[] invitees)
+	{
+		var form = new List<KeyValuePair<string, string>> { new("conversation_id", conversationId), new("message", message) };
+		form.AddRange(invitees.Select(i => new KeyValuePair<string, string>("invitees[]", i)));
+		using (HttpClient http = new HttpClient())
+		{
+			HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Post, phone.Server.Url + "conversation/send/1") { Content = new FormUrlEncodedContent(form) };
+			request.Headers.Add("Cookie", cookie);
+			return JsonDocument.Parse(http.Send(request).Content.ReadAsStringAsync().Result).RootElement.GetProperty("data");
+		}
+	}
+
+	static string[] Cmds(params object[] parts) => parts.SelectMany(p => p as string[] ?? new[] { (string)p }).ToArray();
+
+	static string UserId(Phone phone, string name) => phone.Rows("SELECT id FROM users WHERE username = '" + name + "'")[0]["id"].ToString();
+
+	[Fact]
+	public void StartConversation_EmptyMessageRefused_ThenSentStoredAndListed()
+	{
+		using (Phone phone = NewPhone())
+		{
+			string output = phone.Run(Cmds(SignIn, OpenList, "tap btnPlus", "tap btnSend"));
+			Assert.Contains("This field is required.", Phone.LastScreen(output));
+			Assert.Empty(phone.Rows("SELECT * FROM conversation_messages"));
+
+			// zoe's tile is the last one (linked users by name: Demo User, zoe Tester).
+			string screen = Phone.LastScreen(phone.Run("tap btnHamburger", "tap Messages/Button", "tap btnPlus", "type txtMessage Hello zoe", "tap checkBox", "tap btnSend", "screen"));
+			Assert.Contains("lblName [label] ann Tester", screen);
+			Assert.Contains("lblMessage [label] Hello zoe", screen);
+
+			var message = phone.Rows("SELECT * FROM conversation_messages").Single();
+			Assert.Equal(0L, message["requires_forward_sync"]);
+			Assert.True((long)message["conversation_id"] > 0);
+			var pending = phone.Rows("SELECT * FROM conversation_subscriptions WHERE user_id = " + UserId(phone, "zoe")).Single();
+			Assert.Equal(message["conversation_id"], pending["conversation_id"]);
+
+			// The server has the message and zoe's subscription under the id the app stored.
+			string zoe = Cookie(phone, "zoe", "secret2");
+			string news = phone.Post("conversation/retrieve-new/", new Dictionary<string, string> { { "highest_id", "0" } }, zoe);
+			Assert.Contains("\"message\":\"Hello zoe\"", news);
+			Assert.Contains("{\"id\":" + pending["id"] + ",\"conversation_id\":" + pending["conversation_id"] + ",\"user_id\":" + UserId(phone, "zoe"), news);
+		}
+	}
+
+	[Fact]
+	public void ReceivedConversations_ListedNewestFirst_OpenShowsInOrder_ReplyThenLeave()
+	{
+		using (Phone phone = NewPhone())
+		{
+			phone.Run(SignIn);
+			string zoe = Cookie(phone, "zoe", "secret2"), ann = UserId(phone, "ann");
+			string first = Send(phone, zoe, "0", "First topic", ann).GetProperty("conversation_id").ToString();
+			Send(phone, zoe, first, "More on first");
+			System.Threading.Thread.Sleep(1100);
+			string second = Send(phone, zoe, "0", "Second topic", ann).GetProperty("conversation_id").ToString();
+
+			string screen = Phone.LastScreen(phone.Run(OpenList));
+			Assert.Matches("zoe Tester\\s+lblMessage \\[label\\] Second topic[\\s\\S]*zoe Tester\\s+lblMessage \\[label\\] More on first", screen);
+			Assert.DoesNotContain("First topic", screen);
+			Assert.Equal(3, phone.Rows("SELECT * FROM conversation_messages").Count);
+
+			// The bottom tile is the first conversation: its messages in order, then a reply.
+			string output = phone.Run(Cmds(OpenList, "tap btnButton", "type txtMessage Thanks zoe", "tap btnSend"));
+			Assert.Matches("First topic\\s+.*More on first\\s+.*ann Tester \\(.*\\): Thanks zoe", Phone.LastScreen(output));
+			Assert.Single(phone.Rows("SELECT * FROM conversation_messages WHERE message = 'Thanks zoe' AND requires_forward_sync = 0 AND conversation_id = " + first));
+
+			// The reply put the first conversation on top, so the bottom tile (left) is the second.
+			screen = Phone.LastScreen(phone.Run(Cmds(OpenList, "tap btnDelete")));
+			Assert.Contains("Thanks zoe", screen);
+			Assert.DoesNotContain("Second topic", screen);
+			Assert.Empty(phone.Rows("SELECT * FROM conversation_messages WHERE conversation_id = " + second));
+			string news = phone.Post("conversation/send/", new Dictionary<string, string> { { "conversation_id", second }, { "message", "still there?" } }, Cookie(phone, "ann", "secret1"));
+			Assert.Contains("Something bad happened", news);
+		}
+	}
+
+	[Fact]
+	public void PushFromUnknownSender_ShownAtOnceWithFetchedNameAndOlderDate()
+	{
+		using (Phone phone = NewPhone())
+		{
+			phone.Run(Cmds(SignIn, OpenList));
+			phone.Register("cid", "secret3");
+			int cid = JsonDocument.Parse(phone.Post("user/", new Dictionary<string, string>(), Cookie(phone, "cid", "secret3"))).RootElement.GetProperty("data").GetProperty("user").GetProperty("id").GetInt32();
+			string message = "{\\\"i\\\":900,\\\"ci\\\":77,\\\"u\\\":" + cid + ",\\\"m\\\":\\\"Old news\\\",\\\"t\\\":1583323200}";
+			string today = "{\\\"i\\\":901,\\\"ci\\\":78,\\\"u\\\":" + cid + ",\\\"m\\\":\\\"Fresh news\\\",\\\"t\\\":" + DateTimeOffset.UtcNow.ToUnixTimeSeconds() + "}";
+			string screen = Phone.LastScreen(phone.Run(Cmds(OpenList,
+				"push {\"u\":\"{\\\"custom\\\":{\\\"m\\\":" + message + "}}\"}",
+				"push {\"u\":\"{\\\"custom\\\":{\\\"m\\\":" + today + "}}\"}", "wait", "screen")));
+			Assert.Matches("cid Tester\\s+lblMessage \\[label\\] Fresh news\\s+lblTime \\[label\\] \\d{1,2}:\\d\\d [AP]M", screen);
+			Assert.Matches("cid Tester\\s+lblMessage \\[label\\] Old news\\s+lblTime \\[label\\] Mar 4", screen);
+			Assert.Equal(2, phone.Rows("SELECT * FROM conversation_messages WHERE user_id = " + cid).Count);
+			Assert.Single(phone.Rows("SELECT * FROM users WHERE full_name = 'cid Tester' AND id = " + cid));
+		}
+	}
+
+	[Fact]
+	public void MessageTeam_GoesToTheTeam()
+	{
+		using (Phone phone = NewPhone())
+		{
+			string output = phone.Run(Cmds(SignIn, "tap btnHamburger", "tap Teams/Button", "tap btnPlus", "type txtTeamName Coders", "tap btnDone", "tap btnMessageTeam", "type txtMessage Hi team", "tap btnSend", "screen"));
+			Assert.Contains("lblTo [label] Coders", output);
+			string screen = Phone.LastScreen(output);
+			Assert.Contains("lblMessage [label] Hi team", screen);
+			Assert.Single(phone.Rows("SELECT * FROM conversation_messages WHERE message = 'Hi team' AND requires_forward_sync = 0"));
+		}
+	}
+}
