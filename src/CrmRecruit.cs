@@ -221,7 +221,7 @@ public class CrmRecruit : ScratchBehaviour
     string PhoneNumberConstraintsHandler()
     {
         var existingIdClause = contact.id.HasValue ? "AND `id` != " + contact.id.ToString() : string.Empty;
-        var escapedPhoneNumber = (txtPhoneNumber.value ?? string.Empty).Replace("'", "''");
+        var escapedPhoneNumber = (contact.phone_number ?? string.Empty).Replace("'", "''");
         var contacts = Database.queryEntity<Contact>("SELECT * FROM `contacts` WHERE `phone_number` = '" + escapedPhoneNumber + "' COLLATE NOCASE " + existingIdClause + " LIMIT 1");
 
         if (contacts.Length > 0)
