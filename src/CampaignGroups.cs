@@ -117,9 +117,9 @@ public class CampaignGroups : ScratchBehaviour {
 		});
 		
 		removedCampaigns.ForEach(group => {
-			// Only subscriptions whose hash_tag_id is this group are deleted, by flag and
-			// forwardSync; the per contact rows are not touched here.
-			group.getGroupCampaignSubscriptions().Where(s => s.hash_tag_id == group.id.Value).ToList().ForEach(subscription => {
+			// Only this group's subscription to this campaign is deleted, by flag and forwardSync;
+			// the per contact rows are not touched here.
+			group.getGroupCampaignSubscriptions().Where(s => s.campaign_id == campaign.id).ToList().ForEach(subscription => {
 				subscription.requires_forward_delete = 1;
 				subscription.forwardSync();
 			});

@@ -33,7 +33,8 @@ public class CampaignIndex : ScratchBehaviour
 			}
 		});
 		Database.queryEntity<Campaign> ("SELECT * FROM `campaign`").onPopulate (delegate (BaseEntity[] entities) {
-			allCampaigns = entities as Campaign[];
+			// The tiles hold the same objects that forwardSync gives their server id above.
+			allCampaigns = companyCampaigns.Concat (userCampaigns).ToArray ();
 		});
 		// allCampaigns must be filled before sorting; if the query has not populated it yet,
 		// OrderBy throws on a null array.

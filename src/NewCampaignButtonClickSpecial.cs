@@ -6,5 +6,6 @@ public class NewCampaignButtonClickSpecial : OnButtonClickSpecial
 	public override void invoke ()
 	{
 		CampaignEdit.operation = "create";
+		CampaignEdit.freshCampaign = true;
 	}
 }

@@ -210,4 +210,23 @@ public class AccountTests
 			Assert.Contains("DASHBOARD", last);
 		}
 	}
+
+	[Fact]
+	public void DemoSignInAndDashboardButtons()
+	{
+		using (Phone phone = new Phone())
+		{
+			phone.Server.SetPaid("Demo1", true);
+			string output = phone.Run("tap btnDemoLogin", "screen", "tap btnPeople", "screen", "back", "tap btnGroups", "screen", "back", "tap btnCampaigns", "screen",
+				"tap btnHamburger", "tap Settings/Button", "tap btnPersonalInfo", "tap btnBack", "back", "screen");
+			string[] screens = output.TrimEnd().Split("\n\n");
+			Assert.Contains(screens, s => s.Contains("Welcome, Demo!"));
+			Assert.Contains(screens, s => s.Contains("lblPageTitle [label] PEOPLE"));
+			Assert.Contains(screens, s => s.Contains("lblPageTitle [label] GROUPS"));
+			Assert.Contains(screens, s => s.Contains("lblPageTitle [label] CAMPAIGNS"));
+			// The back key does nothing while the leave-page alert shows.
+			Assert.Contains("Your changes have not been saved. Leave this page?", Phone.LastScreen(output));
+			Assert.Contains("PERSONAL INFORMATION", Phone.LastScreen(output));
+		}
+	}
 }

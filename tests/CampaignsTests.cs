@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net.Http;
+using Newtonsoft.Json;
 using Xunit;
 using Xunit.Abstractions;
 
@@ -11,11 +13,19 @@ public class CampaignsTests
 	readonly ITestOutputHelper log;
 	public CampaignsTests(ITestOutputHelper log) { this.log = log; }
 
-	static Phone Paid()
+	// Optionally with server rows (entity type, fields) that the first sign-in's sync brings in.
+	static Phone Paid(params (string, object)[] seed)
 	{
 		Phone phone = new Phone();
 		phone.Register("ann", "secret1");
 		phone.Server.SetPaid("ann", true);
+		if (seed.Length > 0)
+			using (HttpClient http = new HttpClient())
+			{
+				HttpResponseMessage login = http.PostAsync(phone.Server.Url + "user/authenticate/1", new FormUrlEncodedContent(new Dictionary<string, string> { { "identity", "ann" }, { "credential", "secret1" } })).Result;
+				phone.Post("sync/forward/", new Dictionary<string, string> { { "transactions", JsonConvert.SerializeObject(seed.Select((t, i) => new { entityType = t.Item1, operation = "insert", entity = t.Item2, transactionId = i + 1 })) } },
+					login.Headers.GetValues("Set-Cookie").First().Split(';')[0]);
+			}
 		return phone;
 	}
 
@@ -57,9 +67,18 @@ public class CampaignsTests
 	{
 		using (Phone phone = Paid())
 		{
-			string output = Run(phone, New("Single", "Spring", "spring", "Hi <firstname> from <ufirstname>", "tap btnDone", "wait", "screen"));
+			string output = Run(phone, New("Single", "Spring", "bloom", "Hi <firstname> from <ufirstname>", "tap btnDone", "wait", "screen"));
 			Assert.Contains("lblCampaignName [label] Spring", Phone.LastScreen(output));
 			Assert.Contains("lblCampaignName [label] Welcome", Phone.LastScreen(output));
+			// Search by name, then by keyword; a company campaign opens read-only.
+			output = Run(phone, "type btnSearch spr", "type btnSearch wel", "type btnSearch BLO", "type btnSearch wel", "tap btnEditCampaign", "tap btnCampaignDeliveryDate");
+			Assert.Equal("Spring,Welcome|Spring|Welcome|Spring|Welcome", string.Join("|", output.TrimEnd().Split("\n\n").Where(x => x.Contains("lblCampaignName"))
+				.Select(x => string.Join(",", x.Split('\n').Where(l => l.Contains("lblCampaignName")).Select(l => l.Substring(l.IndexOf(']') + 2))))));
+			Assert.Contains("lblPageTitle [label] VIEW ONLY", output = Phone.LastScreen(output));
+			Assert.Contains("txtName [textfield] \"Welcome\"", output);
+			Assert.DoesNotContain("btnDone", output);
+			Assert.DoesNotContain("btnDeleteCampaign", output);
+			Assert.DoesNotContain("window [panel]", output);
 			var rows = Rows(phone, "SELECT * FROM campaign WHERE name = 'Spring'");
 			Assert.Equal("single", rows[0]["type"]);
 			Assert.True((long)rows[0]["id"] > 1);
@@ -77,13 +96,14 @@ public class CampaignsTests
 				"tap btnRepeatStartDate", "tap btnNextMonth", "tap 2/2/btnButton", "tap btnDone", "wait"));
 			var rows = Rows(phone, "SELECT * FROM campaign WHERE name = 'Yearly'");
 			Assert.Matches("^30 19 [0-9]{2} \\* \\*$", (string)rows[0]["cron_string"]);
-			string output = Run(phone, "tap btnEditCampaign", "screen", "type txtName Yearly2", "tap btnDone", "wait");
+			string output = Run(phone, "type btnSearch yearly", "tap btnEditCampaign", "screen", "type txtName Yearly2", "tap btnDone", "wait");
 			Assert.Contains("txtRepeatIncrements [dropdown] MONTHLY", output);
 			Assert.Contains("txtRepeatTimeHour [dropdown] 7", output);
 			Assert.Contains("txtRepeatTimeAMPM [dropdown] PM", output);
 			Assert.Single(Rows(phone, "SELECT * FROM campaign WHERE name = 'Yearly2'"));
-			output = Run(phone, "tap btnEditCampaign", "tap btnDeleteCampaign", "tap btnConfirm", "wait", "screen");
+			output = Run(phone, "type btnSearch yearly", "tap btnEditCampaign", "tap btnDeleteCampaign", "tap btnConfirm", "wait", "screen");
 			Assert.Empty(Rows(phone, "SELECT * FROM campaign WHERE name LIKE 'Yearly%'"));
+			Assert.Equal("Welcome", Phone.LastScreen(output).Split('\n').Single(l => l.Contains("lblCampaignName")).Split("] ")[1]);
 		}
 	}
 
@@ -92,9 +112,11 @@ public class CampaignsTests
 	{
 		using (Phone phone = Paid())
 		{
-			string output = Run(phone, "tap btnPlus", "tap BtnSingleType", "tap btnDone", "tap btnConfirm", "type txtName Dup", "type txtKeyword welcome", "type txtAdditionalMessage x", "tap btnCampaignDeliveryDate", "tap btnNextMonth", "tap 3/2/btnButton",
+			string output = Run(phone, "tap btnPlus", "tap BtnSingleType", "tap btnDone", "tap btnConfirm", "type txtName Dup", "type txtKeyword welcome", "type txtAdditionalMessage " + new string('x', 161), "tap btnConfirm", "type txtAdditionalMessage x", "tap btnCampaignDeliveryDate", "tap btnNextMonth", "tap 3/2/btnButton",
 				"tap btnCampaignStopDate", "tap btnNextMonth", "tap 2/2/btnButton", "screen", "tap btnConfirm", "tap btnCloseCalendar", "tap btnDone", "screen", "tap btnConfirm");
 			Assert.Contains("This field is required.", output);
+			Assert.Contains("label [label] Messages cannot be longer than 160 characters.", output);
+			Assert.Contains("lblCharactersRemaining [label] -1 Characters Left", output);
 			Assert.Contains("Your end date must be greater than your start date.", output);
 			Assert.Contains("The keyword 'welcome' is already in use by campaign 'Welcome'.", output);
 			Assert.Empty(Rows(phone, "SELECT * FROM campaign WHERE name = 'Dup'"));
@@ -102,17 +124,49 @@ public class CampaignsTests
 	}
 
 	[Fact]
-	public void DripCampaignWithDripsBeforeItIsStored()
+	public void DripCampaignThenSideMenuNewDripTimesAndDelete()
 	{
-		using (Phone phone = Paid())
+		using (Phone phone = Paid(("Contact", new { first_name = "Cy", last_name = "Lane", phone_number = "5552220001", phone_type = "mobile" })))
 		{
 			string output = Run(phone, New("Sequential", "Autumn", "autumn", "Fall hello", "tap btnDrips", "tap btnAddAnother", "type txtDripMessage First drip", "select txtDripTimeHour 3", "select txtDripTimeMinute 30", "select txtDripTimeAMPM PM", "type numberField 2",
-				"tap btnAddAnother", "type txtDripMessage Second drip", "tap btnUp", "tap btnUp", "tap btnUp", "tap btnAddAnother", "tap btnRemove", "tap btnConfirm", "tap btnDone", "tap btnDone", "wait", "screen"));
+				"tap btnAddAnother", "type txtDripMessage Second drip", "tap btnUp", "tap btnUp", "tap btnUp", "tap btnAddAnother", "tap btnRemove", "tap btnConfirm", "tap btnDone", "tap btnDone", "wait", "tap btnHamburger", "tap NewCampaign/Button"));
+			// The side menu's new campaign is a fresh one, not the campaign just stored after the drips visit.
+			Assert.Contains("txtName [textfield] \"Name\"", Phone.LastScreen(output));
+			Assert.Contains("lblSelectCampaignType [label]", Phone.LastScreen(output));
 			long id = (long)Rows(phone, "SELECT * FROM campaign WHERE name = 'Autumn'")[0]["id"];
 			var drips = Rows(phone, "SELECT * FROM campaign_drips WHERE campaign_id = " + id + " ORDER BY local_id");
 			Assert.Equal(2, drips.Count);
 			Assert.Equal("3:30:PM", drips[0]["drip_time"]);
 			Assert.Equal(3L, drips[1]["drip_days"]);
+			// Subscribing a recruit sets the first drip's time: Autumn 3:30 PM, Welcome 9:00 AM.
+			log.WriteLine(phone.Run("tap btnPeople", "type btnSearch cy", "tap btnButton", "tap btnCampaigns", "type btnSearch aut", "tap checkBox", "type btnSearch wel", "tap checkBox", "tap btnDone", "tap btnConfirm", "wait"));
+			Assert.Equal("Autumn 15:30:00,Welcome 09:00:00", string.Join(",", Rows(phone, "SELECT c.name, s.next_drip_date FROM campaign_subscriptions s JOIN campaign c ON c.id = s.campaign_id ORDER BY 1")
+				.Select(r => r["name"] + " " + DateTimeOffset.FromUnixTimeSeconds((long)r["next_drip_date"]).LocalDateTime.TimeOfDay)));
+			// Deleting it removes its drips and subscriptions once the server confirms; the company campaign's stay.
+			Run(phone, "type btnSearch aut", "tap btnEditCampaign", "tap btnDeleteCampaign", "tap btnConfirm", "wait");
+			Assert.Empty(Rows(phone, "SELECT * FROM campaign WHERE name = 'Autumn'"));
+			Assert.Empty(Rows(phone, "SELECT * FROM campaign_drips WHERE campaign_id = " + id));
+			Assert.Equal(1L, Rows(phone, "SELECT campaign_id FROM campaign_subscriptions").Single()["campaign_id"]);
+			Assert.Equal(2, Rows(phone, "SELECT * FROM campaign_drips WHERE campaign_id = 1").Count);
+		}
+	}
+
+	[Fact]
+	public void AssignGroupsUntickOneCampaignAndCopyToSms()
+	{
+		using (Phone phone = Paid(("Contact", new { first_name = "Bob", last_name = "Doe", phone_number = "5550001000", phone_type = "mobile" }), ("HashTag", new { tag = "Hot", is_group = 1 }),
+			("ContactGroupSubscription", new { hash_tag_id = 1, contact_id = 1 })))
+		{
+			string output = Run(phone, New("Single", "Spring", "spring", "Hi <firstname> from <ufirstname>", "tap btnDone", "wait", "type btnSearch spr", "tap btnEditCampaign", "tap btnGroups", "tap checkBox", "tap btnDone", "wait",
+				"tap btnAdvanced", "tap btnCopyToSMS"));
+			Assert.Contains("open URL sms:?body=Hi++from+ann\n", output);
+			long id = (long)Rows(phone, "SELECT id FROM campaign WHERE name = 'Spring'")[0]["id"];
+			// Hot assigned to Welcome too, then unticked there: Spring keeps its group and member subscriptions.
+			Run(phone, "type btnSearch wel", "tap btnEditCampaign", "tap btnGroups", "tap checkBox", "tap btnDone", "wait", "tap btnGroups", "tap checkBox", "tap btnDone", "wait");
+			var groupSubs = Rows(phone, "SELECT * FROM group_campaign_subscriptions");
+			Assert.Equal(id, groupSubs.Single()["campaign_id"]);
+			Assert.True((long)groupSubs[0]["id"] > 0 && (long)groupSubs[0]["requires_forward_sync"] == 0);
+			Assert.Equal(id, Rows(phone, "SELECT * FROM campaign_subscriptions WHERE contact_id = 1").Single()["campaign_id"]);
 		}
 	}
 }
