@@ -5,19 +5,9 @@ using Xunit;
 // Account, sync, settings and the side menu (issue 5), through the Player as a user runs it.
 public class AccountTests
 {
-	static readonly string[] SignIn = { "type txtUsername ann", "type txtPassword secret1", "tap btnLogin" };
-
-	static Phone PaidPhone()
-	{
-		Phone phone = new Phone();
-		phone.Register("ann", "secret1");
-		phone.Server.SetPaid("ann", true);
-		return phone;
-	}
-
 	static string[] Then(params string[] commands)
 	{
-		List<string> all = new List<string>(SignIn);
+		List<string> all = new List<string>(Phone.SignIn);
 		all.AddRange(commands);
 		return all.ToArray();
 	}
@@ -74,9 +64,9 @@ public class AccountTests
 	[Fact]
 	public void ResumeGoesToDashboardFromSessionOrStoredCredentials()
 	{
-		using (Phone phone = PaidPhone())
+		using (Phone phone = Phone.Paid())
 		{
-			phone.Run(SignIn);
+			phone.Run(Phone.SignIn);
 			string resumed = Phone.LastScreen(phone.Run("screen"));
 			Assert.Contains("DASHBOARD", resumed);
 			Assert.Contains("Welcome, ann!", resumed);
@@ -89,7 +79,7 @@ public class AccountTests
 	[Fact]
 	public void ChangeEmailAndPasswordUpdateServerAndPhone()
 	{
-		using (Phone phone = PaidPhone())
+		using (Phone phone = Phone.Paid())
 		{
 			string output = phone.Run(Then("tap btnHamburger", "tap Settings/Button", "tap btnEmail",
 				"type txtNewEmail new@mail.example.com", "type txtVerifyNewEmail other@mail.example.com", "type txtPassword secret1", "tap btnDone", "screen", "tap btnConfirm",
@@ -114,7 +104,7 @@ public class AccountTests
 	[Fact]
 	public void PersonalInformationAndLanguageKeepValidValues()
 	{
-		using (Phone phone = PaidPhone())
+		using (Phone phone = Phone.Paid())
 		{
 			string output = phone.Run(Then("tap btnHamburger", "tap Settings/Button", "tap btnPersonalInfo", "tap btnDone", "screen", "tap btnConfirm",
 				"type txtWebsiteURL http://ann.example.com", "type txtFullName Ann Smith", "type txtPhone 5559876543", "select ddlTimezone 0", "tap btnDone"));
@@ -144,7 +134,7 @@ public class AccountTests
 	{
 		Directory.CreateDirectory("/mnt/sdcard");
 		File.WriteAllBytes("/mnt/sdcard/ann-avatar.png", System.Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAIAAAACCAIAAAD91JpzAAAAFklEQVR4nGP4z8DAwMDAxMDAwMDAAAANHQEDasKb6QAAAABJRU5ErkJggg=="));
-		using (Phone phone = PaidPhone())
+		using (Phone phone = Phone.Paid())
 		{
 			string output = phone.Run(Then("tap btnHamburger", "tap Settings/Button", "tap btnSMSBucketTokens", "screen", "back",
 				"tap btnLegal", "tap btnSubmitDebugData", "back", "tap btnHamburger", "tap ChangeImage/Button", "screen"));
@@ -170,11 +160,11 @@ public class AccountTests
 	[Fact]
 	public void FullSyncAgainAndAnotherUserLeaveOneCurrentUser()
 	{
-		using (Phone phone = PaidPhone())
+		using (Phone phone = Phone.Paid())
 		{
 			phone.Register("bob", "secret2");
 			phone.Server.SetPaid("bob", true);
-			phone.Run(SignIn);
+			phone.Run(Phone.SignIn);
 			int users = phone.Rows("SELECT * FROM users").Count, drips = phone.Rows("SELECT * FROM campaign_drips").Count;
 			string output = phone.Run("tap btnHamburger", "tap Settings/Button", "tap btnFullDataSync", "wait");
 			Assert.Contains("Welcome, ann!", Phone.LastScreen(output));
@@ -195,7 +185,7 @@ public class AccountTests
 	[Fact]
 	public void SideMenuAndHeaderBack()
 	{
-		using (Phone phone = PaidPhone())
+		using (Phone phone = Phone.Paid())
 		{
 			string output = phone.Run(Then("tap btnHamburger", "screen", "tap btnClickConsumer", "screen", "swipe right", "screen", "swipe left", "screen",
 				"tap btnHamburger", "tap Settings/Button", "tap btnPersonalInfo", "tap btnBack", "screen", "tap btnCancel", "back", "screen", "tap btnConfirm", "screen", "back", "screen"));

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Net.Http;
 using Xunit;
 
 // Calendar (issue 9): view, create and edit tasks with attendees. The Player runs in a zone east of
@@ -10,26 +9,16 @@ public class CalendarTests
 {
 	const string Zone = "Asia/Singapore";
 	static readonly DateTime today = TimeZoneInfo.ConvertTime(DateTime.UtcNow, TimeZoneInfo.FindSystemTimeZoneById(Zone)).Date;
-	static readonly string[] signIn = { "type txtUsername ann", "type txtPassword secret1", "tap btnLogin" };
-
-	static string Cookie(Phone phone)
-	{
-		using (HttpClient http = new HttpClient())
-			return string.Join("; ", http.PostAsync(phone.Server.Url + "user/authenticate/1?XDEBUG_SESSION_START=test",
-				new FormUrlEncodedContent(new Dictionary<string, string> { { "identity", "ann" }, { "credential", "secret1" } })).Result.Headers.GetValues("Set-Cookie")).Split(';')[0];
-	}
 
 	// A paid account with three contacts on the server, signed in on the phone.
 	static Phone Paid(out string cookie)
 	{
-		Phone phone = new Phone();
+		Phone phone = Phone.Paid();
 		phone.Settings["TZ"] = Zone;
-		phone.Register("ann", "secret1");
-		phone.Server.SetPaid("ann", true);
-		cookie = Cookie(phone);
+		cookie = phone.Login("ann", "secret1");
 		foreach (string[] c in new[] { new[] { "Rita Recruit", "5559876543" }, new[] { "Bob Builder", "5551112222" }, new[] { "Rob Ritter", "5553334444" } })
 			phone.Post("crm/recruit/", new Dictionary<string, string> { { "full_name", c[0] }, { "phone_number", c[1] } }, cookie);
-		phone.Run(signIn);
+		phone.Run(Phone.SignIn);
 		return phone;
 	}
 
@@ -53,8 +42,6 @@ public class CalendarTests
 
 	static readonly string[] Submit = { "tap btnSubmit", "tap btnConfirm" };
 
-	static string[] Cmds(params object[] parts) { return parts.SelectMany(p => p as string[] ?? new[] { (string)p }).ToArray(); }
-
 	static string Guests(Phone phone, string task)
 	{
 		return string.Join(",", phone.Rows("SELECT c.first_name FROM calendar_subscriptions s JOIN contacts c ON c.id = s.contact_id JOIN calendar_events e ON e.id = s.calendar_event_id WHERE e.name = '" + task + "' ORDER BY c.first_name").Select(r => r["first_name"]));
@@ -65,11 +52,11 @@ public class CalendarTests
 	{
 		using (Phone phone = Paid(out string cookie))
 		{
-			string output = phone.Run(Cmds("tap btnHamburger", "tap NewTask/Button", "tap btnSubmit"));
+			string output = phone.Run(Phone.Commands("tap btnHamburger", "tap NewTask/Button", "tap btnSubmit"));
 			Assert.Contains("This field is required.", Phone.LastScreen(output));
-			output = phone.Run(Cmds("tap btnHamburger", "tap NewTask/Button", "type txtContactSearch rob", "tap btnButton", "back",
+			output = phone.Run(Phone.Commands("tap btnHamburger", "tap NewTask/Button", "type txtContactSearch rob", "tap btnButton", "back",
 				"tap btnHamburger", "tap NewTask/Button", Task("Call", "First call", "Office", today, "rita", "bob", "rob"), "tap btnRemove", Submit));
-			output = phone.Run(Cmds("tap btnHamburger", "tap Calendar/Button", "tap btnNewTask", "type txtContactSearch rob", "tap btnButton", "back",
+			output = phone.Run(Phone.Commands("tap btnHamburger", "tap Calendar/Button", "tap btnNewTask", "type txtContactSearch rob", "tap btnButton", "back",
 				"tap btnNewTask", Task("Coffee", "Meet up", "Cafe", today.AddDays(3), "bob"), Submit, "screen"));
 			string screen = Phone.LastScreen(output);
 			Assert.Contains("lblDay [label] " + today.ToString("dd"), screen);
@@ -90,7 +77,7 @@ public class CalendarTests
 		{
 			string live = phone.ServiceUrl;
 			phone.ServiceUrl = "http://127.0.0.1:9/";
-			string screen = Phone.LastScreen(phone.Run(Cmds("tap btnHamburger", "tap Calendar/Button",
+			string screen = Phone.LastScreen(phone.Run(Phone.Commands("tap btnHamburger", "tap Calendar/Button",
 				"tap btnNewTask", Task("Past", "Gone", "Old", today.AddDays(-1)), Submit,
 				"tap btnNewTask", Task("Far", "Later", "Away", today.AddMonths(1).AddDays(1)), Submit,
 				"tap btnNewTask", Task("Month", "Review", "Hall", today.AddDays(9), "rita"), Submit, "screen")));
@@ -112,14 +99,14 @@ public class CalendarTests
 	{
 		using (Phone phone = Paid(out string cookie))
 		{
-			phone.Run(Cmds("tap btnHamburger", "tap NewTask/Button", Task("Call", "First call", "Office", today.AddDays(2), "rita", "bob"), Submit));
+			phone.Run(Phone.Commands("tap btnHamburger", "tap NewTask/Button", Task("Call", "First call", "Office", today.AddDays(2), "rita", "bob"), Submit));
 			string screen = Phone.LastScreen(phone.Run("tap btnHamburger", "tap Calendar/Button", "tap button"));
 			Assert.Contains("EDIT TASK", screen);
 			Assert.Contains("txtScheduleDate [textfield] \"" + today.AddDays(2).ToString("yyyy-MM-dd") + "\"", screen);
 			Assert.Contains("txtLocation [textfield] \"Office\"", screen);
 			Assert.Contains("Rita Recruit", screen);
 			Assert.Contains("Bob Builder", screen);
-			screen = Phone.LastScreen(phone.Run(Cmds("tap btnHamburger", "tap Calendar/Button", "tap button", "type txtLocation Home", "tap btnRemove",
+			screen = Phone.LastScreen(phone.Run(Phone.Commands("tap btnHamburger", "tap Calendar/Button", "tap button", "type txtLocation Home", "tap btnRemove",
 				"type txtContactSearch rob", "tap btnButton", Pick(today), "tap btnSubmit")));
 			Assert.Contains("updated successfully.", screen);
 			Assert.Contains("lblLocation [label] Home", screen);

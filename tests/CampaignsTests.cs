@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net.Http;
-using Newtonsoft.Json;
 using Xunit;
 using Xunit.Abstractions;
 
@@ -16,16 +14,9 @@ public class CampaignsTests
 	// Optionally with server rows (entity type, fields) that the first sign-in's sync brings in.
 	static Phone Paid(params (string, object)[] seed)
 	{
-		Phone phone = new Phone();
-		phone.Register("ann", "secret1");
-		phone.Server.SetPaid("ann", true);
+		Phone phone = Phone.Paid();
 		if (seed.Length > 0)
-			using (HttpClient http = new HttpClient())
-			{
-				HttpResponseMessage login = http.PostAsync(phone.Server.Url + "user/authenticate/1", new FormUrlEncodedContent(new Dictionary<string, string> { { "identity", "ann" }, { "credential", "secret1" } })).Result;
-				phone.Post("sync/forward/", new Dictionary<string, string> { { "transactions", JsonConvert.SerializeObject(seed.Select((t, i) => new { entityType = t.Item1, operation = "insert", entity = t.Item2, transactionId = i + 1 })) } },
-					login.Headers.GetValues("Set-Cookie").First().Split(';')[0]);
-			}
+			phone.Seed(phone.Login("ann", "secret1"), seed);
 		return phone;
 	}
 
@@ -33,7 +24,7 @@ public class CampaignsTests
 	string Run(Phone phone, params string[] commands)
 	{
 		List<string> all = File.Exists(Path.Combine(phone.AppData, "Database", "qr.s3db")) ? new List<string>()
-			: new List<string> { "type txtUsername ann", "type txtPassword secret1", "tap btnLogin" };
+			: new List<string>(Phone.SignIn);
 		all.Add("tap btnCampaigns");
 		all.AddRange(commands);
 		string output = phone.Run(all.ToArray());

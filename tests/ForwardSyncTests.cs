@@ -48,10 +48,8 @@ public class ForwardSyncRules : ServerBase
 		Assert.Equal("success", signedIn.responseType);
 
 		// Two rows already on the server, stored locally as a full sync stores them.
-		JObject seeded = (JObject)JObject.Parse(phone.Post("sync/forward/", new Dictionary<string, string> { { "transactions",
-			"[{\"transactionId\":1,\"entityType\":\"HashTag\",\"operation\":\"insert\",\"entity\":{\"id\":-1,\"tag\":\"old\",\"is_group\":1}}," +
-			"{\"transactionId\":2,\"entityType\":\"Contact\",\"operation\":\"insert\",\"entity\":{\"id\":-1,\"first_name\":\"Gone\",\"phone_number\":\"5550000002\"}}]" } },
-			Request.GetSessionId()))["data"];
+		JObject seeded = (JObject)JObject.Parse(phone.Seed(Request.GetSessionId(),
+			("HashTag", new { id = -1, tag = "old", is_group = 1 }), ("Contact", new { id = -1, first_name = "Gone", phone_number = "5550000002" })))["data"];
 		int oldId = (int)seeded["1"]["data"]["id"], goneId = (int)seeded["2"]["data"]["id"];
 		new HashTag { id = oldId, tag = "old", is_group = 1 }.insert();
 		new Contact { id = goneId, first_name = "Gone", phone_number = "5550000002" }.insert();

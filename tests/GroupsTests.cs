@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Net.Http;
 using System.Text.Json;
 using System.Text.RegularExpressions;
 using Xunit;
@@ -13,16 +12,12 @@ public class GroupsTests
 	// A paid account whose contacts Bob, Cara, Dan and campaign "Spring Drive" are on the server before the app's first sync.
 	Phone Account()
 	{
-		Phone phone = new Phone();
-		phone.Register("ann", "secret1");
-		phone.Server.SetPaid("ann", true);
-		using (HttpClient http = new HttpClient())
-			cookie = http.PostAsync(phone.Server.Url + "user/authenticate/1?XDEBUG_SESSION_START=test", new FormUrlEncodedContent(new Dictionary<string, string> {
-				{ "identity", "ann" }, { "credential", "secret1" } })).Result.Headers.GetValues("Set-Cookie").First().Split(';')[0];
-		List<string> transactions = new[] { "Bob", "Cara", "Dan" }.Select((name, i) => "{\"transactionId\":" + (i + 1) + ",\"entityType\":\"Contact\",\"operation\":\"insert\",\"entity\":{\"id\":-"
-			+ (i + 1) + ",\"first_name\":\"" + name + "\",\"last_name\":\"Doe\",\"phone_number\":\"555000" + (1000 + i) + "\",\"phone_type\":\"0\"}}").ToList();
-		transactions.Add("{\"transactionId\":9,\"entityType\":\"Campaign\",\"operation\":\"insert\",\"entity\":{\"id\":-1,\"name\":\"Spring Drive\",\"keyword\":\"SPRING\"}}");
-		phone.Post("sync/forward/", new Dictionary<string, string> { { "transactions", "[" + string.Join(",", transactions) + "]" } }, cookie);
+		Phone phone = Phone.Paid();
+		cookie = phone.Login("ann", "secret1");
+		List<(string, object)> rows = new[] { "Bob", "Cara", "Dan" }.Select((name, i) => ("Contact", (object)new {
+			id = -(i + 1), first_name = name, last_name = "Doe", phone_number = "555000" + (1000 + i), phone_type = "0" })).ToList();
+		rows.Add(("Campaign", new { id = -1, name = "Spring Drive", keyword = "SPRING" }));
+		phone.Seed(cookie, rows.ToArray());
 		return phone;
 	}
 
@@ -35,8 +30,6 @@ public class GroupsTests
 
 	// Each printed screen on one line.
 	static List<string> Screens(string output) { return output.TrimEnd().Split("\n\n").Select(s => Regex.Replace(s, @"\s+", " ")).ToList(); }
-	static string[] Commands(params string[][] parts) { return parts.SelectMany(p => p).ToArray(); }
-	static readonly string[] Login = { "type txtUsername ann", "type txtPassword secret1", "tap btnLogin" };
 	// From the dashboard's GROUPS: a new group "Hot", ending on its details page.
 	static readonly string[] NewHot = { "tap btnGroups", "tap btnPlus", "type txtNewGroupName Hot", "type txtNewGroupDescription Warm leads", "tap btnNewGroupOk" };
 	// From the details page: ASSIGN MEMBERS → ASSIGN MORE, Bob and Cara ticked, done (back on the members page).
@@ -58,7 +51,7 @@ public class GroupsTests
 	{
 		using (Phone phone = Account())
 		{
-			string output = phone.Run(Commands(Login, new[] { "tap btnGroups", "tap btnPlus", "tap btnNewGroupOk", "tap btnConfirm",
+			string output = phone.Run(Phone.Commands(Phone.SignIn, new[] { "tap btnGroups", "tap btnPlus", "tap btnNewGroupOk", "tap btnConfirm",
 				"type txtNewGroupName Hot", "tap btnNewGroupOk", "tap btnConfirm", "tap btnNewGroupCancel" }, NewHot.Skip(1).ToArray()));
 			List<string> screens = Screens(output);
 			Assert.DoesNotContain("txtNewGroupName", screens.First(s => s.Contains("lblPageTitle [label] GROUPS")));
@@ -81,7 +74,7 @@ public class GroupsTests
 	{
 		using (Phone phone = Account())
 		{
-			string output = phone.Run(Commands(Login, NewHot, AddBobCara, new[] { "tap btnDone", "back", "tap btnConfirm",
+			string output = phone.Run(Phone.Commands(Phone.SignIn, NewHot, AddBobCara, new[] { "tap btnDone", "back", "tap btnConfirm",
 				"tap btnPlus", "type txtNewGroupName Cold", "type txtNewGroupDescription Old list", "tap btnNewGroupOk", "back", "tap btnConfirm",
 				"tap btnHamburger", "tap Dashboard/Button", "tap btnHamburger", "tap Groups/Button", "type btnSearch warm", "type btnSearch col" }));
 			List<string> screens = Screens(output);
@@ -100,7 +93,7 @@ public class GroupsTests
 	{
 		using (Phone phone = Account())
 		{
-			string output = phone.Run(Commands(Login, NewHot, new[] { "type txtGroupName Frozen", "type txtGroupDescription Ice cold", "tap btnDone",
+			string output = phone.Run(Phone.Commands(Phone.SignIn, NewHot, new[] { "type txtGroupName Frozen", "type txtGroupDescription Ice cold", "tap btnDone",
 				"tap btnConfirm", "tap btnGroupDetails", "back", "tap btnCancel" }));
 			List<string> screens = Screens(output);
 			Assert.Contains("lblGroupName [label] Frozen (0) lblGroupDescription [label] Ice cold", screens.Single(s => s.Contains("Group updated successfully.")));
@@ -117,7 +110,7 @@ public class GroupsTests
 	{
 		using (Phone phone = Account())
 		{
-			string output = phone.Run(Commands(Login, NewHot, AddBobCara, new[] { "tap btnDone", "tap btnGroupCampaigns", "tap checkBox", "tap btnDone", "tap btnConfirm",
+			string output = phone.Run(Phone.Commands(Phone.SignIn, NewHot, AddBobCara, new[] { "tap btnDone", "tap btnGroupCampaigns", "tap checkBox", "tap btnDone", "tap btnConfirm",
 				"tap btnGroupDelete", "tap btnConfirm", "wait" }));
 			Assert.Contains("Are you sure you want to delete this?", Screens(output).Reverse<string>().Skip(1).First());
 			string screen = Phone.LastScreen(output);
@@ -134,7 +127,7 @@ public class GroupsTests
 	{
 		using (Phone phone = Account())
 		{
-			string output = phone.Run(Commands(Login, NewHot, new[] { "tap btnGroupMembers", "tap btnAddContacts", "tap 1-Contact/checkBox", "tap 2-Contact/checkBox",
+			string output = phone.Run(Phone.Commands(Phone.SignIn, NewHot, new[] { "tap btnGroupMembers", "tap btnAddContacts", "tap 1-Contact/checkBox", "tap 2-Contact/checkBox",
 				"tap 3-Contact/checkBox", "tap btnDone", "tap btnAddContacts", "tap btnDone", "type btnSearch bob", "tap checkBox", "tap btnDone", "wait" }));
 			List<string> screens = Screens(output);
 			Assert.DoesNotContain("! ", output);
@@ -152,7 +145,7 @@ public class GroupsTests
 	{
 		using (Phone phone = Account())
 		{
-			string output = phone.Run(Commands(Login, NewHot, AddBobCara, new[] { "tap btnDone", "tap btnGroupCampaigns", "tap checkBox", "tap btnDone", "tap btnConfirm", "wait",
+			string output = phone.Run(Phone.Commands(Phone.SignIn, NewHot, AddBobCara, new[] { "tap btnDone", "tap btnGroupCampaigns", "tap checkBox", "tap btnDone", "tap btnConfirm", "wait",
 				"tap btnGroupMembers", "tap btnAddContacts", "tap checkBox", "tap btnDone", "wait" }));
 			Assert.Contains("attach the newly selected campaigns to the entire group", Screens(output).Reverse<string>().SkipWhile(s => !s.Contains("btnConfirm")).First());
 			Assert.True((long)phone.Rows("SELECT id FROM group_campaign_subscriptions").Single()["id"] > 0);
@@ -167,7 +160,7 @@ public class GroupsTests
 	{
 		using (Phone phone = Account())
 		{
-			string output = phone.Run(Commands(Login, NewHot, AddBobCara, new[] { "tap btnDone", "tap btnGroupCampaigns", "type btnSearch spr", "tap checkBox",
+			string output = phone.Run(Phone.Commands(Phone.SignIn, NewHot, AddBobCara, new[] { "tap btnDone", "tap btnGroupCampaigns", "type btnSearch spr", "tap checkBox",
 				"tap btnDone", "tap btnCancel", "tap checkBox", "tap btnDone", "wait", "back" }));
 			List<string> screens = Screens(output);
 			string customize = screens[screens.Count - 3];

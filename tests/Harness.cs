@@ -2,8 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net.Http;
 using Microsoft.Data.Sqlite;
+using Newtonsoft.Json;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -17,6 +19,9 @@ public sealed class Phone : IDisposable
 	public string ServiceUrl;
 	// Further settings for the Player (e.g. PHONE_CONTACTS).
 	public readonly Dictionary<string, string> Settings = new Dictionary<string, string>();
+
+	// ann's sign-in as the user types it on the login screen.
+	public static readonly string[] SignIn = { "type txtUsername ann", "type txtPassword secret1", "tap btnLogin" };
 
 	public Phone(bool serverUp = true)
 	{
@@ -76,6 +81,41 @@ public sealed class Phone : IDisposable
 			{ "username", username }, { "password", password }, { "passwordVerify", password },
 			{ "email", email ?? username + "@mail.example.com" }, { "full_name", username + " Tester" },
 			{ "phone_number", "5551234567" }, { "company", "default" }, { "time_zone", "America/Chicago" } });
+	}
+
+	// A phone whose server has ann's paid account (password secret1), registered first, then these further accounts.
+	public static Phone Paid(params (string username, string password)[] others)
+	{
+		Phone phone = new Phone();
+		phone.Register("ann", "secret1");
+		foreach ((string username, string password) in others)
+			phone.Register(username, password);
+		phone.Server.SetPaid("ann", true);
+		return phone;
+	}
+
+	// Signs in on the backend as the app does and returns the session cookie.
+	public string Login(string username, string password)
+	{
+		using (HttpClient http = new HttpClient())
+		{
+			HttpResponseMessage reply = http.PostAsync(Server.Url + "user/authenticate/1?XDEBUG_SESSION_START=test",
+				new FormUrlEncodedContent(new Dictionary<string, string> { { "identity", username }, { "credential", password } })).Result;
+			return string.Join("; ", reply.Headers.GetValues("Set-Cookie")).Split(';')[0];
+		}
+	}
+
+	// Puts rows (entity type, fields) on the server as the app's forward sync inserts them, transaction ids counting
+	// from 1, for the session of this cookie; returns the reply text.
+	public string Seed(string cookie, params (string entityType, object entity)[] rows)
+	{
+		return Post("sync/forward/", new Dictionary<string, string> { { "transactions", JsonConvert.SerializeObject(rows.Select((t, i) => new { entityType = t.entityType, operation = "insert", entity = t.entity, transactionId = i + 1 })) } }, cookie);
+	}
+
+	// One command list from commands and command lists.
+	public static string[] Commands(params object[] parts)
+	{
+		return parts.SelectMany(p => p as string[] ?? new[] { (string)p }).ToArray();
 	}
 
 	// Rows of the app's local database.

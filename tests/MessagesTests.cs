@@ -9,26 +9,11 @@ using Xunit;
 // Messages (issue 10): conversations list, start, open and reply, receive (polling and push), leave, times.
 public class MessagesTests
 {
-	static readonly string[] SignIn = { "type txtUsername ann", "type txtPassword secret1", "tap btnLogin" };
 	static readonly string[] OpenList = { "tap btnHamburger", "tap Messages/Button" };
 
 	static Phone NewPhone()
 	{
-		Phone phone = new Phone();
-		phone.Register("ann", "secret1");
-		phone.Register("zoe", "secret2");
-		phone.Server.SetPaid("ann", true);
-		return phone;
-	}
-
-	// Signs in on the backend as another user; returns the session cookie.
-	static string Cookie(Phone phone, string user, string password)
-	{
-		using (HttpClient http = new HttpClient())
-		{
-			HttpResponseMessage r = http.PostAsync(phone.Server.Url + "user/authenticate/1", new FormUrlEncodedContent(new Dictionary<string, string> { { "identity", user }, { "credential", password } })).Result;
-			return r.Headers.GetValues("Set-Cookie").First().Split(';')[0];
-		}
+		return Phone.Paid(("zoe", "secret2"));
 	}
 
 	static JsonElement Send(Phone phone, string cookie, string conversationId, string message, params string[] invitees)
@@ -43,8 +28,6 @@ public class MessagesTests
 		}
 	}
 
-	static string[] Cmds(params object[] parts) => parts.SelectMany(p => p as string[] ?? new[] { (string)p }).ToArray();
-
 	static string UserId(Phone phone, string name) => phone.Rows("SELECT id FROM users WHERE username = '" + name + "'")[0]["id"].ToString();
 
 	[Fact]
@@ -52,7 +35,7 @@ public class MessagesTests
 	{
 		using (Phone phone = NewPhone())
 		{
-			string output = phone.Run(Cmds(SignIn, OpenList, "tap btnPlus", "tap btnSend"));
+			string output = phone.Run(Phone.Commands(Phone.SignIn, OpenList, "tap btnPlus", "tap btnSend"));
 			Assert.Contains("This field is required.", Phone.LastScreen(output));
 			Assert.Empty(phone.Rows("SELECT * FROM conversation_messages"));
 
@@ -68,7 +51,7 @@ public class MessagesTests
 			Assert.Equal(message["conversation_id"], pending["conversation_id"]);
 
 			// The server has the message and zoe's subscription under the id the app stored.
-			string zoe = Cookie(phone, "zoe", "secret2");
+			string zoe = phone.Login("zoe", "secret2");
 			string news = phone.Post("conversation/retrieve-new/", new Dictionary<string, string> { { "highest_id", "0" } }, zoe);
 			Assert.Contains("\"message\":\"Hello zoe\"", news);
 			Assert.Contains("{\"id\":" + pending["id"] + ",\"conversation_id\":" + pending["conversation_id"] + ",\"user_id\":" + UserId(phone, "zoe"), news);
@@ -80,8 +63,8 @@ public class MessagesTests
 	{
 		using (Phone phone = NewPhone())
 		{
-			phone.Run(SignIn);
-			string zoe = Cookie(phone, "zoe", "secret2"), ann = UserId(phone, "ann");
+			phone.Run(Phone.SignIn);
+			string zoe = phone.Login("zoe", "secret2"), ann = UserId(phone, "ann");
 			string first = Send(phone, zoe, "0", "First topic", ann).GetProperty("conversation_id").ToString();
 			Send(phone, zoe, first, "More on first");
 			System.Threading.Thread.Sleep(1100);
@@ -92,17 +75,19 @@ public class MessagesTests
 			Assert.DoesNotContain("First topic", screen);
 			Assert.Equal(3, phone.Rows("SELECT * FROM conversation_messages").Count);
 
-			// The bottom tile is the first conversation: its messages in order, then a reply.
-			string output = phone.Run(Cmds(OpenList, "tap btnButton", "type txtMessage Thanks zoe", "tap btnSend"));
+			// The bottom tile is the first conversation: its messages in order, then a reply (a second
+			// later than the second topic, as times are whole seconds).
+			System.Threading.Thread.Sleep(1100);
+			string output = phone.Run(Phone.Commands(OpenList, "tap btnButton", "type txtMessage Thanks zoe", "tap btnSend"));
 			Assert.Matches("First topic\\s+.*More on first\\s+.*ann Tester \\(.*\\): Thanks zoe", Phone.LastScreen(output));
 			Assert.Single(phone.Rows("SELECT * FROM conversation_messages WHERE message = 'Thanks zoe' AND requires_forward_sync = 0 AND conversation_id = " + first));
 
 			// The reply put the first conversation on top, so the bottom tile (left) is the second.
-			screen = Phone.LastScreen(phone.Run(Cmds(OpenList, "tap btnDelete")));
+			screen = Phone.LastScreen(phone.Run(Phone.Commands(OpenList, "tap btnDelete")));
 			Assert.Contains("Thanks zoe", screen);
 			Assert.DoesNotContain("Second topic", screen);
 			Assert.Empty(phone.Rows("SELECT * FROM conversation_messages WHERE conversation_id = " + second));
-			string news = phone.Post("conversation/send/", new Dictionary<string, string> { { "conversation_id", second }, { "message", "still there?" } }, Cookie(phone, "ann", "secret1"));
+			string news = phone.Post("conversation/send/", new Dictionary<string, string> { { "conversation_id", second }, { "message", "still there?" } }, phone.Login("ann", "secret1"));
 			Assert.Contains("Something bad happened", news);
 		}
 	}
@@ -112,12 +97,12 @@ public class MessagesTests
 	{
 		using (Phone phone = NewPhone())
 		{
-			phone.Run(Cmds(SignIn, OpenList));
+			phone.Run(Phone.Commands(Phone.SignIn, OpenList));
 			phone.Register("cid", "secret3");
-			int cid = JsonDocument.Parse(phone.Post("user/", new Dictionary<string, string>(), Cookie(phone, "cid", "secret3"))).RootElement.GetProperty("data").GetProperty("user").GetProperty("id").GetInt32();
+			int cid = JsonDocument.Parse(phone.Post("user/", new Dictionary<string, string>(), phone.Login("cid", "secret3"))).RootElement.GetProperty("data").GetProperty("user").GetProperty("id").GetInt32();
 			string message = "{\\\"i\\\":900,\\\"ci\\\":77,\\\"u\\\":" + cid + ",\\\"m\\\":\\\"Old news\\\",\\\"t\\\":1583323200}";
 			string today = "{\\\"i\\\":901,\\\"ci\\\":78,\\\"u\\\":" + cid + ",\\\"m\\\":\\\"Fresh news\\\",\\\"t\\\":" + DateTimeOffset.UtcNow.ToUnixTimeSeconds() + "}";
-			string screen = Phone.LastScreen(phone.Run(Cmds(OpenList,
+			string screen = Phone.LastScreen(phone.Run(Phone.Commands(OpenList,
 				"push {\"u\":\"{\\\"custom\\\":{\\\"m\\\":" + message + "}}\"}",
 				"push {\"u\":\"{\\\"custom\\\":{\\\"m\\\":" + today + "}}\"}", "wait", "screen")));
 			Assert.Matches("cid Tester\\s+lblMessage \\[label\\] Fresh news\\s+lblTime \\[label\\] \\d{1,2}:\\d\\d [AP]M", screen);
@@ -132,7 +117,7 @@ public class MessagesTests
 	{
 		using (Phone phone = NewPhone())
 		{
-			string output = phone.Run(Cmds(SignIn, "tap btnHamburger", "tap Teams/Button", "tap btnPlus", "type txtTeamName Coders", "tap btnDone", "tap btnMessageTeam", "type txtMessage Hi team", "tap btnSend", "screen"));
+			string output = phone.Run(Phone.Commands(Phone.SignIn, "tap btnHamburger", "tap Teams/Button", "tap btnPlus", "type txtTeamName Coders", "tap btnDone", "tap btnMessageTeam", "type txtMessage Hi team", "tap btnSend", "screen"));
 			Assert.Contains("lblTo [label] Coders", output);
 			string screen = Phone.LastScreen(output);
 			Assert.Contains("lblMessage [label] Hi team", screen);

@@ -1,26 +1,21 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net.Http;
 using Xunit;
 
 // The people area (issue 6): list, search, sort/filter, add, edit, delete, call/text, groups,
 // campaigns and import, through the Player as a user runs it.
 public class PeopleTests
 {
-	static readonly string[] Login = { "type txtUsername ann", "type txtPassword secret1", "tap btnLogin" };
-
 	// Carl Brown, Amy Zed (#vip), Bea Young, Dan Xu (group Leads), Eve Wong; group Alumni with campaign
 	// Followup; campaigns Welcome (id 2) and Followup (id 3), each with a drip.
 	static Phone NewPhone(bool seed = true)
 	{
-		Phone phone = new Phone();
-		phone.Register("ann", "secret1");
-		phone.Server.SetPaid("ann", true);
+		Phone phone = Phone.Paid();
 		if (!seed)
 			return phone;
-		List<object> tx = new List<object>();
-		void add(string type, object entity) => tx.Add(new { entityType = type, operation = "insert", entity, transactionId = tx.Count + 1 });
+		List<(string, object)> tx = new List<(string, object)>();
+		void add(string type, object entity) => tx.Add((type, entity));
 		foreach (string[] c in new[] { new[] { "Carl", "Brown" }, new[] { "Amy", "Zed" }, new[] { "Bea", "Young" }, new[] { "Dan", "Xu" }, new[] { "Eve", "Wong" } })
 			add("Contact", new { first_name = c[0], last_name = c[1], phone_number = "555222000" + (tx.Count + 1), phone_type = "mobile", contact_progress = 50 });
 		add("HashTag", new { tag = "vip", is_group = 0 });
@@ -33,17 +28,13 @@ public class PeopleTests
 		add("CampaignDrip", new { campaign_id = 2, drip_days = 1, drip_time = "9:30:AM", drip_message = "Hello" });
 		add("CampaignDrip", new { campaign_id = 3, drip_days = 2, drip_time = "3:15:PM", drip_message = "Again" });
 		add("GroupCampaignSubscription", new { hash_tag_id = 3, campaign_id = 3 });
-		using (HttpClient http = new HttpClient())
-		{
-			HttpResponseMessage login = http.PostAsync(phone.Server.Url + "user/authenticate/1", new FormUrlEncodedContent(new Dictionary<string, string> { { "identity", "ann" }, { "credential", "secret1" } })).Result;
-			phone.Post("sync/forward/", new Dictionary<string, string> { { "transactions", Newtonsoft.Json.JsonConvert.SerializeObject(tx) } }, login.Headers.GetValues("Set-Cookie").First().Split(';')[0]);
-		}
+		phone.Seed(phone.Login("ann", "secret1"), tx.ToArray());
 		return phone;
 	}
 
 	static string Run(Phone phone, params string[] commands)
 	{
-		return phone.Run(Login.Concat(new[] { "tap btnPeople" }).Concat(commands).ToArray());
+		return phone.Run(Phone.SignIn.Concat(new[] { "tap btnPeople" }).Concat(commands).ToArray());
 	}
 
 	static string Names(string screen)

@@ -1,29 +1,12 @@
 using System.Collections.Generic;
-using System.Net.Http;
 using Xunit;
 
 // Social, stats, coach and help (issue 12), through the side menu as a user opens them.
 public class SocialTests
 {
-	static readonly string[] signIn = { "type txtUsername ann", "type txtPassword secret1", "tap btnLogin" };
-
-	static string Login(Phone phone, string username, string password)
-	{
-		using (HttpClient http = new HttpClient())
-		{
-			HttpResponseMessage reply = http.PostAsync(phone.Server.Url + "user/authenticate/1?XDEBUG_SESSION_START=test",
-				new FormUrlEncodedContent(new Dictionary<string, string> { { "identity", username }, { "credential", password } })).Result;
-			return string.Join("; ", reply.Headers.GetValues("Set-Cookie")).Split(';')[0];
-		}
-	}
-
 	static Phone PaidAnnAndBob()
 	{
-		Phone phone = new Phone();
-		phone.Register("ann", "secret1");
-		phone.Register("bob", "secret2");
-		phone.Server.SetPaid("ann", true);
-		return phone;
+		return Phone.Paid(("bob", "secret2"));
 	}
 
 	[Fact]
@@ -31,9 +14,9 @@ public class SocialTests
 	{
 		using (Phone phone = PaidAnnAndBob())
 		{
-			string bob = Login(phone, "bob", "secret2");
+			string bob = phone.Login("bob", "secret2");
 			phone.Post("crm/recruit/", new Dictionary<string, string> { { "full_name", "Rita Recruit" }, { "phone_number", "5559876543" } }, bob);
-			phone.Run(signIn);
+			phone.Run(Phone.SignIn);
 			string screen = Phone.LastScreen(phone.Run("tap btnHamburger", "tap Leaderboard/Button"));
 			Assert.Contains("lblPageTitle [label] LEADERBOARD", screen);
 			Assert.Matches("bob Tester\\s+lblTodayCount \\[label\\] 1\\s+lblWeekCount \\[label\\] 1", screen);
@@ -46,9 +29,9 @@ public class SocialTests
 	{
 		using (Phone phone = PaidAnnAndBob())
 		{
-			phone.Run(signIn);
+			phone.Run(Phone.SignIn);
 			string ann = phone.Rows("SELECT id FROM users WHERE is_linked = 0")[0]["id"].ToString();
-			phone.Post("social/follow/" + ann + "/", new Dictionary<string, string>(), Login(phone, "bob", "secret2"));
+			phone.Post("social/follow/" + ann + "/", new Dictionary<string, string>(), phone.Login("bob", "secret2"));
 			string screen = Phone.LastScreen(phone.Run("tap btnHamburger", "tap Followers/Button"));
 			Assert.Contains("lblFollowerCount [label] 1", screen);
 			Assert.Contains("btnFollowToggle [button] +", screen);
@@ -67,7 +50,7 @@ public class SocialTests
 	{
 		using (Phone phone = PaidAnnAndBob())
 		{
-			phone.Run(signIn);
+			phone.Run(Phone.SignIn);
 			Assert.Contains("lblComingSoon [label] Coming soon!", Phone.LastScreen(phone.Run("tap btnHamburger", "tap Stats/Button")));
 			Assert.Contains("COACH", Phone.LastScreen(phone.Run("tap btnHamburger", "tap Coach/Button")));
 			string screen = Phone.LastScreen(phone.Run("tap btnHamburger", "tap Help/Button"));

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Net.Http;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -8,35 +7,21 @@ using Xunit;
 // (same company, so linked to her) act through the server as the app would.
 public class TeamsTests
 {
-	static readonly string[] SignIn = { "type txtUsername ann", "type txtPassword secret1", "tap btnLogin", "tap btnHamburger", "tap Teams/Button" };
+	static readonly string[] SignIn = Phone.SignIn.Concat(new[] { "tap btnHamburger", "tap Teams/Button" }).ToArray();
 	static readonly string[] ReopenTeams = { "tap btnHamburger", "tap Dashboard/Button", "tap btnHamburger", "tap Teams/Button" };
 
 	static string[] Cmds(params string[] more) { return SignIn.Concat(more).ToArray(); }
 
 	static Phone Company()
 	{
-		Phone phone = new Phone();
-		foreach (string name in new[] { "ann", "bob", "cara", "dan" }) phone.Register(name, "secret1");
-		phone.Server.SetPaid("ann", true);
-		return phone;
-	}
-
-	// Signs in on the backend as the app does and returns the session cookie.
-	static string Login(Phone phone, string username)
-	{
-		using (HttpClient http = new HttpClient())
-		{
-			HttpResponseMessage reply = http.PostAsync(phone.Server.Url + "user/authenticate/1?XDEBUG_SESSION_START=test",
-				new FormUrlEncodedContent(new Dictionary<string, string> { { "identity", username }, { "credential", "secret1" } })).Result;
-			return string.Join("; ", reply.Headers.GetValues("Set-Cookie")).Split(';')[0];
-		}
+		return Phone.Paid(("bob", "secret1"), ("cara", "secret1"), ("dan", "secret1"));
 	}
 
 	static JToken Post(Phone phone, string who, string route, params string[] form)
 	{
 		Dictionary<string, string> fields = new Dictionary<string, string>();
 		for (int i = 0; i < form.Length; i += 2) fields[form[i]] = form[i + 1];
-		return JObject.Parse(phone.Post(route, fields, Login(phone, who)))["data"];
+		return JObject.Parse(phone.Post(route, fields, phone.Login(who, "secret1")))["data"];
 	}
 
 	static string Id(Phone phone, string who) { return (string)Post(phone, who, "user/")["user"]["id"]; }
