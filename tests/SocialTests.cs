@@ -53,9 +53,11 @@ public class SocialTests
 			phone.Run(Phone.SignIn);
 			Assert.Contains("lblComingSoon [label] Coming soon!", Phone.LastScreen(phone.Run("tap btnHamburger", "tap Stats/Button")));
 			Assert.Contains("COACH", Phone.LastScreen(phone.Run("tap btnHamburger", "tap Coach/Button")));
-			string screen = Phone.LastScreen(phone.Run("tap btnHamburger", "tap Help/Button"));
+			// Help opens at the page of the panel seen before it: People's.
+			string screen = Phone.LastScreen(phone.Run("tap btnPeople", "tap btnHamburger", "tap Help/Button"));
 			Assert.Contains("lblPageTitle [label] HELP AND FEEDBACK", screen);
-			Assert.Contains("lblDripsDescription [label] Drips are", screen);
+			Assert.Contains("lblPeopleDescription [label] People lists your contacts.", screen);
+			Assert.DoesNotContain("lblDripsDescription", screen);
 		}
 	}
 }

@@ -66,7 +66,14 @@ namespace iGUI
 	{
 		public int activePanel;
 
-		public void setActivePanel(int index) { activePanel = index; }
+		// The pages slide side by side; only the active one is on the screen.
+		public void setActivePanel(int index)
+		{
+			activePanel = index;
+			int i = 0;
+			foreach (iGUIElement page in childElements)
+				page.enabled = i++ == index;
+		}
 	}
 
 	// Stacks its children vertically and scrolls.
