@@ -60,6 +60,7 @@ public class Player
 					break;
 				case "select": ((iGUIDropDownList)element(words[1])).simulateSelect(words[2]); break;
 				case "back": Input.SimulateKeyDown("escape"); break;
+				case "resume": Engine.Pause(true); Engine.Pause(false); break; // the phone leaves the app and comes back to it
 				case "swipe":
 					GestureManager.gestureId = words[1] == "right" ? 1 : 2;
 					Input.SimulateTouches(new Touch { phase = TouchPhase.Moved });

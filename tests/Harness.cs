@@ -37,6 +37,12 @@ public sealed class Phone : IDisposable
 	// Runs the Player once with these commands and returns everything it printed.
 	public string Run(params string[] commands)
 	{
+		return Run(commands, null);
+	}
+
+	// The same, with the test acting (e.g. as another user) once the first commands are done, before the rest.
+	public string Run(string[] first, Action between, params string[] rest)
+	{
 		ProcessStartInfo start = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "Player.dll") + "\"")
 		{ RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false };
 		start.Environment["APP_DATA"] = AppData;
@@ -45,11 +51,24 @@ public sealed class Phone : IDisposable
 			start.Environment[setting.Key] = setting.Value;
 		using (Process player = Process.Start(start))
 		{
-			foreach (string command in commands)
-				player.StandardInput.WriteLine(command);
-			player.StandardInput.Close();
 			player.StandardError.ReadToEndAsync();
-			string output = player.StandardOutput.ReadToEnd();
+			foreach (string command in first)
+				player.StandardInput.WriteLine(command);
+			string output = "";
+			if (between != null)
+			{
+				// The Player answers an unknown command at once, after the ones before it: a mark to wait for.
+				player.StandardInput.WriteLine("mark");
+				player.StandardInput.Flush();
+				string line;
+				while ((line = player.StandardOutput.ReadLine()) != null && line != "! unknown command: mark")
+					output += line + "\n";
+				between();
+				foreach (string command in rest)
+					player.StandardInput.WriteLine(command);
+			}
+			player.StandardInput.Close();
+			output += player.StandardOutput.ReadToEnd();
 			player.WaitForExit();
 			return output;
 		}

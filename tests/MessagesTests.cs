@@ -124,4 +124,17 @@ public class MessagesTests
 			Assert.Single(phone.Rows("SELECT * FROM conversation_messages WHERE message = 'Hi team' AND requires_forward_sync = 0"));
 		}
 	}
+
+	[Fact]
+	public void MessageArrivingWhileAwayShowsOnResume()
+	{
+		using (Phone phone = NewPhone())
+		{
+			phone.Run(Phone.SignIn);
+			string ann = UserId(phone, "ann");
+			string output = phone.Run(OpenList, () => Send(phone, phone.Login("zoe", "secret2"), "0", "Are you there?", ann), "screen", "resume");
+			Assert.DoesNotContain("Are you there?", output.Substring(0, output.LastIndexOf("lblPageTitle")));
+			Assert.Contains("lblMessage [label] Are you there?", Phone.LastScreen(output));
+		}
+	}
 }
