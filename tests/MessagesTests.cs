@@ -115,13 +115,17 @@ public class MessagesTests
 	[Fact]
 	public void MessageTeam_GoesToTheTeam()
 	{
-		using (Phone phone = NewPhone())
+		using (Phone phone = Phone.Paid(("bob", "secret1")))
 		{
-			string output = phone.Run(Phone.Commands(Phone.SignIn, "tap btnHamburger", "tap Teams/Button", "tap btnPlus", "type txtTeamName Coders", "tap btnDone", "tap btnMessageTeam", "type txtMessage Hi team", "tap btnSend", "screen"));
+			// bob joins the new team on the server before ann messages it.
+			string output = phone.Run(Phone.Commands(Phone.SignIn, "tap btnHamburger", "tap Teams/Button", "tap btnPlus", "type txtTeamName Coders", "tap btnDone"),
+				() => TeamsTests.Invite(phone, "ann", (string)TeamsTests.Post(phone, "ann", "team/")["teams"].Single()["id"], new[] { "bob" }),
+				"tap btnMessageTeam", "type txtMessage Hi team", "tap btnSend", "screen");
 			Assert.Contains("lblTo [label] Coders", output);
 			string screen = Phone.LastScreen(output);
 			Assert.Contains("lblMessage [label] Hi team", screen);
 			Assert.Single(phone.Rows("SELECT * FROM conversation_messages WHERE message = 'Hi team' AND requires_forward_sync = 0"));
+			Assert.Contains("\"message\":\"Hi team\"", phone.Post("conversation/retrieve-new/", new Dictionary<string, string> { { "highest_id", "0" } }, phone.Login("bob", "secret1")));
 		}
 	}
 

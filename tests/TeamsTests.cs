@@ -17,24 +17,29 @@ public class TeamsTests
 		return Phone.Paid(("bob", "secret1"), ("cara", "secret1"), ("dan", "secret1"));
 	}
 
-	static JToken Post(Phone phone, string who, string route, params string[] form)
+	internal static JToken Post(Phone phone, string who, string route, params string[] form)
 	{
 		Dictionary<string, string> fields = new Dictionary<string, string>();
 		for (int i = 0; i < form.Length; i += 2) fields[form[i]] = form[i + 1];
 		return JObject.Parse(phone.Post(route, fields, phone.Login(who, "secret1")))["data"];
 	}
 
-	static string Id(Phone phone, string who) { return (string)Post(phone, who, "user/")["user"]["id"]; }
+	internal static string Id(Phone phone, string who) { return (string)Post(phone, who, "user/")["user"]["id"]; }
 
 	// A team led by leader; the joined users accept their invitation, the invited ones are left pending.
 	static string Team(Phone phone, string leader, string name, string[] joined, params string[] invited)
 	{
 		string team = (string)Post(phone, leader, "team/create/", "name", name)["team"]["id"];
+		Invite(phone, leader, team, joined, invited);
+		return team;
+	}
+
+	internal static void Invite(Phone phone, string leader, string team, string[] joined, params string[] invited)
+	{
 		foreach (string who in joined.Concat(invited))
 			Post(phone, leader, "team/invite/", "team_id", team, "user_ids[]", Id(phone, who));
 		foreach (string who in joined)
 			Post(phone, who, "team/respond-to-invite/", "subscription_id", (string)Post(phone, who, "team/")["teams"].First(t => (string)t["id"] == team)["subscription_id"], "is_accepted", "1");
-		return team;
 	}
 
 	// The members of a team as its leader sees them: full name => permission_id.
