@@ -78,7 +78,7 @@ public partial class BackendServer
 		TimeZoneInfo zone = Zone(user.S("time_zone")) ?? TimeZoneInfo.Utc;
 		DateTime local = TimeZoneInfo.ConvertTimeFromUtc(DateTime.UtcNow, zone).Date;
 		// Today and this week (from Monday) start at local midnight in the user's time zone.
-		Func<DateTime, int> since = d => db.T("action_points").Where(p => p.I("user_id") == user.I("id") && p.I("time_stamp") >= Stamp(d, zone)).Sum(p => p.I("quantity"));
+		Func<DateTime, int> since = d => db.T("action_points").Where(p => p.I("user_id") == user.I("id") && p.I("time_stamp") >= Stamp(d, zone)).Count();
 		o["pointsToday"] = since(local);
 		o["pointsThisWeek"] = since(local.AddDays(-(((int)local.DayOfWeek + 6) % 7)));
 		return o;
@@ -89,9 +89,9 @@ public partial class BackendServer
 		return (int)new DateTimeOffset(TimeZoneInfo.ConvertTimeToUtc(DateTime.SpecifyKind(localTime, DateTimeKind.Unspecified), zone), TimeSpan.Zero).ToUnixTimeSeconds();
 	}
 
-	private void AddPoints(int userId, string reason)
+	private void AddPoints(int userId)
 	{
-		db.Insert("action_points", new JObject { ["user_id"] = userId, ["quantity"] = 1, ["reason"] = reason, ["time_stamp"] = Now });
+		db.Insert("action_points", new JObject { ["user_id"] = userId, ["time_stamp"] = Now });
 	}
 
 	private static readonly Dictionary<string, string> RuleTexts = new Dictionary<string, string>
@@ -117,7 +117,7 @@ public partial class BackendServer
 		JObject errors = new JObject();
 		string fullName = c.F("full_name"), email = c.F("email"), username = c.F("username"), phone = c.F("phone_number");
 		string password = c.F("password"), verify = c.F("passwordVerify"), timeZone = c.F("time_zone");
-		string company = string.IsNullOrWhiteSpace(c.F("company")) ? Regex.Replace(c.route.Substring("user/register/".Length), "^1", "") : c.F("company").Trim();
+		string company = (c.F("company") ?? "").Trim();
 		foreach (var field in new[] { "full_name", "email", "username", "phone_number", "password", "passwordVerify", "company", "time_zone" })
 		{
 			if (string.IsNullOrWhiteSpace(field == "company" ? company : c.F(field))) errors[field] = Rule("isEmpty");
@@ -158,7 +158,6 @@ public partial class BackendServer
 		string email = c.F("email");
 		JObject user = db.T("users").FirstOrDefault(u => Same(u.S("email"), email));
 		if (user == null) return Fail("notFound", new JObject { ["message"] = "No account is registered with that email address." });
-		user["password_reset_code"] = NewToken();
 		return Ok();
 	}
 
@@ -203,7 +202,7 @@ public partial class BackendServer
 		{
 			if (c.F(field) != null) c.user[field] = c.F(field);
 		}
-		return Ok(new JObject { ["user"] = UserOut(c.user, 0) });
+		return Ok();
 	}
 
 	private JObject ChangeImage(Call c)
@@ -213,8 +212,7 @@ public partial class BackendServer
 			return Fail("validationFailed", new JObject { ["image-file"] = Rule("isEmpty") });
 		string name = System.IO.Path.GetFileName(file.Key);
 		if (string.IsNullOrEmpty(name)) name = c.user.S("username") + ".png";
-		db.images[name] = Convert.ToBase64String(file.Value);
 		c.user["avatar_location"] = name;
-		return Ok(new JObject { ["avatar_location"] = name });
+		return Ok();
 	}
 }

@@ -15,7 +15,6 @@ using Newtonsoft.Json.Linq;
 public partial class BackendServer
 {
 	private HttpListener listener;
-	private Thread acceptThread;
 	private readonly string dataFile;
 	private Store db;
 	// Billing state: every account is unpaid unless a test's own call sets it paid.
@@ -48,8 +47,7 @@ public partial class BackendServer
 		listener = new HttpListener();
 		listener.Prefixes.Add(Url);
 		listener.Start();
-		acceptThread = new Thread(AcceptLoop) { IsBackground = true, Name = "BackendServer" };
-		acceptThread.Start();
+		new Thread(AcceptLoop) { IsBackground = true }.Start();
 	}
 
 	public void Stop()
@@ -175,7 +173,6 @@ public partial class BackendServer
 			foreach (string part in header.Split(';').Select(s => s.Trim()))
 			{
 				if (part.StartsWith("sid=")) call.cookie = part.Substring(4);
-				else if (call.cookie == null && !part.Contains("=")) call.cookie = part;
 			}
 		}
 		return call;
@@ -221,11 +218,8 @@ public partial class BackendServer
 			byte[] data = new byte[Math.Max(0, dataEnd - dataStart)];
 			Array.Copy(body, dataStart, data, 0, data.Length);
 			string name = HeaderParam(head, "name"), filename = HeaderParam(head, "filename");
-			if (name != null)
-			{
-				if (filename != null) call.files[name] = new KeyValuePair<string, byte[]>(filename, data);
-				else Add(call, name, Encoding.UTF8.GetString(data));
-			}
+			// The app's only multipart form (settings/change-image/) holds just the file.
+			if (name != null && filename != null) call.files[name] = new KeyValuePair<string, byte[]>(filename, data);
 			pos = next;
 		}
 	}

@@ -55,7 +55,7 @@ public partial class BackendServer
 		if (contact.I("local_creation_stamp") <= 0) contact["local_creation_stamp"] = Now;
 		if (contact["contact_progress"] == null) contact["contact_progress"] = 50;
 		db.Insert("contacts", contact);
-		AddPoints(c.me, "recruit");
+		AddPoints(c.me);
 		return contact;
 	}
 
@@ -117,13 +117,13 @@ public partial class BackendServer
 		if (PhoneTaken(c, c.F("phone_number"), id)) return Fail("Number already in use");
 		RecruitFields(c, contact);
 		OwnContact(c, contact);
-		return Ok(Id(id));
+		return Ok();
 	}
 
 	private JObject ContactDetails(Call c, int id)
 	{
-		JObject contact = MyContact(c, id);
-		return contact == null ? Fail("notFound") : Ok(new JObject { ["contact"] = Store.Out("contacts", contact) });
+		// The app reads nothing from this reply.
+		return MyContact(c, id) == null ? Fail("notFound") : Ok();
 	}
 
 	// One subscription per (campaign, contact); its next drip is the campaign's first.

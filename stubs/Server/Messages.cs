@@ -41,7 +41,7 @@ public partial class BackendServer
 		{
 			["conversation_id"] = conversationId, ["user_id"] = c.me, ["contact_id"] = null, ["timestamp"] = Now, ["message"] = text, ["is_read"] = 0
 		});
-		AddPoints(c.me, "message");
+		AddPoints(c.me);
 		JObject data = new JObject { ["id"] = message.I("id"), ["conversation_id"] = conversationId, ["timestamp"] = message.I("timestamp") };
 		// The app hands these ids, in order, to the pending subscriptions it made for invitees[].
 		if (created && newSubscriptionIds.Count > 0) data["new_subscription_ids"] = newSubscriptionIds;
@@ -54,8 +54,8 @@ public partial class BackendServer
 		HashSet<int> knownUsers = new HashSet<int>(c.AInt("known_subscribers"));
 		HashSet<int> knownSubscriptions = new HashSet<int>(c.AInt("known_sub_ids"));
 		HashSet<int> conversations = MyConversations(c);
-		List<JObject> messages = db.Where("conversation_messages", m => conversations.Contains(m.I("conversation_id")) && m.I("id") > highest).ToList();
-		List<JObject> subscriptions = db.Where("conversation_subscriptions", s => conversations.Contains(s.I("conversation_id")) && !knownSubscriptions.Contains(s.I("id"))).ToList();
+		List<JObject> messages = db.Where("conversation_messages", m => conversations.Contains(m.I("conversation_id")) && m.I("id") > highest);
+		List<JObject> subscriptions = db.Where("conversation_subscriptions", s => conversations.Contains(s.I("conversation_id")) && !knownSubscriptions.Contains(s.I("id")));
 		HashSet<int> userIds = new HashSet<int>(messages.Select(m => m.I("user_id")).Concat(subscriptions.Select(s => s.I("user_id"))));
 		userIds.ExceptWith(knownUsers);
 		userIds.Remove(c.me);

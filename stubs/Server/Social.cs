@@ -104,8 +104,7 @@ public partial class BackendServer
 	{
 		JObject team = db.Find("teams", c.FInt("team_id"));
 		if (team == null || team.I("owner_id") != c.me) return Fail("notAllowed");
-		db.Delete("team_subscriptions", s => s.I("team_id") == team.I("id"));
-		db.T("teams").Remove(team);
+		DeleteRow("teams", team);
 		return Ok();
 	}
 

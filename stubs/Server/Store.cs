@@ -12,7 +12,6 @@ public class Store
 	public Dictionary<string, int> nextIds = new Dictionary<string, int>();
 	public Dictionary<string, List<JObject>> tables = new Dictionary<string, List<JObject>>();
 	public Dictionary<string, int> sessions = new Dictionary<string, int>();
-	public Dictionary<string, string> images = new Dictionary<string, string>();
 
 	// The fields each entity goes out with, named as the app's entity classes name them.
 	// i = int, n = int or null, f = float, s = string or null, S = string never null.
@@ -58,7 +57,7 @@ public class Store
 		return id == null ? null : T(table).FirstOrDefault(r => r.I("id") == id);
 	}
 
-	public IEnumerable<JObject> Where(string table, Func<JObject, bool> match)
+	public List<JObject> Where(string table, Func<JObject, bool> match)
 	{
 		return T(table).Where(match).ToList();
 	}
@@ -99,8 +98,6 @@ public class Store
 			case "i":
 			case "n":
 				int i;
-				if (!empty && v.Type == JTokenType.Boolean) return (bool)v ? 1 : 0;
-				if (!empty && v.Type == JTokenType.Float) return (int)Math.Round((double)v);
 				if (!empty && int.TryParse(v.ToString(), out i)) return i;
 				return type == "i" ? new JValue(0) : JValue.CreateNull();
 			case "f":

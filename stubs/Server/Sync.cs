@@ -10,13 +10,13 @@ public partial class BackendServer
 	private JObject SyncDownload(Call c)
 	{
 		int me = c.me;
-		List<JObject> tags = db.Where("hash_tags", r => r.I("user_id") == me).ToList();
+		List<JObject> tags = db.Where("hash_tags", r => r.I("user_id") == me);
 		HashSet<int> tagIds = new HashSet<int>(tags.Select(r => r.I("id")));
-		List<JObject> contacts = db.Where("contacts", r => r.I("contact_owner_id") == me).ToList();
+		List<JObject> contacts = db.Where("contacts", r => r.I("contact_owner_id") == me);
 		HashSet<int> contactIds = new HashSet<int>(contacts.Select(r => r.I("id")));
-		List<JObject> events = db.Where("calendar_events", r => r.I("owner_id") == me).ToList();
+		List<JObject> events = db.Where("calendar_events", r => r.I("owner_id") == me);
 		HashSet<int> eventIds = new HashSet<int>(events.Select(r => r.I("id")));
-		List<JObject> campaigns = db.Where("campaign", r => CampaignVisible(c, r)).ToList();
+		List<JObject> campaigns = db.Where("campaign", r => CampaignVisible(c, r));
 		HashSet<int> campaignIds = new HashSet<int>(campaigns.Select(r => r.I("id")));
 		HashSet<int> conversations = MyConversations(c);
 
@@ -56,7 +56,7 @@ public partial class BackendServer
 		ids.UnionWith(db.Where("contacts", r => r.I("contact_owner_id") == c.me && r.N("linked_user_id") != null).Select(r => r.I("linked_user_id")));
 		ids.UnionWith(db.Where("follow_pairs", f => f.I("follower_id") == c.me).Select(f => f.I("followee_id")));
 		ids.Remove(c.me);
-		return db.Where("users", u => ids.Contains(u.I("id"))).ToList();
+		return db.Where("users", u => ids.Contains(u.I("id")));
 	}
 
 	private JObject SyncForward(Call c)
@@ -76,9 +76,8 @@ public partial class BackendServer
 				result = Fail("serverError");
 			}
 			result["billingIsPastDue"] = !paidUsers.Contains(c.me);
-			// The app looks each answer up by its entity's transaction_id.
+			// The app looks each answer up by its entity's transaction_id (the same as transactionId).
 			results[(entity.N("transaction_id") ?? t.I("transactionId")).ToString()] = result;
-			if (t.N("transactionId") != null) results[t.I("transactionId").ToString()] = result;
 		}
 		return Ok(results);
 	}
@@ -94,7 +93,7 @@ public partial class BackendServer
 		switch (type)
 		{
 			case "HashTag":
-				return Generic("hash_tags", op, e, r => r.I("user_id") == me, r => r["user_id"] = me, null, DeleteHashTag);
+				return Generic("hash_tags", op, e, r => r.I("user_id") == me, r => r["user_id"] = me);
 			case "ContactGroupSubscription":
 				if (op == "insert")
 				{
@@ -102,36 +101,31 @@ public partial class BackendServer
 					if (existing != null && MyTag(c, e.N("hash_tag_id")) != null) return Ok(Id(existing.I("id")));
 				}
 				return Generic("contact_group_subscriptions", op, e, r => r.I("user_id") == me, r => r["user_id"] = me,
-					x => MyTag(c, x.N("hash_tag_id")) == null || MyContact(c, x.N("contact_id")) == null ? "parentNotSynced" : null, null);
+					x => MyTag(c, x.N("hash_tag_id")) == null || MyContact(c, x.N("contact_id")) == null ? "parentNotSynced" : null);
 			case "Contact":
-				if (op != "insert")
-					return Generic("contacts", op, e, r => r.I("contact_owner_id") == me, r => OwnContact(c, r),
-						x => PhoneTaken(c, x.S("phone_number"), x.N("id")) ? "Number already in use" : null, DeleteContact);
+				// Updates go by crm/edit-recruit/{id}/.
+				if (op == "delete") return Generic("contacts", op, e, r => r.I("contact_owner_id") == me);
+				if (op != "insert") return Fail("unknownOperation");
 				if (PhoneTaken(c, e.S("phone_number"), null)) return Fail("Number already in use");
 				HashSet<int> knownUsers = new HashSet<int>(LinkedUsers(c).Select(u => u.I("id")));
 				JObject contact = new JObject();
 				Store.Fill("contacts", contact, e);
 				return Ok(ContactReply(AddContact(c, contact), new JObject(), knownUsers));
 			case "Campaign":
-				return Generic("campaign", op, e, r => r.N("user_id") == me, r => { r["user_id"] = me; r["company"] = c.user.S("company"); }, null, DeleteCampaign);
+				return Generic("campaign", op, e, r => r.N("user_id") == me, r => { r["user_id"] = me; r["company"] = c.user.S("company"); });
 			case "CampaignDrip":
 				return Generic("campaign_drips", op, e, r => MyCampaign(c, r.N("campaign_id")) != null, null,
-					x => MyCampaign(c, x.N("campaign_id")) == null ? "parentNotSynced" : null, null);
+					x => MyCampaign(c, x.N("campaign_id")) == null ? "parentNotSynced" : null);
 			case "GroupCampaignSubscription":
 				return Generic("group_campaign_subscriptions", op, e, r => MyTag(c, r.N("hash_tag_id")) != null, null,
-					x => MyTag(c, x.N("hash_tag_id")) == null || !CampaignVisible(c, db.Find("campaign", x.N("campaign_id"))) ? "parentNotSynced" : null, DeleteGroupCampaign);
-			case "CalendarEvent":
-				return Generic("calendar_events", op, e, r => r.I("owner_id") == me, r => { r["owner_id"] = me; r["company"] = c.user.S("company"); }, null, DeleteCalendarEvent);
+					x => MyTag(c, x.N("hash_tag_id")) == null || !CampaignVisible(c, db.Find("campaign", x.N("campaign_id"))) ? "parentNotSynced" : null);
 			case "CampaignSubscription":
-				// Its identity is the pair (campaign_id, contact_id); the app's id is often local.
-				if (op == "delete")
-				{
-					if (MyContact(c, e.N("contact_id")) != null)
-						db.Delete("campaign_subscriptions", r => r.I("campaign_id") == e.I("campaign_id") && r.I("contact_id") == e.I("contact_id"));
-					return Ok(Id(e.N("id")));
-				}
-				if (MyContact(c, e.N("contact_id")) == null || !CampaignVisible(c, db.Find("campaign", e.N("campaign_id")))) return Fail("parentNotSynced");
-				return Ok(Id(Subscribe(e.I("campaign_id"), e.I("contact_id"), e.N("group_id"), e.N("group_subscription_id")).I("id")));
+				// Only deleted this way (created by crm/jquery-update-campaign-subscription/). Its
+				// identity is the pair (campaign_id, contact_id); the app's id is often local.
+				if (op != "delete") return Fail("unknownOperation");
+				if (MyContact(c, e.N("contact_id")) != null)
+					db.Delete("campaign_subscriptions", r => r.I("campaign_id") == e.I("campaign_id") && r.I("contact_id") == e.I("contact_id"));
+				return Ok(Id(e.N("id")));
 			case "InternalMessage":
 				if (op == "insert")
 				{
@@ -157,7 +151,7 @@ public partial class BackendServer
 
 	// Insert, update or delete of one row the session's user owns. Deletes are idempotent and
 	// always echo the id the app sent.
-	private JObject Generic(string table, string op, JObject e, Func<JObject, bool> owns, Action<JObject> own, Func<JObject, string> check, Action<JObject> delete)
+	private JObject Generic(string table, string op, JObject e, Func<JObject, bool> owns, Action<JObject> own = null, Func<JObject, string> check = null)
 	{
 		int? id = e.N("id");
 		JObject row = id > 0 ? db.Find(table, id) : null;
@@ -165,7 +159,7 @@ public partial class BackendServer
 		{
 			if (row == null) return Ok(Id(id));
 			if (!owns(row)) return Fail("notAllowed");
-			if (delete != null) delete(row); else db.T(table).Remove(row);
+			DeleteRow(table, row);
 			return Ok(Id(id));
 		}
 		if (op != "insert" && op != "update") return Fail("unknownOperation");
@@ -179,45 +173,25 @@ public partial class BackendServer
 		return Ok(Id(row.I("id")));
 	}
 
-	private void DeleteHashTag(JObject tag)
+	// The rows that go with a deleted row, as the app cascades its own deletes: "table.field"
+	// pointing at the deleted row's id.
+	private static readonly Dictionary<string, string[]> Cascades = new Dictionary<string, string[]>
 	{
-		int id = tag.I("id");
-		db.Delete("contact_group_subscriptions", r => r.I("hash_tag_id") == id);
-		foreach (JObject g in db.Where("group_campaign_subscriptions", r => r.I("hash_tag_id") == id)) DeleteGroupCampaign(g);
-		db.Delete("campaign_subscriptions", r => r.N("group_id") == id);
-		db.T("hash_tags").Remove(tag);
-	}
+		{ "hash_tags", new[] { "contact_group_subscriptions.hash_tag_id", "group_campaign_subscriptions.hash_tag_id", "campaign_subscriptions.group_id" } },
+		{ "contacts", new[] { "calendar_subscriptions.contact_id", "contact_group_subscriptions.contact_id", "campaign_subscriptions.contact_id", "contacts.referral_id" } },
+		{ "campaign", new[] { "campaign_subscriptions.campaign_id", "campaign_drips.campaign_id", "group_campaign_subscriptions.campaign_id" } },
+		{ "group_campaign_subscriptions", new[] { "campaign_subscriptions.group_subscription_id" } },
+		{ "teams", new[] { "team_subscriptions.team_id" } },
+	};
 
-	private void DeleteContact(JObject contact)
+	private void DeleteRow(string table, JObject row)
 	{
-		int id = contact.I("id");
-		db.Delete("calendar_subscriptions", r => r.N("contact_id") == id);
-		db.Delete("contact_group_subscriptions", r => r.I("contact_id") == id);
-		db.Delete("campaign_subscriptions", r => r.I("contact_id") == id);
-		db.T("contacts").Remove(contact);
-		foreach (JObject referral in db.Where("contacts", r => r.N("referral_id") == id)) DeleteContact(referral);
-	}
-
-	private void DeleteCampaign(JObject campaign)
-	{
-		int id = campaign.I("id");
-		db.Delete("campaign_subscriptions", r => r.I("campaign_id") == id);
-		db.Delete("campaign_drips", r => r.I("campaign_id") == id);
-		db.Delete("group_campaign_subscriptions", r => r.I("campaign_id") == id);
-		db.T("campaign").Remove(campaign);
-	}
-
-	private void DeleteGroupCampaign(JObject subscription)
-	{
-		int id = subscription.I("id");
-		db.Delete("campaign_subscriptions", r => r.N("group_subscription_id") == id);
-		db.T("group_campaign_subscriptions").Remove(subscription);
-	}
-
-	private void DeleteCalendarEvent(JObject calendarEvent)
-	{
-		int id = calendarEvent.I("id");
-		db.Delete("calendar_subscriptions", r => r.I("calendar_event_id") == id);
-		db.T("calendar_events").Remove(calendarEvent);
+		db.T(table).Remove(row);
+		string[] children;
+		if (!Cascades.TryGetValue(table, out children)) return;
+		foreach (string[] child in children.Select(f => f.Split('.')))
+		{
+			foreach (JObject r in db.Where(child[0], x => x.N(child[1]) == row.I("id"))) DeleteRow(child[0], r);
+		}
 	}
 }
