@@ -24,7 +24,6 @@ namespace Mono.Data.Sqlite
 		public SqliteConnection(string connectionString) { inner = new Ms.SqliteConnection(connectionString); }
 
 		public void Open() { SqliteException.Run(() => { inner.Open(); return 0; }); }
-		public void Close() { inner.Close(); }
 		public void Dispose() { inner.Dispose(); }
 	}
 
@@ -36,13 +35,11 @@ namespace Mono.Data.Sqlite
 		public SqliteParameter(string name, object value) { ParameterName = name; Value = value; }
 	}
 
-	public class SqliteParameterCollection : List<SqliteParameter> {}
-
 	public class SqliteCommand : IDisposable
 	{
 		readonly Ms.SqliteCommand inner;
 		public string CommandText;
-		public readonly SqliteParameterCollection Parameters = new SqliteParameterCollection();
+		public readonly List<SqliteParameter> Parameters = new List<SqliteParameter>();
 
 		public SqliteCommand(SqliteConnection connection) { inner = connection.inner.CreateCommand(); }
 

@@ -4,7 +4,7 @@ using U3DXT.iOS.Native.Foundation;
 
 namespace U3DXT.iOS.Native.AddressBook
 {
-	public enum ABAuthorizationStatus { NotDetermined, Restricted, Denied, Authorized }
+	public enum ABAuthorizationStatus { Authorized }
 
 	public class ABAddressBook
 	{

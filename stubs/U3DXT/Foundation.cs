@@ -5,12 +5,10 @@ namespace U3DXT.iOS.Native.Foundation
 {
 	public class NSData
 	{
-		public readonly string path;
 		public readonly long Length;
 
 		public NSData(string filePath)
 		{
-			path = filePath;
 			Length = File.Exists(filePath) ? new FileInfo(filePath).Length : 0;
 		}
 	}

@@ -5,7 +5,7 @@ using U3DXT.iOS.Native.UIKit;
 
 namespace U3DXT.iOS.Native.MessageUI
 {
-	public enum MFMailComposeResult { Cancelled, Saved, Sent, Failed }
+	public enum MFMailComposeResult { Sent }
 
 	public class MFMailComposeViewControllerDelegate
 	{

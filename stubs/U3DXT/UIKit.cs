@@ -5,13 +5,13 @@ namespace U3DXT.iOS.Native.UIKit
 {
 	public class UIViewController
 	{
-		public virtual void PresentViewController(UIViewController viewController, bool animated, Action completion)
+		public void PresentViewController(UIViewController viewController, bool animated, Action completion)
 		{
 			viewController.Presented();
 			if (completion != null) completion();
 		}
 
-		public virtual void DismissViewController(bool animated, Action completion)
+		public void DismissViewController(bool animated, Action completion)
 		{
 			if (completion != null) completion();
 		}

@@ -19,13 +19,10 @@ namespace UnityEngine
 		public static TextWriter Output = Console.Out;
 		public static bool Verbose;
 
-		public static bool IsIdle
+		static bool idle()
 		{
-			get
-			{
-				coroutines.RemoveAll(c => c.done || c.owner.destroyed);
-				return WWW.inFlight.Count == 0 && coroutines.Count == 0 && !behaviours.Exists(b => !b.started && runs(b));
-			}
+			coroutines.RemoveAll(c => c.done || c.owner.destroyed);
+			return WWW.inFlight.Count == 0 && coroutines.Count == 0 && !behaviours.Exists(b => !b.started && runs(b));
 		}
 
 		internal static void activate(Component c)
@@ -159,7 +156,7 @@ namespace UnityEngine
 			{
 				Frame();
 				frames++;
-			} while (!IsIdle && frames < maxFrames);
+			} while (!idle() && frames < maxFrames);
 			return frames;
 		}
 

@@ -6,7 +6,7 @@ using Newtonsoft.Json;
 
 namespace UnityEngine
 {
-	public enum RuntimePlatform { OSXEditor, WindowsEditor, IPhonePlayer, Android, LinuxPlayer, BB10Player, WP8Player }
+	public enum RuntimePlatform { IPhonePlayer, Android, BB10Player, WP8Player }
 
 	public static class Application
 	{
@@ -55,13 +55,10 @@ namespace UnityEngine
 		public static float time { get; internal set; }
 	}
 
-	public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
+	public enum TouchPhase { Moved, Ended, Canceled }
 
 	public struct Touch
 	{
-		public int fingerId { get; set; }
-		public Vector2 position { get; set; }
-		public Vector2 deltaPosition { get; set; }
 		public TouchPhase phase { get; set; }
 	}
 
@@ -109,7 +106,7 @@ namespace UnityEngine
 		}
 	}
 
-	public enum TouchScreenKeyboardType { Default, ASCIICapable, NumbersAndPunctuation, URL, NumberPad, PhonePad, NamePhonePad, EmailAddress }
+	public enum TouchScreenKeyboardType { Default, URL, NumberPad, PhonePad, EmailAddress }
 
 	public class TouchScreenKeyboard
 	{
@@ -119,7 +116,7 @@ namespace UnityEngine
 		public string text;
 		public bool active;
 		public bool done { get; private set; }
-		public bool wasCanceled { get; private set; }
+		public bool wasCanceled { get { return false; } }
 
 		public static TouchScreenKeyboard Open(string text, TouchScreenKeyboardType keyboardType, bool autocorrection, bool multiline, bool secure, bool alert, string textPlaceholder)
 		{
@@ -130,12 +127,6 @@ namespace UnityEngine
 		public void Done()
 		{
 			done = true;
-			active = false;
-		}
-
-		public void Cancel()
-		{
-			wasCanceled = true;
 			active = false;
 		}
 	}
@@ -218,11 +209,8 @@ namespace UnityEngine
 	// The phone's Java side: only the contact list answers; the loading indicator calls do nothing.
 	public class AndroidJavaClass : IDisposable
 	{
-		string className;
-
 		public AndroidJavaClass(string className)
 		{
-			this.className = className;
 		}
 
 		public T CallStatic<T>(string methodName, params object[] args)

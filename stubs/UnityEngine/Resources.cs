@@ -99,8 +99,6 @@ namespace UnityEngine
 
 		static void setField(GameObject go, string field, string value)
 		{
-			if (value.Length > 1 && value.StartsWith("\"") && value.EndsWith("\""))
-				value = value.Substring(1, value.Length - 2);
 			// `child/field = value` sets a field of a child element; a drop-down's options are listed as `a,b,c`.
 			if (field.Contains('/'))
 			{
@@ -114,7 +112,7 @@ namespace UnityEngine
 				{
 					float[] n = f.FieldType == typeof(Rect) ? value.Split(',').Select(t => float.Parse(t, CultureInfo.InvariantCulture)).ToArray() : null;
 					f.SetValue(c, n != null ? new Rect(n[0], n[1], n[2], n[3]) : f.FieldType == typeof(List<GUIContent>) ? value.Split(',').Select(t => new GUIContent(t.Trim())).ToList()
-						: f.FieldType.IsEnum ? Enum.Parse(f.FieldType, value) : Convert.ChangeType(value, f.FieldType, CultureInfo.InvariantCulture));
+						: Convert.ChangeType(value, f.FieldType, CultureInfo.InvariantCulture));
 					return;
 				}
 				PropertyInfo p = c.GetType().GetProperty(field);
@@ -216,8 +214,8 @@ namespace UnityEngine
 					go.AddComponent(c.GetType());
 			for (int i = 1; i < source.components.Count; i++)
 			{
-				if (source.components[i] is Behaviour)
-					((Behaviour)go.components[i]).enabled = ((Behaviour)source.components[i]).enabled;
+				if (source.components[i] is MonoBehaviour)
+					((MonoBehaviour)go.components[i]).enabled = ((MonoBehaviour)source.components[i]).enabled;
 				foreach (FieldInfo f in fields(source.components[i].GetType()))
 					if (source.components[i].GetType().Assembly != typeof(Resources).Assembly ? !typeof(Component).IsAssignableFrom(f.FieldType) && f.FieldType != typeof(GameObject) && !typeof(Delegate).IsAssignableFrom(f.FieldType) : f.FieldType == typeof(List<GUIContent>))
 						f.SetValue(go.components[i], copy(f.GetValue(source.components[i])));

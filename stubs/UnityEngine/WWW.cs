@@ -25,7 +25,6 @@ namespace UnityEngine
 		byte[] _bytes;
 		string _error;
 		Dictionary<string, string> _headers = new Dictionary<string, string>();
-		public string url;
 
 		public WWW(string url) : this(url, null, null)
 		{
@@ -33,7 +32,6 @@ namespace UnityEngine
 
 		public WWW(string url, byte[] postData, Hashtable headers)
 		{
-			this.url = url;
 			string service = Environment.GetEnvironmentVariable("SERVICE_URL");
 			if (baseUrl == null)
 			{
@@ -167,10 +165,10 @@ namespace UnityEngine
 			AddField(fieldName, i.ToString());
 		}
 
-		public void AddBinaryData(string fieldName, byte[] contents, string fileName = null, string mimeType = null)
+		public void AddBinaryData(string fieldName, byte[] contents, string fileName, string mimeType)
 		{
 			multipart = true;
-			add(fieldName, contents, fileName ?? fieldName + ".dat", mimeType ?? "application/octet-stream");
+			add(fieldName, contents, fileName, mimeType);
 		}
 
 		void add(string name, byte[] value, string fileName, string type)

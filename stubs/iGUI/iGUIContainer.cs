@@ -12,8 +12,6 @@ namespace iGUI
 		public RectOffset padding = new RectOffset();
 		public RectOffset itemsMargin = new RectOffset();
 
-		public override string[] getEventNames() { return new string[] { "Init" }; }
-
 		public T addElement<T>() where T : iGUIElement
 		{
 			GameObject go = new GameObject(typeof(T).Name);
@@ -40,13 +38,6 @@ namespace iGUI
 		// Layout is computed whenever a rect is read, so there is nothing left to redo here.
 		public void refreshRect() { }
 
-		internal override Rect childRect(iGUIElement child, Rect mine)
-		{
-			Rect r = place(child.positionAndSize, mine.width, mine.height - padding.vertical);
-			r.y += padding.top;
-			return r;
-		}
-
 		internal override string kind { get { return "container"; } }
 	}
 
@@ -64,12 +55,9 @@ namespace iGUI
 
 	public class iGUISlidePanel : iGUIContainer
 	{
-		public int activePanel;
-
 		// The pages slide side by side; only the active one is on the screen.
 		public void setActivePanel(int index)
 		{
-			activePanel = index;
 			int i = 0;
 			foreach (iGUIElement page in childElements)
 				page.enabled = i++ == index;
@@ -190,8 +178,7 @@ namespace iGUI
 			{
 				iGUIElement f = pendingFocus;
 				pendingFocus = null;
-				if (f != null)
-					f.setFocus(false);
+				f.setFocus(false);
 			}
 			if (focused != null)
 				focused.pollKeyboard();

@@ -31,10 +31,7 @@ namespace iGUI
 		public bool passive;
 		public int layer;
 		public float opacity = 1f;
-		public Color labelColor = Color.black, backgroundColor = Color.white, color = Color.white;
-		public Vector2 shadowDisplacement;
-		public float dynamicFontSize;
-		public string variableName;
+		public Color labelColor = Color.black, backgroundColor = Color.white;
 		// Values of 1 or less are fractions of the parent (x/y: 0 left/top .. 1 right/bottom), larger ones pixels.
 		public Rect positionAndSize = new Rect(0, 0, 1, 1);
 
@@ -42,7 +39,7 @@ namespace iGUI
 		internal static iGUIElement focused;
 		internal static iGUIElement pendingFocus;
 
-		public GUIStyle labelStyle { get { return style; } set { style = value; } }
+		public GUIStyle labelStyle { get { return style; } }
 
 		public void setX(float x) { positionAndSize.x = x; }
 		public void setY(float y) { positionAndSize.y = y; }
@@ -52,15 +49,15 @@ namespace iGUI
 		public void setLayer(int l) { layer = l; }
 		public void setOpacity(float o) { opacity = o < 0 ? 0 : o > 1 ? 1 : o; }
 		public void setEnabled(bool e) { enabled = e; }
-		public void setColor(Color c) { color = c; }
+		public void setColor(Color c) { }
 		public void setLabelColor(Color c) { labelColor = c; }
 		public void setBackgroundColor(Color c) { backgroundColor = c; }
-		public void setShadowDisplacement(Vector2 d) { shadowDisplacement = d; }
-		public void setDynamicFontSize(float s) { dynamicFontSize = s; }
-		public void setVariableName(string n) { variableName = n; }
+		public void setShadowDisplacement(Vector2 d) { }
+		public void setDynamicFontSize(float s) { }
+		public void setVariableName(string n) { }
 		public void refreshStyle() { }
 
-		public virtual string[] getEventNames() { return new string[] { "Click" }; }
+		public virtual string[] getEventNames() { return new string[0]; }
 
 		public void triggerEvent(string name)
 		{
@@ -70,10 +67,6 @@ namespace iGUI
 				case "Click": cb = clickCallback; break;
 				case "ValueChange": cb = valueChangeCallback; break;
 				case "Init": cb = initCallback; if (cb != null) initDone = true; break;
-				case "Focus": cb = focusCallback; break;
-				case "Blur": cb = blurCallback; break;
-				case "EnterKey": cb = enterKeyCallback; break;
-				case "DragEnd": cb = dragEndCallback; break;
 			}
 			if (cb != null)
 				cb(this);
@@ -164,11 +157,8 @@ namespace iGUI
 			get
 			{
 				List<iGUIElement> list = new List<iGUIElement>();
-				for (int i = 0; i < transform.childCount; i++)
+				foreach (Transform t in transform.children)
 				{
-					Transform t = transform.GetChild(i);
-					if (t == null)
-						continue;
 					iGUIElement e = mainOf(t.gameObject);
 					if (e != null)
 						list.Add(e);

@@ -51,7 +51,7 @@ namespace iGUI
 			triggerEvent("ValueChange");
 		}
 
-		public override string[] getEventNames() { return new string[] { "ValueChange", "Focus", "Blur", "Click" }; }
+		public override string[] getEventNames() { return new string[] { "ValueChange", "Focus", "Blur" }; }
 
 		internal override void tapped()
 		{
@@ -182,7 +182,7 @@ namespace iGUI
 	{
 		public int value;
 
-		public override string[] getEventNames() { return new string[] { "ValueChange", "DragEnd" }; }
+		public override string[] getEventNames() { return new string[] { "ValueChange" }; }
 
 		internal override string kind { get { return "slider"; } }
 		internal override string shownText() { return value.ToString(); }
