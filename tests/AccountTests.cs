@@ -7,9 +7,7 @@ public class AccountTests
 {
 	static string[] Then(params string[] commands)
 	{
-		List<string> all = new List<string>(Phone.SignIn);
-		all.AddRange(commands);
-		return all.ToArray();
+		return Phone.Commands(Phone.SignIn, commands);
 	}
 
 	static object User(Phone phone, string column)

@@ -34,7 +34,7 @@ public class PeopleTests
 
 	static string Run(Phone phone, params string[] commands)
 	{
-		return phone.Run(Phone.SignIn.Concat(new[] { "tap btnPeople" }).Concat(commands).ToArray());
+		return phone.Run(Phone.Commands(Phone.SignIn, "tap btnPeople", commands));
 	}
 
 	static string Names(string screen)
