@@ -75,6 +75,12 @@ public class CampaignsTests
 			Assert.True((long)rows[0]["id"] > 1);
 			Assert.Equal(0L, rows[0]["requires_forward_sync"]);
 			Assert.Single(Rows(phone, "SELECT * FROM campaign WHERE name = 'Welcome' AND user_id IS NULL"));
+			output = Run(phone, "type btnSearch wel", "tap btnEditCampaign", "tap btnAdvanced", "tap btnCloneCampaign", "tap btnClose", "tap btnDrips");
+			// No clone row in ADVANCED; a company campaign's drips show, with nothing to add or save.
+			Assert.Contains("! nothing named btnCloneCampaign on the screen", output);
+			Assert.Contains("\"Welcome aboard! Glad to have you.\"", output = Phone.LastScreen(output));
+			Assert.Contains("\"How is your first week going?\"", output);
+			Assert.False(output.Contains("btnAddAnother") || output.Contains("btnDone"));
 		}
 	}
 

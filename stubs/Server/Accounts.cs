@@ -15,7 +15,7 @@ public partial class BackendServer
 		CreateUser("Demo1", "DEMO_PASSWORD", "demo1@demo.example", "Demo User", "5555550100", "default", "America/Chicago");
 		JObject campaign = db.Insert("campaign", new JObject
 		{
-			["type"] = "drip", ["name"] = "Welcome", ["keyword"] = "WELCOME", ["description"] = "Welcome new recruits",
+			["type"] = "drip", ["name"] = "Welcome", ["keyword"] = "WELCOME", ["description"] = "Welcome new recruits", ["additional_message"] = "Welcome to the team!",
 			["time_zone"] = "America/Chicago", ["company"] = "default", ["campaign_delivery_date"] = Now,
 			["campaign_stop_date"] = 2147483647, ["cron_string"] = "00 09 * * *"
 		});
