@@ -108,9 +108,9 @@ public class CalendarForm : ScratchBehaviour {
 			string lowerQuery = query.ToLower();
 			Contact[] results = contacts.Where(c =>
 			{
-				// Matches only on first or last name, ignoring case; a null name would throw here.
-				return c.first_name.ToLower().Contains(lowerQuery) || 
-					   c.last_name.ToLower().Contains(lowerQuery);
+				// Matches only on first or last name, ignoring case; a missing name part does not match.
+				return (c.first_name != null && c.first_name.ToLower().Contains(lowerQuery)) || 
+					   (c.last_name != null && c.last_name.ToLower().Contains(lowerQuery));
 			}).ToArray();
 
 			initSearchResults(results);	

@@ -84,7 +84,8 @@ public class ConversationView : ScratchBehaviour
 
 		newMessage.conversation_id = conversationId;
 		newMessage.user_id = User.currentUserId;
-		newMessage.timestamp = Utilities.dateToTimestamp(DateTime.Now);
+		// Unsynced, it holds the local clock time, as pretty_time reads it; the server's time replaces it once synced.
+		newMessage.timestamp = Utilities.dateToTimestamp(DateTime.SpecifyKind(DateTime.Now, DateTimeKind.Utc));
 		newMessage.is_read = 1;
 		newMessage.requires_forward_sync = 1;
 		if (viewArgs.isNewMessage)

@@ -52,7 +52,10 @@ public class CalendarTests
 	{
 		using (Phone phone = Paid(out string cookie))
 		{
-			string output = phone.Run(Phone.Commands("tap btnHamburger", "tap NewTask/Button", "tap btnSubmit"));
+			// A one-word name (last_name null) stored on the phone: it matches on its first name, the others still match.
+			string output = phone.Run(Phone.Commands("tap btnPeople", "tap btnPlus", "type txtFullName Cher", "type txtPhoneNumber 5554440002", "tap btnDone", "tap btnConfirm",
+				"tap btnHamburger", "tap NewTask/Button", "type txtContactSearch che", "tap btnSubmit"));
+			Assert.Contains("txtName [label] Cher", Phone.LastScreen(output));
 			Assert.Contains("This field is required.", Phone.LastScreen(output));
 			output = phone.Run(Phone.Commands("tap btnHamburger", "tap NewTask/Button", "type txtContactSearch rob", "tap btnButton", "back",
 				"tap btnHamburger", "tap NewTask/Button", Task("Call", "First call", "Office", today, "rita", "bob", "rob"), "tap btnRemove", Submit));

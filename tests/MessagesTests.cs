@@ -63,6 +63,7 @@ public class MessagesTests
 	{
 		using (Phone phone = NewPhone())
 		{
+			phone.Settings["TZ"] = "America/Chicago";
 			phone.Run(Phone.SignIn);
 			string zoe = phone.Login("zoe", "secret2"), ann = UserId(phone, "ann");
 			string first = Send(phone, zoe, "0", "First topic", ann).GetProperty("conversation_id").ToString();
@@ -80,13 +81,18 @@ public class MessagesTests
 			System.Threading.Thread.Sleep(1100);
 			string output = phone.Run(Phone.Commands(OpenList, "tap btnButton", "type txtMessage Thanks zoe", "tap btnSend"));
 			Assert.Matches("First topic\\s+.*More on first\\s+.*ann Tester \\(.*\\): Thanks zoe", Phone.LastScreen(output));
-			Assert.Single(phone.Rows("SELECT * FROM conversation_messages WHERE message = 'Thanks zoe' AND requires_forward_sync = 0 AND conversation_id = " + first));
+			long sent = (long)phone.Rows("SELECT * FROM conversation_messages WHERE message = 'Thanks zoe' AND requires_forward_sync = 0 AND conversation_id = " + first).Single()["timestamp"];
+			// The reply just sent shows the local clock time (west of UTC), as zoe's phone shows the server's time.
+			Func<long, string> local = t => TimeZoneInfo.ConvertTime(DateTimeOffset.FromUnixTimeSeconds(t), TimeZoneInfo.FindSystemTimeZoneById("America/Chicago")).ToString("h:mm tt");
+			string shown = Regex.Match(Phone.LastScreen(output), "ann Tester \\((.*)\\): Thanks zoe").Groups[1].Value;
+			Assert.Contains(shown, new[] { local(sent), local(sent - 1) });
 
 			// The reply put the first conversation on top, so the bottom tile (left) is the second.
 			screen = Phone.LastScreen(phone.Run(Phone.Commands(OpenList, "tap btnDelete")));
 			Assert.Contains("Thanks zoe", screen);
 			Assert.DoesNotContain("Second topic", screen);
 			Assert.Empty(phone.Rows("SELECT * FROM conversation_messages WHERE conversation_id = " + second));
+			Assert.Contains("ann Tester (" + shown + "): Thanks zoe", phone.Run(Phone.Commands(OpenList, "tap btnButton")));
 			string news = phone.Post("conversation/send/", new Dictionary<string, string> { { "conversation_id", second }, { "message", "still there?" } }, phone.Login("ann", "secret1"));
 			Assert.Contains("Something bad happened", news);
 		}
