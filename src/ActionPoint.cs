@@ -20,8 +20,7 @@ public class ActionPoint : BaseEntity {
 	 *********************************/
     public override BaseEntity findLocalRecord<T>(string where) {
 
-        // Ignores the where argument. The base method then matches on id.
-        return base.findLocalRecord<ActionPoint>(null);
+        return base.findLocalRecord<ActionPoint>(where);
 
     }
 

@@ -323,7 +323,7 @@ public class BaseEntity {
         }
 
         if (record.requires_forward_sync == 1)
-            return (int)forwardSync();
+            return (int)record.forwardSync();
 
         return rearSync();
 

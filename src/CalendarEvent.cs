@@ -40,8 +40,7 @@ public class CalendarEvent : BaseEntity {
 	 * Find the local record
 	 */
 	public override BaseEntity findLocalRecord<T>(string where = null) {
-		// The where argument is dropped, so lookup always uses the base default.
-		return base.findLocalRecord<CalendarEvent>();
+		return base.findLocalRecord<CalendarEvent>(where);
 	}
 	
 	/**

@@ -17,7 +17,6 @@ public class CalendarSubscription : BaseEntity {
 	 * Find the local record
 	 */
 	public override BaseEntity findLocalRecord<T>(string where = null) {
-		// Lookup always uses the base default and ignores where.
-		return base.findLocalRecord<CalendarSubscription>();
+		return base.findLocalRecord<CalendarSubscription>(where);
 	}
 }

@@ -46,7 +46,7 @@ public class Campaign : BaseEntity {
 	 * Find the local record
 	 */
 	public override BaseEntity findLocalRecord<T>(string where = null) {
-		return base.findLocalRecord<Campaign>();
+		return base.findLocalRecord<Campaign>(where);
 	}
 	
 	/**

@@ -17,7 +17,7 @@ public class CampaignDrip : BaseEntity {
 	 * Find the local record
 	 */
 	public override BaseEntity findLocalRecord<T>(string where = null) {
-		return base.findLocalRecord<CampaignDrip>();
+		return base.findLocalRecord<CampaignDrip>(where);
 	}
 
 	/**

@@ -15,7 +15,6 @@ public class Company : BaseEntity {
 	 * Find the local record
 	 */
 	public override BaseEntity findLocalRecord<T>(string where = null) {
-		// where is ignored.
-		return base.findLocalRecord<Company>();
+		return base.findLocalRecord<Company>(where);
 	}
 }

@@ -258,11 +258,12 @@ public class Contact : BaseEntity {
 	}
 	
 	/// <summary>
-	/// Each call adds to the lists without clearing them, and groups are added to the end of
-	/// hash_tags.
+	/// Each call fills the lists afresh, and groups are added to the end of hash_tags.
 	/// </summary>
 	public List<HashTag> refreshAllGroupsAndHashTags() {
 		
+		hash_tags.Clear();
+		groups.Clear();
 		var contactGroupSubscriptions = getContactGroupSubscriptions();
 		
 		foreach (var contactGroupSubscription in contactGroupSubscriptions) {

@@ -16,7 +16,7 @@ public class FeedItem : BaseEntity
 
     public override BaseEntity findLocalRecord<T>(string where)
     {
-        // Ignores both the given type and where, always searching as FeedItem.
-        return base.findLocalRecord<FeedItem>(null);
+        // Ignores the given type, always searching as FeedItem.
+        return base.findLocalRecord<FeedItem>(where);
     }
 }

@@ -13,7 +13,6 @@ public class FollowPair : BaseEntity
 
     public override BaseEntity findLocalRecord<T>(string where)
     {
-        // Ignores where and always searches as FollowPair.
-        return base.findLocalRecord<FollowPair>(null);
+        return base.findLocalRecord<FollowPair>(where);
     }
 }

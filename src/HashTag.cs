@@ -33,7 +33,7 @@ public class HashTag : BaseEntity
     
     public override BaseEntity findLocalRecord<T>(string where)
     {
-        return base.findLocalRecord<HashTag>(null);
+        return base.findLocalRecord<HashTag>(where);
     }
 
     public override ForwardSyncState forwardSync()

@@ -35,7 +35,7 @@ public class InternalMessage : BaseEntity
 
     public override BaseEntity findLocalRecord<T>(string where)
     {
-        return base.findLocalRecord<InternalMessage>(null);
+        return base.findLocalRecord<InternalMessage>(where);
     }
 
     public override ForwardSyncState forwardSync()

@@ -18,7 +18,6 @@ public class MapMarker : BaseEntity {
 
     public override BaseEntity findLocalRecord < T > (string where)
     {
-        // Ignores where and always searches as MapMarker.
-        return base.findLocalRecord < MapMarker > (null);
+        return base.findLocalRecord < MapMarker > (where);
     }
 }

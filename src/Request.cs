@@ -27,7 +27,11 @@ public class Request
 
 	private static string _sessionId;
 
-	public Response response;
+	/// <summary>
+	/// Setting the response ends the request, so it leaves the registry of requests in flight.
+	/// </summary>
+	private Response _response;
+	public Response response { get { return _response; } set { _response = value; lock(requests) { requests.Remove(requestId); } } }
 	public int requestId;
 	
 	public WWW www;
@@ -194,7 +198,15 @@ public class Request
 		// stays null.
 		string jsonBlob = request.www.text.Replace(",\"data\":[]", string.Empty);
 		
-		// Parse response
-		return request.response ?? (request.response = JsonFx.Json.JsonReader.Deserialize<Response>(jsonBlob));
+		// Parse response; a body that is not JSON reads as a failure, as a blank one does
+		try
+		{
+			return request.response ?? (request.response = JsonFx.Json.JsonReader.Deserialize<Response>(jsonBlob));
+		}
+		catch(Exception e)
+		{
+			Debug.LogError(e);
+			return request.response = new Response();
+		}
 	}
 }

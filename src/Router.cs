@@ -119,8 +119,14 @@ public class Router : MonoBehaviour {
                 Debug.Log(request.www.text);
             }
             // Reached only when no error was recorded, so the body is expected to be JSON. A
-            // malformed body throws here and ends the coroutine without calling the callback.
-            request.response = response = JsonReader.Deserialize<Response>(request.www.text);
+            // malformed body reads as a failure, as a blank one does.
+            try {
+                request.response = response = JsonReader.Deserialize<Response>(request.www.text);
+            }
+            catch (Exception e) {
+                Debug.LogError(e);
+                request.response = response = new Response();
+            }
 
         }
 
@@ -128,9 +134,8 @@ public class Router : MonoBehaviour {
             Debug.Log("Internet shows as active");
         }
 
-        // This runs even after a handshake timeout set the flag to false, so the flag is true
-        // again by the time the callback runs.
-        Router.HasActiveInternet = true;
+        // A handshake timeout above leaves the flag false; any other outcome sets it true again.
+        Router.HasActiveInternet = response.message != Response.MESSAGE_HANDSHAKE_TIMEOUT;
         Request.SaveSession(request);
         // The callback receives the re-authenticated retry result when the session had expired,
         // not the original response.
@@ -319,7 +324,8 @@ public class Router : MonoBehaviour {
         Request.SaveSession(request);
         yield return instance.StartCoroutine(verify(request, response, aResponse => response = aResponse));
 
-        if (response.message == "invalidLogin") {
+        // verify hands back null when signing in again with the stored credentials failed.
+        if (response == null || response.message == "invalidLogin") {
 
             if (ScratchBehaviour.ShowDebug) {
                 Debug.LogWarning("There seems to be a problem with the username/password");
@@ -497,7 +503,13 @@ public class Router : MonoBehaviour {
         }         
  
         if (response == null) {
-            request.response = response = JsonReader.Deserialize<Response>(request.www.text);
+            try {
+                request.response = response = JsonReader.Deserialize<Response>(request.www.text);
+            }
+            catch (Exception e) {
+                Debug.LogError(e);
+                request.response = response = new Response();
+            }
         }
 
         Request.SaveSession(request);

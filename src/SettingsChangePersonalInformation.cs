@@ -144,6 +144,7 @@ public class SettingsChangePersonalInformation : ScratchBehaviour
 			Alert.show (root, Language.getString ("_Global.UpdateSuccessful"), "OK");
 
 		} else {
+			LoadingIndicator.hide ();
 			string genericError = string.Empty;
 
 			// Only entries that are nested dictionaries are error lists. Each rule key inside is

@@ -20,7 +20,6 @@ public class SMS : BaseEntity
 
     public override BaseEntity findLocalRecord<T>(string where)
     {
-        // Ignores where and always searches as SMS.
-        return base.findLocalRecord<SMS>(null);
+        return base.findLocalRecord<SMS>(where);
     }
 }

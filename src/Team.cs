@@ -21,8 +21,8 @@ public class Team : BaseEntity
     {
         get
         {
-            // Not cached: with no value set, every read queries the database again.
-            return this._leaderObject == null ? this.getLeader() : this._leaderObject;
+            // Loaded from the database on the first read and kept, so every read gives the same User.
+            return this._leaderObject == null ? (this._leaderObject = this.getLeader()) : this._leaderObject;
         }
         set
         {
@@ -50,8 +50,6 @@ public class Team : BaseEntity
             // Accepting saves the team locally and links the leader; declining only informs the
             // server.
             this.insert();
-            // Each leader_object read may load a fresh User, so the flag may not reach the object
-            // synced on the next line.
             this.leader_object.is_linked = 1;
             this.leader_object.sync();
         }

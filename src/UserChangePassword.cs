@@ -62,8 +62,8 @@ public class UserChangePassword : ScratchBehaviour
 				Dictionary<string, string> validationResults = ((Dictionary<string, object>)statusObject.Value).toEntity<Dictionary<string, string>>();
 				foreach (KeyValuePair<string, string> validationResult in validationResults)
 				{
-					if (errorMessage != Language.getString("Error.PasswordLength")) {
-						errorMessage += Validation.getMessageForRule(validationResult.Key, statusObject.Key);
+					if (!errorMessage.Contains(Validation.getMessageForRule(validationResult.Key, statusObject.Key))) {
+						errorMessage += Validation.getMessageForRule(validationResult.Key, statusObject.Key) + "\n";
 					} else Debug.Log("Duplicate string detected, not appending to error list: \n" + Validation.getMessageForRule(validationResult.Key, statusObject.Key));
 				}
 			}

@@ -47,8 +47,8 @@ public class UserRegister : ScratchBehaviour
 		txtEmail.bind(user, "email", Language.getString("_Global.Email"), TouchScreenKeyboardType.EmailAddress);
 		txtUsername.bind(user, "username", Language.getString("_Global.Username"));
 		txtPhone.bind(user, "phone_number", Language.getString("_Global.Phone"), TouchScreenKeyboardType.PhonePad);
-		txtPassword.bind(user, "username", Language.getString("_Global.Password"));
-		txtVerifyPassword.bind(user, "username", Language.getString("_Global.Password"));
+		txtPassword.bind(new User(), "username", Language.getString("_Global.Password"));
+		txtVerifyPassword.bind(new User(), "username", Language.getString("_Global.Password"));
 		txtOrganizationID.bind(user, "company", "Organization ID");
 		ddlTimezone.bind(user, "time_zone");
 		
@@ -75,7 +75,7 @@ public class UserRegister : ScratchBehaviour
 			Dictionary<string, string> validationResults = ((Dictionary<string, object>)statusObject.Value).toEntity<Dictionary<string, string>>();
 			foreach (KeyValuePair<string, string> validationResult in validationResults)
 			{
-				errorMessage += (statusObject.Key == "company" ? "Invalid organization." : Validation.getMessageForRule(validationResult.Key, statusObject.Key) + "\n \n");
+				errorMessage += (statusObject.Key == "company" ? "Invalid organization." : Validation.getMessageForRule(validationResult.Key, statusObject.Key)) + "\n \n";
 			}
 		}
 		

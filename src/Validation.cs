@@ -10,9 +10,8 @@ public class Validation
 	/// <returns>string</returns>
 	public static string getMessageForRule( string rule, string entryKey )
 	{
-		// A new map is built on every call. A rule missing from it throws KeyNotFoundException
-		// rather than returning a default message. entryKey only appears in the "recordFound"
-		// text.
+		// A new map is built on every call. A rule missing from it gives the rule's own name.
+		// entryKey only appears in the "recordFound" text.
 		Dictionary<string, string> map = new Dictionary<string, string>()
 		{
 			{"recordFound", "The " + entryKey + " you provided is already registered."},
@@ -27,6 +26,6 @@ public class Validation
 			{"hostnameInvalidHostname", Language.getString( "Error.InvalidEmail" )},
 		};
 
-		return map[rule];
+		return map.ContainsKey(rule) ? map[rule] : rule;
 	}
 }

@@ -18,6 +18,6 @@ public class Log : BaseEntity
 
     public override BaseEntity findLocalRecord<T>(string where)
     {
-        return base.findLocalRecord<Log>(null);
+        return base.findLocalRecord<Log>(where);
     }
 }

@@ -195,9 +195,8 @@ public class User : BaseEntity
         }
     }
 
-    public override BaseEntity findLocalRecord<T>(string where = "")
+    public override BaseEntity findLocalRecord<T>(string where = null)
     {
-        // The default for where differs from the other overrides, but it is ignored anyway.
-        return base.findLocalRecord<User>(null);
+        return base.findLocalRecord<User>(where);
     }
 }

@@ -124,6 +124,10 @@ public class AccountTests
 			Assert.Contains("ddlLanguage [dropdown] español", last);
 			Assert.Equal("es", User(phone, "locale"));
 			Assert.Equal("Pacific/Wake", User(phone, "time_zone"));
+			// Done while the server cannot be reached: the failure leaves the page usable.
+			output = phone.Run(new[] { "tap btnHamburger", "tap Settings/Button", "tap btnPersonalInfo" }, () => phone.Server.Stop(), "tap btnDone", "screen");
+			Assert.Contains("txtFullName", Phone.LastScreen(output));
+			Assert.DoesNotContain("loadingIndicator", Phone.LastScreen(output));
 		}
 	}
 
@@ -177,6 +181,13 @@ public class AccountTests
 			output = phone.Run("tap btnHamburger", "tap SignOut/Button");
 			Assert.Contains("SIGN IN", Phone.LastScreen(output));
 			Assert.DoesNotContain("session_token", File.ReadAllText(Path.Combine(phone.AppData, "prefs.json")));
+			// ann's session ends and her password is changed elsewhere: the full sync cannot sign in again and says so.
+			phone.Run(Phone.SignIn);
+			string session = System.Text.RegularExpressions.Regex.Match(File.ReadAllText(Path.Combine(phone.AppData, "prefs.json")), "\"session_token\":\"([^\"]*)\"").Groups[1].Value;
+			phone.Post("user/logout/", new Dictionary<string, string>(), session);
+			phone.Post("user/change-password/", new Dictionary<string, string> { { "credential", "secret1" }, { "newCredential", "secret9" }, { "newCredentialVerify", "secret9" } }, phone.Login("ann", "secret1"));
+			output = phone.Run("tap btnHamburger", "tap Settings/Button", "tap btnFullDataSync", "wait");
+			Assert.Contains("There is a problem with your account.", Phone.LastScreen(output));
 		}
 	}
 

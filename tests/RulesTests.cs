@@ -58,6 +58,7 @@ public class EntityRules : RulesBase
 		Assert.Equal(1, tag.update("local_id"));
 		Assert.Equal(new[] { "-1:other", "77:renamed" }, Column("SELECT `id` || ':' || `tag` FROM `hash_tags` ORDER BY `local_id`"));
 		Assert.Equal("renamed", ((HashTag)tag.findLocalRecord<HashTag>(null)).tag);
+		Assert.Equal("other", ((HashTag)tag.findLocalRecord<HashTag>("`tag` = 'other'")).tag);
 	}
 
 	[Fact]
@@ -88,13 +89,9 @@ public class EntityRules : RulesBase
 		Assert.Equal(1, new HashTag { id = 40, tag = "server2" }.sync());
 		Assert.Equal("server2", Column("SELECT `tag` FROM `hash_tags` WHERE `id` = 40").Single());
 
+		// A fresh server copy of a row with pending changes sends the stored row on, not itself.
 		Database.execute("UPDATE `hash_tags` SET `tag` = 'mine', `requires_forward_sync` = 1 WHERE `id` = 40");
 		Assert.Equal(0, new HashTag { id = 40, tag = "server3" }.sync());
-		Assert.Equal("mine:0", Column("SELECT `tag` || ':' || `is_busy` FROM `hash_tags` WHERE `id` = 40").Single());
-
-		HashTag pending = Database.queryEntity<HashTag>("SELECT * FROM `hash_tags` WHERE `id` = 40")[0];
-		Assert.Equal(0, pending.sync());
-		Assert.NotEqual(0, pending.transaction_id);
 		Assert.Equal("mine:1", Column("SELECT `tag` || ':' || `is_busy` FROM `hash_tags` WHERE `id` = 40").Single());
 	}
 }
@@ -140,7 +137,7 @@ public class RequestRules : RulesBase, IDisposable
 	static readonly Dictionary<string, string> replies = new Dictionary<string, string> {
 		{ "ok", "{\"responseType\":\"success\",\"message\":\"saved\",\"billingIsPastDue\":false,\"data\":{\"id\":7,\"hash_tags\":[{\"id\":3,\"tag\":\"a\"}]}}" },
 		{ "fail", "{\"responseType\":\"fail\",\"message\":\"invalidLogin\",\"billingIsPastDue\":false,\"data\":{}}" },
-		{ "blank", "" } };
+		{ "blank", "" }, { "html", "<html>Sign in to the network</html>" } };
 
 	public RequestRules()
 	{
@@ -181,8 +178,12 @@ public class RequestRules : RulesBase, IDisposable
 	[Fact]
 	public void GenericRoute_ReadsTheSuccessEnvelopeAndItsData()
 	{
+		System.Collections.IDictionary inFlight = (System.Collections.IDictionary)typeof(Request).GetField("requests", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+		int before = inFlight.Count;
 		Send("ok");
 		Engine.RunUntilIdle();
+		// An answered request is let go.
+		Assert.Equal(before, inFlight.Count);
 		Response r = got["ok"];
 		Assert.Equal(("success", "saved", false, 7), (r.responseType, r.message, r.billingIsPastDue, (int)r.data["id"]));
 		Assert.Equal("a", r.getEntity<HashTag[]>("hash_tags").Single().tag);
@@ -193,7 +194,9 @@ public class RequestRules : RulesBase, IDisposable
 	{
 		Send("fail");
 		Send("blank");
+		Send("html");
 		Engine.RunUntilIdle();
+		Assert.Equal(("fail", (string)null), (got["html"].responseType, got["html"].message));
 		Assert.Equal(("fail", "invalidLogin", false), (got["fail"].responseType, got["fail"].message, got["fail"].billingIsPastDue));
 		Assert.Equal(("fail", (string)null, true, (Dictionary<string, object>)null), (got["blank"].responseType, got["blank"].message, got["blank"].billingIsPastDue, got["blank"].data));
 	}
@@ -210,5 +213,6 @@ public class RequestRules : RulesBase, IDisposable
 		Assert.Empty(got);
 		Engine.RunUntilIdle();
 		Assert.Equal(("fail", Response.MESSAGE_HANDSHAKE_TIMEOUT), (got["ok"].responseType, got["ok"].message));
+		Assert.False(Router.HasActiveInternet);
 	}
 }
