@@ -14,6 +14,8 @@ public class CampaignDripsPanel : ScratchBehaviour
 
 	private Campaign campaign;
 
+	private iGUILabel lblNoneFound;
+
 	public override void Begin (object args)
 	{
 		this.title = CampaignEdit.campaign.name;
@@ -90,8 +92,9 @@ public class CampaignDripsPanel : ScratchBehaviour
 		CampaignDripTile tile = this.loadPrefab<CampaignDripTile>("Content Panels/campaign/etc/Campaign Drip Tile");	// populate ui tile
 		tile.initialize(listBox,drip,new object[]{campaign});
 		
-		// Assumes the first label in the list is the empty message.
-		listBox.GetComponentInChildren<iGUILabel>().enabled = false;						// Disable the label text for no drips found
+		// The empty message exists only when the list had no drips.
+		if(lblNoneFound != null)
+			lblNoneFound.enabled = false;						// Disable the label text for no drips found
 
 		refresh(true);
 	}
@@ -121,7 +124,7 @@ public class CampaignDripsPanel : ScratchBehaviour
 		// The label is shown only when there are neither stored drips nor temporary drips.
 		if(campaign.tempCampaignDrips.Count == 0 && storedDrips.Length == 0)
 		{
-			var messageLabel = listBox.addElement<iGUILabel>();
+			var messageLabel = lblNoneFound = listBox.addElement<iGUILabel>();
 			messageLabel.setVariableName("lblNoneFound");
 			
 			messageLabel.setWidth(1f);

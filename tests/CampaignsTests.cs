@@ -139,6 +139,8 @@ public class CampaignsTests
 			log.WriteLine(phone.Run("tap btnPeople", "type btnSearch cy", "tap btnButton", "tap btnCampaigns", "type btnSearch aut", "tap checkBox", "type btnSearch wel", "tap checkBox", "tap btnDone", "tap btnConfirm", "wait"));
 			Assert.Equal("Autumn 15:30:00,Welcome 09:00:00", string.Join(",", Rows(phone, "SELECT c.name, s.next_drip_date FROM campaign_subscriptions s JOIN campaign c ON c.id = s.campaign_id ORDER BY 1")
 				.Select(r => r["name"] + " " + DateTimeOffset.FromUnixTimeSeconds((long)r["next_drip_date"]).LocalDateTime.TimeOfDay)));
+			// A drip added to the stored ones leaves their tiles whole.
+			Assert.Equal(3, Phone.LastScreen(Run(phone, "type btnSearch aut", "tap btnEditCampaign", "tap btnDrips", "tap btnAddAnother")).Split("lblCharactersLeft").Length - 1);
 			// Deleting it removes its drips and subscriptions once the server confirms; the company campaign's stay.
 			Run(phone, "type btnSearch aut", "tap btnEditCampaign", "tap btnDeleteCampaign", "tap btnConfirm", "wait");
 			Assert.Empty(Rows(phone, "SELECT * FROM campaign WHERE name = 'Autumn'"));
