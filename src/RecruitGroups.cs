@@ -111,14 +111,12 @@ public class RecruitGroups : ScratchBehaviour {
 						contactGroupSubscription.requires_forward_delete = 1;
 						contactGroupSubscription.forwardSync();
 					}
-					Root.goBack(false);
+					// The removed groups leave the baseline; groups to add, if any, are confirmed next.
+					originalGroups.RemoveAll (g => removedGroups.Contains (g));
+					submitUpdate (e);
 				}
 			);
-			// When groups are also added, the add confirmation below runs as well, so both alerts
-			// can be shown together.
-			if (uniqueNewGroups.Count == 0) {
-				return;
-			}
+			return;
 		}
 		
 		if (uniqueNewGroups.Count == 0) {

@@ -118,6 +118,8 @@ public class PeopleTests
 			string output = Run(phone, "type btnSearch dan", "tap btnButton", "tap btnGroups", "tap 9-HashTag/checkBox", "tap 10-HashTag/checkBox", "tap btnDone", "screen", "tap btnConfirm", "tap btnConfirm", "wait");
 			Assert.Contains("Dan Xu will be removed from 1 Groups. Are you sure?", output);
 			Assert.Contains("Dan Xu will be added to 1 Group(s) and will recieve 1 campaign messages assigned to those groups. Are you sure?", output);
+			// One alert after the other, then back to the contact once.
+			Assert.Contains("[label] EDIT CONTACT", Phone.LastScreen(output));
 			Assert.Equal("3", string.Join(",", phone.Rows("SELECT hash_tag_id FROM contact_group_subscriptions WHERE contact_id = 4").Select(r => r["hash_tag_id"])));
 			Assert.Equal(3L, phone.Rows("SELECT * FROM campaign_subscriptions WHERE contact_id = 4").Single()["campaign_id"]);
 		}
