@@ -93,8 +93,9 @@ public class ConversationMessage : BaseEntity
                 subscription.timestamp = this.timestamp;
                 subscription.contact_id = this.contact_id;
                 // These local subscriptions are what onForwardSync later matches, in order,
-                // against the server's new_subscription_ids.
-                subscription.insert();
+                // against the server's new_subscription_ids; a retried send keeps the ones it made.
+                if (!selectAll<ConversationSubscription>().Any(s => s.conversation_id == subscription.conversation_id && s.user_id == inviteeId))
+                    subscription.insert();
             }
         }
         if (this.teams.Count > 0)
@@ -137,11 +138,11 @@ public class ConversationMessage : BaseEntity
         this.timestamp = (int)dict["timestamp"];
         if (dict.ContainsKey("new_subscription_ids"))
         {
-            // Assumes the server returns at least as many ids as local subscriptions, in the same
-            // order; fewer ids throws.
+            // Only the pending local subscriptions (no server id yet) take the server's ids, in
+            // the same order.
             var subIds = (int[])dict["new_subscription_ids"];
             var counter = 0;
-            foreach (var sub in _subscriptions)
+            foreach (var sub in _subscriptions.Where(s => s.id <= 0))
             {
                 sub.conversation_id = this.conversation_id;
                 sub.id = subIds[counter];

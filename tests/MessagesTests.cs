@@ -59,6 +59,20 @@ public class MessagesTests
 	}
 
 	[Fact]
+	public void SentAgainAfterTheServerWasAway_OneSubscriptionTakesTheServerId()
+	{
+		using (Phone phone = NewPhone())
+		{
+			phone.Run(Phone.SignIn);
+			int port = phone.Server.Port;
+			phone.Server.Stop();
+			string output = phone.Run(Phone.Commands(OpenList, "tap btnPlus", "type txtMessage Hello zoe", "tap checkBox", "tap btnSend", "wait"), () => phone.Server.Start(port), "tap btnSend", "wait");
+			Assert.Contains("lblMessage [label] Hello zoe", Phone.LastScreen(output));
+			Assert.True((long)phone.Rows("SELECT * FROM conversation_subscriptions WHERE user_id = " + UserId(phone, "zoe")).Single()["id"] > 0);
+		}
+	}
+
+	[Fact]
 	public void ReceivedConversations_ListedNewestFirst_OpenShowsInOrder_ReplyThenLeave()
 	{
 		using (Phone phone = NewPhone())
