@@ -184,7 +184,7 @@ public class ConversationMessage : BaseEntity
             var form = new WWWForm();
             // A placeholder user is inserted at once so the caller has something to show while the
             // server lookup runs.
-            this._user = new User { full_name = "Loading information...", first_name = string.Empty, last_name = string.Empty, email = string.Empty, phone_number = string.Empty, username = string.Empty, company = string.Empty, is_linked = 1 };
+            this._user = new User { id = this.user_id, full_name = "Loading information...", first_name = string.Empty, last_name = string.Empty, email = string.Empty, phone_number = string.Empty, username = string.Empty, company = string.Empty, is_linked = 1 };
             form.AddField("user_id", this.user_id.Value);
             this._user.insert();
             this._user.setUserSkeletonRetrievedHandler(handler);
