@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 /// <summary>
@@ -246,7 +247,7 @@ public class Contact : BaseEntity {
 	
 	public Contact getReferrer() {
 		if (_referralId == null) return null;
-		return Database.queryEntity<Contact>("SELECT * FROM `" + tableName + "` WHERE `id` = " + _referralId)[0];
+		return Database.queryEntity<Contact>("SELECT * FROM `" + tableName + "` WHERE `id` = " + _referralId).FirstOrDefault();
 	}
 	
 	public HashTag[] getHashTags() {

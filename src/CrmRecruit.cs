@@ -138,7 +138,7 @@ public class CrmRecruit : ScratchBehaviour
           if (contact.referral_id != null)
           {
               var referrer = contact.getReferrer();
-              if(referrer.id == null || referrer.id <= 0) {
+              if(referrer != null && (referrer.id == null || referrer.id <= 0)) {
                 referrer.forwardSync();
                 return;
               }
