@@ -117,10 +117,10 @@ public class CampaignDripTile : ListBoxPrefabTile
 
 		lblCharactersLeft.label.text = CharactersLeft;
 
-		// The warning alert is shown once per tile; the red colour stays while the text is at or
-		// over the limit.
-		if (maxValue <= txtDripMessage.value.Length) {
-			lblCharactersLeft.style.normal.textColor = Color.red;
+		// The warning alert is shown once per tile; the red colour stays while the text is over
+		// the limit.
+		if (maxValue < txtDripMessage.value.Length) {
+			lblCharactersLeft.labelColor = Color.red;
 
 			if (showWarning) {
 				Alert.show (Root.instance.root, Language.getString ("Error.MessagesMoreThan160Characters"), "OK", null, null, null);

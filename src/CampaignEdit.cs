@@ -171,7 +171,7 @@ public class CampaignEdit : ScratchBehaviour {
 		this.txtAdditionalMessage.valueChangeCallback += (iGUIElement caller) => {
 			string remainingCharacters = (maxValue - this.txtAdditionalMessage.value.Length) + " Characters Left";
 			lblCharactersRemaining.label.text = remainingCharacters;
-			if (maxValue <= this.txtAdditionalMessage.value.Length) {
+			if (maxValue < this.txtAdditionalMessage.value.Length) {
 				lblCharactersRemaining.labelColor = Color.red;
 				if(showWarning){
 				Alert.show(root, Language.getString ("Error.MessagesMoreThan160Characters"), "OK", null, null, null);
@@ -472,13 +472,12 @@ public class CampaignEdit : ScratchBehaviour {
 
 			int campaign_id = campaign.insert();
 
-			// insert returning 0 is taken as failure; the drips below still run, and
-			// campaign.id.Value would then throw if no id was assigned.
+			// insert returning 0 is taken as failure; the drips are then not saved either.
 			if (campaign_id == 0)
 			{
 				Debug.Log("There was a problem with campaign creation");
 				Alert.show(root, "There was a problem with campaign creation", "OK", null, null, null);
-				allowContinue = false;
+				return;
 			}
 		}
 		else
