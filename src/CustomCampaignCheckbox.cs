@@ -3,7 +3,7 @@ using UnityEngine;
 using iGUI;
 
 /// <summary>
-/// Each instance adds itself to the shared static list on Start, and nothing here ever removes it.
+/// Each instance adds itself to the shared static list on Start and leaves it when destroyed.
 /// </summary>
 public class CustomCampaignCheckbox : MonoBehaviour {
 
@@ -17,5 +17,9 @@ public class CustomCampaignCheckbox : MonoBehaviour {
 
 	void Update () {
 		
+	}
+
+	void OnDestroy () {
+		checkboxes.Remove (this);
 	}
 }
