@@ -109,10 +109,10 @@ public static class iGUIExtensions {
                     iGUINumberField el = (iGUINumberField)element;
                     KeyboardManagerContainer km = new KeyboardManagerContainer ();
                     // The number pad opens with the field's current text, and every keystroke is
-                    // parsed with float.Parse. Text that does not parse as a float throws.
+                    // parsed with float.Parse; empty text counts as 0.
                     km.keyboard = TouchScreenKeyboard.Open (el.strValue, TouchScreenKeyboardType.NumberPad, false, false, false, false, placeHolder);
-                    km.onKeyboardText += (text) => {el.setValue (float.Parse (text));};
-                    km.onKeyboardFinished += (text) => {el.setValue (float.Parse (text));};
+                    km.onKeyboardText += (text) => {el.setValue (string.IsNullOrEmpty (text) ? 0 : float.Parse (text));};
+                    km.onKeyboardFinished += (text) => {el.setValue (string.IsNullOrEmpty (text) ? 0 : float.Parse (text));};
                 }
             });
         }
@@ -179,9 +179,9 @@ public static class iGUIExtensions {
                         newValue = newValue.ToString ();
                     } else {
                         // Values that are not strings go through decimal.Parse of their text, so a
-                        // numeric property accepts the widget's text or number. Text that is not a
-                        // number throws.
-                        newValue = System.Convert.ChangeType (decimal.Parse (newValue.ToString ()), fieldType);
+                        // numeric property accepts the widget's text or number; empty text counts as
+                        // 0. Other text that is not a number throws.
+                        newValue = System.Convert.ChangeType (newValue.ToString () == string.Empty ? 0m : decimal.Parse (newValue.ToString ()), fieldType);
                     }
                 }
             } else {
@@ -199,9 +199,11 @@ public static class iGUIExtensions {
             object valueToSet = fInfo.GetGetMethod ().Invoke (entity, null);
             //Conversions that might be needed
             if (fieldType == typeof(string) && field.FieldType != typeof(string)) {
-                valueToSet = System.Convert.ChangeType (decimal.Parse (valueToSet.ToString ()), field.FieldType);
-            } else if (fieldType == typeof(string)) {
-                // An empty or null string counts as no value, so the placeholder is shown instead.
+                // An empty or null string leaves the widget's own number.
+                valueToSet = string.IsNullOrEmpty ((string)valueToSet) ? fieldValue : System.Convert.ChangeType (decimal.Parse (valueToSet.ToString ()), field.FieldType);
+            } else if (field.FieldType == typeof(string)) {
+                // A text widget shows the property's value as text. An empty or null value counts as
+                // no value, so the placeholder is shown instead.
                 valueToSet = ((valueToSet == null || string.IsNullOrEmpty (valueToSet.ToString ()))) ? null : valueToSet.ToString ();
             }
             field.SetValue (element, valueToSet != null ? valueToSet : userData.placeHolder != null ? userData.placeHolder : fieldValue);
