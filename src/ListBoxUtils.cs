@@ -316,7 +316,7 @@ public static class iGUIScrollViewExtensions {
                 return;
 
             scrollView.removeAll ();
-            if (backingList.Count == 0) {
+            if (backingList.All (x => x.requires_forward_delete != 0)) {
                 iGUILabel noneFoundLabel = scrollView.addElement<iGUILabel> ();
                 noneFoundLabel.setWidth (1);
                 noneFoundLabel.setHeight (1);
@@ -337,8 +337,7 @@ public static class iGUIScrollViewExtensions {
             }
             // Items flagged with requires_forward_delete other than 0 are dropped before any tile
             // is built, so tile indexes refer to the filtered list, not to the list the caller
-            // passed. The empty check above runs on the unfiltered list, so a list whose items are
-            // all flagged gets no tiles and no "none found" label.
+            // passed. A list whose items are all flagged got the "none found" label above.
             backingList = backingList.Where (x => x.requires_forward_delete == 0).ToList ();
             Data <T> data = scrollView.initData <T> (backingList);
             Vector2 dummyTileSize = getDummyTile (scrollView, tilePrefab); //Get the tile size based on a spawned and destroyed dummy;
@@ -377,10 +376,10 @@ public static class iGUIScrollViewExtensions {
                 listBoxPrefabTile.container.setHeight (dummyTileSize.y);
                 listBoxPrefabTile.container.setWidth (dummyTileSize.x);
                 // The first tile sits at the top margin; each later tile is one tile height plus
-                // the bottom margin below the previous one.
+                // the top and bottom margins below the previous one, the step smartRender uses.
                 float y = ((index == startIndex) ? 0 : lastYPosition);
                 listBoxPrefabTile.container.setY (y + top);
-                lastYPosition += dummyTileSize.y + bottom;
+                lastYPosition += dummyTileSize.y + vertical;
                 data.tiles.Add (listBoxPrefabTile);
                 index++;
             }
@@ -452,7 +451,7 @@ public static class iGUIScrollViewExtensions {
                     //Get the new tile index number
                     int newIndex = tiles [0].index;
                     //Find the highest Y position tile in our tileset
-                    float yPosition = tiles [0].container.getAbsoluteRect ().y;
+                    float yPosition = tiles [0].container.rect.y;
                     // The recycled tile moves below the lowest tile and takes the next index after
                     // the highest index in the set. This relies on the tiles showing consecutive
                     // indexes.
