@@ -102,9 +102,8 @@ public class CheckBoxTile<T> : ListBoxPrefabTile where T : BaseEntity
 		if(!itemsTouched.Contains((T)entity))
 			itemsTouched.Add((T)entity);
 
-		// This reads selectedEntities, not the shared data.selectedItems that Begin and the
-		// callback use.
-		checkBox.values[0] = selectedEntities.Contains((T)entity);
+		// The box follows the shared selection, as in Begin and the callback.
+		checkBox.values[0] = data.selectedItems.Contains((T)entity);
 	}
 
 	public static List<T> getSelectedEntities(iGUIScrollView scrollView)
@@ -134,6 +133,11 @@ public class CheckBoxTile<T> : ListBoxPrefabTile where T : BaseEntity
 				tile.checkBox.values[0] = true;
 				tile.triggerValueChange();
 				tile.container.refreshRect();
+			}
+			else
+			{
+				// Left out of the list: unticked with no event, as the list replaces the selection below.
+				tile.checkBox.values[0] = false;
 			}
 		}
 		// Stores the caller's list itself, so later changes to it change the selection.
