@@ -13,8 +13,12 @@ public class ContactTile : ListBoxPrefabTile {
 	public iGUIImage imgProfilePicture;
 	
 	public Contact contact;
+	BaseEntity.OnForwardSyncFail onSyncFail;
 
 	protected override void Begin (object[] args) {
+		// A recycled tile takes its handler off the contact it showed before.
+		if (contact != null)
+			contact.onForwardSyncFail -= onSyncFail;
 		contact = entity as Contact;
 		this.txtFullName.label.text = contact.first_name + " " + contact.last_name;
 		this.txtPhoneNumber.label.text = PhoneNumberFormat.InternationalFormatting (contact.phone_number);
@@ -25,9 +29,8 @@ public class ContactTile : ListBoxPrefabTile {
 			Root.loadContentPanel("crm/recruit", true);
 		};
 
-		// A handler is added each time Begin runs, including on recycle, so repeated failures can
-		// raise more than one alert.
-		contact.onForwardSyncFail += delegate(BaseEntity baseEntity, string reason) {
+		// The handler is kept so that a recycle can take it off again.
+		contact.onForwardSyncFail += onSyncFail = delegate(BaseEntity baseEntity, string reason) {
 			
 			var message = Language.getString("Error.AddContactFail") + "\n" + 
 				contact.first_name + " " + contact.last_name + "\n\n" +
