@@ -22,7 +22,8 @@ public class ReferAFriendTile : ListBoxPrefabTile {
 		// Keeps any contact already assigned, so the data typed in survives a rerun of Begin.
 		this.contact = this.contact ?? new Contact();
 		
-		// The handler is added on every Begin, so a rerun would attach it more than once.
+		// Taken off first, so a rerun of Begin leaves the handler attached once.
+		this.btnAddOrRemove.clickCallback -= ClickCallback;
 		this.btnAddOrRemove.clickCallback += ClickCallback;
 
 		tiles.Add (this);
