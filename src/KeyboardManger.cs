@@ -24,9 +24,8 @@ public class KeyboardManger : MonoBehaviour
 		if( manager.keyboard == null )
 			return;
 
-		// The first test is true whenever the keyboard has any text, so onKeyboardText fires every
-		// frame while text is present, not only when it changes.
-		if( !string.IsNullOrEmpty( manager.keyboard.text ) || manager.keyboard.text != manager.lastText )
+		// onKeyboardText fires only when the keyboard's text has changed since the last frame.
+		if( manager.keyboard.text != manager.lastText )
 		{
 			manager.lastText = manager.keyboard.text;
 
