@@ -132,6 +132,9 @@ public class DashBoard : ScratchBehaviour
         string imageURL = "http://media-host.example/img/user_avatar/" + user.avatar_location;
         WWW www = new WWW(imageURL);
         yield return www;
+        // A failed download keeps the current picture.
+        if (www.error != null)
+            yield break;
         imgUserProflePic.image = imageTexture = www.texture;
     }
 
@@ -142,8 +145,8 @@ public class DashBoard : ScratchBehaviour
         WWW www = new WWW("http://www.gravatar.com/avatar/" + CalculateMD5Hash(user.email).ToLower() + "?d=" + escapedDefaultImage);
         yield return www;
 
-        // A missing texture keeps the current picture.
-        if (www.texture == null)
+        // A failed download or a missing texture keeps the current picture.
+        if (www.error != null || www.texture == null)
         {
             yield break;
         }
