@@ -152,9 +152,9 @@ public class GlobalFontStyles : MonoBehaviour {
 		}
 		else 
 		{
-			// With no flag set, both values stay 0. The label is then still given font size 0 and
-			// height 0 below.
+			// With no flag set, the label is left as it is.
 			Debug.Log("No style was specified on the label.");
+			return;
 		}
 
 		//Assign specified values to iGUILabel
