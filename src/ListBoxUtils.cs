@@ -109,10 +109,10 @@ public static class iGUIExtensions {
                     iGUINumberField el = (iGUINumberField)element;
                     KeyboardManagerContainer km = new KeyboardManagerContainer ();
                     // The number pad opens with the field's current text, and every keystroke is
-                    // parsed with float.Parse. Text that does not parse as a float throws.
+                    // parsed with float.Parse; empty text counts as 0.
                     km.keyboard = TouchScreenKeyboard.Open (el.strValue, TouchScreenKeyboardType.NumberPad, false, false, false, false, placeHolder);
-                    km.onKeyboardText += (text) => {el.setValue (float.Parse (text));};
-                    km.onKeyboardFinished += (text) => {el.setValue (float.Parse (text));};
+                    km.onKeyboardText += (text) => {el.setValue (string.IsNullOrEmpty (text) ? 0 : float.Parse (text));};
+                    km.onKeyboardFinished += (text) => {el.setValue (string.IsNullOrEmpty (text) ? 0 : float.Parse (text));};
                 }
             });
         }
@@ -179,9 +179,9 @@ public static class iGUIExtensions {
                         newValue = newValue.ToString ();
                     } else {
                         // Values that are not strings go through decimal.Parse of their text, so a
-                        // numeric property accepts the widget's text or number. Text that is not a
-                        // number throws.
-                        newValue = System.Convert.ChangeType (decimal.Parse (newValue.ToString ()), fieldType);
+                        // numeric property accepts the widget's text or number; empty text counts as
+                        // 0. Other text that is not a number throws.
+                        newValue = System.Convert.ChangeType (newValue.ToString () == string.Empty ? 0m : decimal.Parse (newValue.ToString ()), fieldType);
                     }
                 }
             } else {
@@ -199,9 +199,11 @@ public static class iGUIExtensions {
             object valueToSet = fInfo.GetGetMethod ().Invoke (entity, null);
             //Conversions that might be needed
             if (fieldType == typeof(string) && field.FieldType != typeof(string)) {
-                valueToSet = System.Convert.ChangeType (decimal.Parse (valueToSet.ToString ()), field.FieldType);
-            } else if (fieldType == typeof(string)) {
-                // An empty or null string counts as no value, so the placeholder is shown instead.
+                // An empty or null string leaves the widget's own number.
+                valueToSet = string.IsNullOrEmpty ((string)valueToSet) ? fieldValue : System.Convert.ChangeType (decimal.Parse (valueToSet.ToString ()), field.FieldType);
+            } else if (field.FieldType == typeof(string)) {
+                // A text widget shows the property's value as text. An empty or null value counts as
+                // no value, so the placeholder is shown instead.
                 valueToSet = ((valueToSet == null || string.IsNullOrEmpty (valueToSet.ToString ()))) ? null : valueToSet.ToString ();
             }
             field.SetValue (element, valueToSet != null ? valueToSet : userData.placeHolder != null ? userData.placeHolder : fieldValue);
@@ -314,7 +316,7 @@ public static class iGUIScrollViewExtensions {
                 return;
 
             scrollView.removeAll ();
-            if (backingList.Count == 0) {
+            if (backingList.All (x => x.requires_forward_delete != 0)) {
                 iGUILabel noneFoundLabel = scrollView.addElement<iGUILabel> ();
                 noneFoundLabel.setWidth (1);
                 noneFoundLabel.setHeight (1);
@@ -335,8 +337,7 @@ public static class iGUIScrollViewExtensions {
             }
             // Items flagged with requires_forward_delete other than 0 are dropped before any tile
             // is built, so tile indexes refer to the filtered list, not to the list the caller
-            // passed. The empty check above runs on the unfiltered list, so a list whose items are
-            // all flagged gets no tiles and no "none found" label.
+            // passed. A list whose items are all flagged got the "none found" label above.
             backingList = backingList.Where (x => x.requires_forward_delete == 0).ToList ();
             Data <T> data = scrollView.initData <T> (backingList);
             Vector2 dummyTileSize = getDummyTile (scrollView, tilePrefab); //Get the tile size based on a spawned and destroyed dummy;
@@ -375,10 +376,10 @@ public static class iGUIScrollViewExtensions {
                 listBoxPrefabTile.container.setHeight (dummyTileSize.y);
                 listBoxPrefabTile.container.setWidth (dummyTileSize.x);
                 // The first tile sits at the top margin; each later tile is one tile height plus
-                // the bottom margin below the previous one.
+                // the top and bottom margins below the previous one, the step smartRender uses.
                 float y = ((index == startIndex) ? 0 : lastYPosition);
                 listBoxPrefabTile.container.setY (y + top);
-                lastYPosition += dummyTileSize.y + bottom;
+                lastYPosition += dummyTileSize.y + vertical;
                 data.tiles.Add (listBoxPrefabTile);
                 index++;
             }
@@ -450,7 +451,7 @@ public static class iGUIScrollViewExtensions {
                     //Get the new tile index number
                     int newIndex = tiles [0].index;
                     //Find the highest Y position tile in our tileset
-                    float yPosition = tiles [0].container.getAbsoluteRect ().y;
+                    float yPosition = tiles [0].container.rect.y;
                     // The recycled tile moves below the lowest tile and takes the next index after
                     // the highest index in the set. This relies on the tiles showing consecutive
                     // indexes.
