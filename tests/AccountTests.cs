@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.IO;
 using Xunit;
 
-// Account, sync, settings and the side menu (issue 5), through the Player as a user runs it.
+// Account, sync, settings and the side menu, through the Player as a user runs it.
 public class AccountTests
 {
 	static string[] Then(params string[] commands)

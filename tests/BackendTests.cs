@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using Xunit;
 
-// The backend stand-in with the app (issue 4): sign-in, the billing check, full sync, the side menu.
+// The backend stand-in with the app: sign-in, the billing check, full sync, the side menu.
 public class BackendTests
 {
 	[Fact]

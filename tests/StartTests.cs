@@ -1,6 +1,6 @@
 using Xunit;
 
-// The start (issue 3): the login screen and its checks, through the Player as a user runs it.
+// The start: the login screen and its checks, through the Player as a user runs it.
 public class StartTests
 {
 	[Fact]
