@@ -87,7 +87,7 @@ public class Campaign : BaseEntity {
 		// Children are read before id is replaced, while they still refer to the local id.
 		if (id == null || id <= 0) {
 			var campaignDrips = getCampaignDrips();
-			var groupCampaignSubscriptions = getGroupGampaignCampaignSubscriptions();
+			var groupCampaignSubscriptions = getGroupCampaignSubscriptions();
 			
 			id = (int)response.data["id"];
 			
@@ -124,7 +124,7 @@ public class Campaign : BaseEntity {
 		return Database.queryEntity<CampaignDrip>("SELECT * FROM `campaign_drips` WHERE `campaign_id` = " + id + " AND `requires_forward_sync` = 1");
 	}
 	
-	public GroupCampaignSubscription[] getGroupGampaignCampaignSubscriptions() {
+	public GroupCampaignSubscription[] getGroupCampaignSubscriptions() {
 		return Database.queryEntity<GroupCampaignSubscription>("SELECT * FROM `group_campaign_subscriptions` WHERE `campaign_id` = " + id);
 	}
 	
@@ -132,7 +132,7 @@ public class Campaign : BaseEntity {
 	/// One HashTag per group subscription, so duplicate subscriptions give duplicate entries.
 	/// </summary>
 	public HashTag[] getGroups() {
-		var groupCampaignSubscriptions = getGroupGampaignCampaignSubscriptions();
+		var groupCampaignSubscriptions = getGroupCampaignSubscriptions();
 		var temp = new List<HashTag>();
 		
 		foreach (var groupSubscription in groupCampaignSubscriptions) {
