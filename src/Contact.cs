@@ -305,10 +305,10 @@ public class Contact : BaseEntity {
 		var result = new List<CalendarEvent>();
 		var calendarSubscriptions = getCalendarSubscriptions();
 		
-		foreach (var calendarEvent in calendarSubscriptions) {
+		foreach (var calendarSubscription in calendarSubscriptions) {
 			// Every subscription is expected to have a matching event; indexing [0] throws when it
 			// has none.
-			result.Add(Database.queryEntity<CalendarEvent>("SELECT * FROM `calendar_events` WHERE `id` = " + calendarEvent.calendar_event_id)[0]);
+			result.Add(Database.queryEntity<CalendarEvent>("SELECT * FROM `calendar_events` WHERE `id` = " + calendarSubscription.calendar_event_id)[0]);
 		}
 		
 		return result.ToArray();
