@@ -59,7 +59,7 @@ public class UserChangePassword : ScratchBehaviour
 				
 				if (statusObject.Value.GetType() != typeof(Dictionary<string, object>)) continue;
 				
-				Dictionary<string, string> validationResults = ((Dictionary<string, object>)statusObject.Value).toEntity<Dictionary<string, string>>();
+				Dictionary<string, string> validationResults = statusObject.Value.toEntity<Dictionary<string, string>>();
 				foreach (KeyValuePair<string, string> validationResult in validationResults)
 				{
 					if (!errorMessage.Contains(Validation.getMessageForRule(validationResult.Key, statusObject.Key))) {

@@ -65,8 +65,8 @@ public class UserLogin : ScratchBehaviour
 		// bind buttons
 		btnForgotPassword.userData = "support/forgot-password";
 		btnSignUp.userData = "user/register";
-		btnSignUp.clickCallback = (iGUIEventCallback)onButtonClick;
-		btnForgotPassword.clickCallback = (iGUIEventCallback)onButtonClick;
+		btnSignUp.clickCallback = onButtonClick;
+		btnForgotPassword.clickCallback = onButtonClick;
 		
 		// check if there is a __SESSION_TOKEN__ stored which indicates if the user has logged in before.
 		string sessionToken = PlayerPrefs.GetString(SESSION_TOKEN, null);
@@ -87,7 +87,7 @@ public class UserLogin : ScratchBehaviour
         
         // join event handlers
         txtUsername.enterKeyCallback += txtPassword.enterKeyCallback += btnLogin.clickCallback += onGeneralLoginClick;
-        btnDemoLogin.clickCallback += (iGUIEventCallback) onDemoLoginClick;
+        btnDemoLogin.clickCallback += onDemoLoginClick;
 	}
 	
 	protected override void retrieveNewMessages()

@@ -72,7 +72,7 @@ public class UserRegister : ScratchBehaviour
 		{
 			if (statusObject.Value.GetType() != typeof(Dictionary<string, object>)) continue;
 			
-			Dictionary<string, string> validationResults = ((Dictionary<string, object>)statusObject.Value).toEntity<Dictionary<string, string>>();
+			Dictionary<string, string> validationResults = statusObject.Value.toEntity<Dictionary<string, string>>();
 			foreach (KeyValuePair<string, string> validationResult in validationResults)
 			{
 				errorMessage += (statusObject.Key == "company" ? "Invalid organization." : Validation.getMessageForRule(validationResult.Key, statusObject.Key)) + "\n \n";
