@@ -189,7 +189,7 @@ public class ConversationMessage : BaseEntity
             this._user.insert();
             this._user.setUserSkeletonRetrievedHandler(handler);
 
-            StartCoroutine(Router.genericRoute("social/retrieve-user-shell/", form, new System.Action<Response>(delegate (Response response)
+            StartCoroutine(Router.genericRoute("social/retrieve-user-shell/", form, delegate (Response response)
             {
                 if (response.responseType != "success")
                 {
@@ -204,7 +204,7 @@ public class ConversationMessage : BaseEntity
                 // Copies the retrieved fields onto the placeholder and notifies the handler
                 // registered above.
                 this._user.triggerUserSkeletonRetrieved(retrievedUser);
-            })));
+            }));
             // The caller gets the placeholder now; the real data arrives through the handler.
             return this._user;
         }

@@ -90,7 +90,7 @@ public class InternalMessage : BaseEntity
         var form = new WWWForm();
         // Throws for a message that has not been given an id.
         form.AddField("internal_message_id", this.id.Value);
-        StartCoroutine(Router.genericRoute("internal-messaging/mark-read", form, new System.Action<Response>(delegate (Response response)
+        StartCoroutine(Router.genericRoute("internal-messaging/mark-read", form, delegate (Response response)
        {
            if (response.responseType == "success")
            {
@@ -100,7 +100,7 @@ public class InternalMessage : BaseEntity
            this.onForwardSync(response);
            // The callback runs even after failure, after the fail handling.
            if (callback != null) callback(response);
-       })));
+       }));
     }
 
     public static InternalMessage[] getUnreadMessages()

@@ -91,7 +91,7 @@ public class UserChangePassword : ScratchBehaviour
 		
 		if (validatedForm.isValid()) {
 			LoadingIndicator.show(string.Empty);
-			StartCoroutine(Router.genericRoute("user/change-password/", validatedForm.form, new System.Action<Response>(onUpdate)));
+			StartCoroutine(Router.genericRoute("user/change-password/", validatedForm.form, onUpdate));
 			return;
 		}
 		

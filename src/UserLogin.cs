@@ -162,7 +162,7 @@ public class UserLogin : ScratchBehaviour
 		
 		if (validatedForm.isValid()) {
 			LoadingIndicator.show(string.Empty);
-			StartCoroutine(Router.userAuthenticate(validatedForm.form, new System.Action<Response>(onLoginResponse)));
+			StartCoroutine(Router.userAuthenticate(validatedForm.form, onLoginResponse));
 			return;
 		}
 		

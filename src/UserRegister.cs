@@ -120,7 +120,7 @@ public class UserRegister : ScratchBehaviour
 		
 		if (validatedForm.isValid()) {
 			LoadingIndicator.show(string.Empty);
-			StartCoroutine(Router.genericRoute("user/register/1" + txtOrganizationID.value + "/", validatedForm.form, new System.Action<Response>(onRegister)));
+			StartCoroutine(Router.genericRoute("user/register/1" + txtOrganizationID.value + "/", validatedForm.form, onRegister));
 			return;
 		}
 		
