@@ -65,8 +65,7 @@ public class CampaignSubscription : BaseEntity {
 			var campaign = getCampaign();
 			
 			campaign.onForwardSyncSuccess += delegate(BaseEntity entity) {
-				var tempCampaign = (Campaign) entity;
-				campaign_id = (int)tempCampaign.id;
+				campaign_id = (int)entity.id;
 				forwardSync();
 			};
 			
@@ -80,8 +79,7 @@ public class CampaignSubscription : BaseEntity {
 			var contact = getContact();
 			
 			contact.onForwardSyncSuccess += delegate(BaseEntity entity) {
-				var tempContact = (Contact) entity;
-				contact_id = (int)tempContact.id;
+				contact_id = (int)entity.id;
 				forwardSync();
 			};
 			
