@@ -106,8 +106,7 @@ public class Campaign : BaseEntity {
 		} else {
 			// For a campaign that already exists remotely, only the drips marked for sync are
 			// sent.
-			CampaignDrip[] unsynchedCampaigns = getUnsynchedCampaignDrips();
-			unsynchedCampaigns.sync();
+			getUnsynchedCampaignDrips().sync();
 		}
 		
 		// update is keyed by local_id because id may have just changed.

@@ -76,8 +76,7 @@ public class SupportForgotPassword : ScratchBehaviour
                 if (vi.fieldObject == null) {
                     continue;
                 }
-                iGUIElement ige = vi.fieldObject;
-                ige.setColor(Color.red);
+                vi.fieldObject.setColor(Color.red);
             }
         }
     }
