@@ -17,7 +17,7 @@ public partial class BackendServer
 		{
 			["type"] = "drip", ["name"] = "Welcome", ["keyword"] = "WELCOME", ["description"] = "Welcome new recruits", ["additional_message"] = "Welcome to the team!",
 			["time_zone"] = "America/Chicago", ["company"] = "default", ["campaign_delivery_date"] = Now,
-			["campaign_stop_date"] = 2147483647, ["cron_string"] = "00 09 * * *"
+			["campaign_stop_date"] = int.MaxValue, ["cron_string"] = "00 09 * * *"
 		});
 		db.Insert("campaign_drips", new JObject { ["campaign_id"] = campaign.I("id"), ["drip_days"] = 1, ["drip_time"] = "9:00:AM", ["drip_message"] = "Welcome aboard! Glad to have you." });
 		db.Insert("campaign_drips", new JObject { ["campaign_id"] = campaign.I("id"), ["drip_days"] = 7, ["drip_time"] = "9:00:AM", ["drip_message"] = "How is your first week going?" });
