@@ -72,7 +72,7 @@ public class UserRegister : ScratchBehaviour
 		{
 			if (statusObject.Value.GetType() != typeof(Dictionary<string, object>)) continue;
 			
-			Dictionary<string, string> validationResults = ((Dictionary<string, object>)statusObject.Value).toEntity<Dictionary<string, string>>();
+			Dictionary<string, string> validationResults = statusObject.Value.toEntity<Dictionary<string, string>>();
 			foreach (KeyValuePair<string, string> validationResult in validationResults)
 			{
 				errorMessage += (statusObject.Key == "company" ? "Invalid organization." : Validation.getMessageForRule(validationResult.Key, statusObject.Key)) + "\n \n";
@@ -120,7 +120,7 @@ public class UserRegister : ScratchBehaviour
 		
 		if (validatedForm.isValid()) {
 			LoadingIndicator.show(string.Empty);
-			StartCoroutine(Router.genericRoute("user/register/1" + txtOrganizationID.value + "/", validatedForm.form, new System.Action<Response>(onRegister)));
+			StartCoroutine(Router.genericRoute("user/register/1" + txtOrganizationID.value + "/", validatedForm.form, onRegister));
 			return;
 		}
 		
