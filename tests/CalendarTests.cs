@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Xunit;
 
-// Calendar (issue 9): view, create and edit tasks with attendees. The Player runs in a zone east of
+// Calendar: view, create and edit tasks with attendees. The Player runs in a zone east of
 // UTC whose offset differs from its 1970 one, so day shifts between local dates and stored seconds show.
 public class CalendarTests
 {

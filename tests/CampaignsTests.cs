@@ -5,7 +5,7 @@ using System.Linq;
 using Xunit;
 using Xunit.Abstractions;
 
-// Campaigns (issue 8): list, create of each type, edit, view, delete, drips, groups, copy to SMS, through the Player.
+// Campaigns: list, create of each type, edit, view, delete, drips, groups, copy to SMS, through the Player.
 public class CampaignsTests
 {
 	readonly ITestOutputHelper log;

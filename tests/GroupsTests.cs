@@ -4,7 +4,7 @@ using System.Text.Json;
 using System.Text.RegularExpressions;
 using Xunit;
 
-// Issue 7: the groups area (jobs.md F), through the Player as a user runs it.
+// The groups area, through the Player as a user runs it.
 public class GroupsTests
 {
 	string cookie;

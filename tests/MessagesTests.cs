@@ -6,7 +6,7 @@ using System.Text.Json;
 using System.Text.RegularExpressions;
 using Xunit;
 
-// Messages (issue 10): conversations list, start, open and reply, receive (polling and push), leave, times.
+// Messages: conversations list, start, open and reply, receive (polling and push), leave, times.
 public class MessagesTests
 {
 	static readonly string[] OpenList = { "tap btnHamburger", "tap Messages/Button" };

@@ -3,7 +3,7 @@ using System.IO;
 using System.Linq;
 using Xunit;
 
-// The people area (issue 6): list, search, sort/filter, add, edit, delete, call/text, groups,
+// The people area: list, search, sort/filter, add, edit, delete, call/text, groups,
 // campaigns and import, through the Player as a user runs it.
 public class PeopleTests
 {

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using Xunit;
 
-// Social, stats, coach and help (issue 12), through the side menu as a user opens them.
+// Social, stats, coach and help, through the side menu as a user opens them.
 public class SocialTests
 {
 	static Phone PaidAnnAndBob()

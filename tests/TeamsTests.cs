@@ -3,7 +3,7 @@ using System.Linq;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
-// Issue 11: the teams area, through the Player as a user runs it. ann is the paid user on the phone; bob, cara and dan
+// The teams area, through the Player as a user runs it. ann is the paid user on the phone; bob, cara and dan
 // (same company, so linked to her) act through the server as the app would.
 public class TeamsTests
 {
