@@ -139,14 +139,14 @@ public class CalendarForm : ScratchBehaviour {
 			// attendee list.
 			searchResult.onResultSelected += (c)=>
 			{
-				var success = this.loadPrefab<CalendarEventAttendeeTile>("Content Panels/calendar/etc/Calendar Event Attendee Tile");
+				var attendeeTile = this.loadPrefab<CalendarEventAttendeeTile>("Content Panels/calendar/etc/Calendar Event Attendee Tile");
 				
 				txtContactSearch.value = string.Empty;
 				
 				lstAttendees.enabled = true;
 				lstSearchResults.enabled = false;
 				
-				success.initialize(lstAttendees,c);
+				attendeeTile.initialize(lstAttendees,c);
 				
 				refresh();
 				lstAttendees.scrollToBottom();

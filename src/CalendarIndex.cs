@@ -71,9 +71,9 @@ public class CalendarIndex : ScratchBehaviour {
 	
 	void addTileToContainer(iGUIContainer container, CalendarEvent @event)
 	{
-		var success = this.loadPrefab<CalendarEventTile>("Content Panels/calendar/etc/Calendar Event Tile");
+		var tile = this.loadPrefab<CalendarEventTile>("Content Panels/calendar/etc/Calendar Event Tile");
 		
-		success.initialize(container,@event);
+		tile.initialize(container,@event);
 	}
 
 	/// <summary>
