@@ -282,12 +282,12 @@ public class CalendarForm : ScratchBehaviour {
 		{
 
 			string errorMessage = string.Empty;
-			// Every message is followed by a blank line; with errors present the offset is always
+			// Every message is followed by a blank line; with errors present the separator is always
 			// two newlines.
-			int displacement = form.errors.Count;
-			string offset = string.Empty;
-			if(displacement > 0)
-				offset = "\n\n";
+			int errorCount = form.errors.Count;
+			string separator = string.Empty;
+			if(errorCount > 0)
+				separator = "\n\n";
 
 			foreach(ValidatedForm.ValidatedItem field in form.errors)
 			{
@@ -303,7 +303,7 @@ public class CalendarForm : ScratchBehaviour {
 					}
 					else
 					{
-						errorMessage += (error + offset);
+						errorMessage += (error + separator);
 					}
 				}
 			}	
