@@ -82,10 +82,10 @@ public class CampaignGroups : ScratchBehaviour {
 	{
 		// Groups are matched by id: new ones are selected but not in the original subscriptions,
 		// removed ones are original but no longer selected.
-		System.Collections.Generic.List<HashTag> newCampaigns = selectedGroups.Where(entity => !originalGroups.Any(og => og.id == entity.id)).ToList();
-		System.Collections.Generic.List<HashTag> removedCampaigns = originalGroups.Where(hashTag => selectedGroups.Count(s => s.id == hashTag.id) == 0).ToList();
+		System.Collections.Generic.List<HashTag> newGroups = selectedGroups.Where(entity => !originalGroups.Any(og => og.id == entity.id)).ToList();
+		System.Collections.Generic.List<HashTag> removedGroups = originalGroups.Where(hashTag => selectedGroups.Count(s => s.id == hashTag.id) == 0).ToList();
 
-		newCampaigns.ForEach(group => {
+		newGroups.ForEach(group => {
 
 			GroupCampaignSubscription subscription = new GroupCampaignSubscription()
 			{
@@ -100,7 +100,7 @@ public class CampaignGroups : ScratchBehaviour {
 			// the group subscription id, so insert must set subscription.id first.
 			groups.First(g => g.id == group.id).getContacts().ToList().ForEach(contact => {
 
-				CampaignSubscription subscription1 = new CampaignSubscription()
+				CampaignSubscription contactSubscription = new CampaignSubscription()
 				{
 					campaign_id = campaign.id.Value,
 					group_id = group.id,
@@ -109,14 +109,14 @@ public class CampaignGroups : ScratchBehaviour {
 					requires_forward_sync = 1
 				};
 
-				int cs_id = subscription1.insert();
+				int cs_id = contactSubscription.insert();
 
 			});
 			
 			subscription.forwardSync();
 		});
 		
-		removedCampaigns.ForEach(group => {
+		removedGroups.ForEach(group => {
 			// Only this group's subscription to this campaign is deleted, by flag and forwardSync;
 			// the per contact rows are not touched here.
 			group.getGroupCampaignSubscriptions().Where(s => s.campaign_id == campaign.id).ToList().ForEach(subscription => {
