@@ -104,10 +104,10 @@ public class RecruitGroups : ScratchBehaviour {
 				Language.getString ("_Global.Ok"),
 				Language.getString ("_Global.Cancel"),
 				delegate {
-					foreach (var groupSubscription in removedGroups) {
+					foreach (var group in removedGroups) {
 						// Single throws if the contact has no subscription row, or more than one,
 						// for this group.
-						ContactGroupSubscription contactGroupSubscription = _contact.getContactGroupSubscriptions().Single(x => x.hash_tag_id == groupSubscription.id);
+						ContactGroupSubscription contactGroupSubscription = _contact.getContactGroupSubscriptions().Single(x => x.hash_tag_id == group.id);
 						contactGroupSubscription.requires_forward_delete = 1;
 						contactGroupSubscription.forwardSync();
 					}
@@ -128,8 +128,8 @@ public class RecruitGroups : ScratchBehaviour {
 		string campaignSubscriptionNames = string.Empty;
 		// Sums the campaigns of every newly chosen group; for example two groups with 3 and 2
 		// campaigns give 5.
-		foreach (var campaignSubscription in uniqueNewGroups) {
-			campaignSubscriptionCount += campaignSubscription.getGroupCampaignSubscriptions().Count();
+		foreach (var group in uniqueNewGroups) {
+			campaignSubscriptionCount += group.getGroupCampaignSubscriptions().Count();
 		}	
 		
 		
