@@ -57,10 +57,10 @@ public class CrmRecruitCampaigns : ScratchBehaviour
         sortedList = results;
         // Remembers ticked tiles before the list is rebuilt from the search results, then restores
         // them after the rebuild.
-        List<Campaign> existingGroups = CheckBoxTile<Campaign>.getSelectedEntities(lstCampaigns);
+        List<Campaign> existingCampaigns = CheckBoxTile<Campaign>.getSelectedEntities(lstCampaigns);
         PopulateCampaigns();
         lstCampaigns.triggerEvent("Init");
-        CheckBoxTile<Campaign>.setSelectedEntities(lstCampaigns, existingGroups);
+        CheckBoxTile<Campaign>.setSelectedEntities(lstCampaigns, existingCampaigns);
 
       }
     );
@@ -164,13 +164,13 @@ void SubmitUpdate(iGUI.iGUIElement e)
         {
       // The first drip fires drip_days from now at its drip_time. For example, 2 days at 09:30 on
       // the 10th gives the 12th at 09:30.
-      var nextDripInMinutes = DateTime.Now.AddDays(_drips[0].drip_days);
+      var nextDripDate = DateTime.Now.AddDays(_drips[0].drip_days);
       string[] timeSplitted = _drips[0].drip_time.Split(':');
       // The third part is AM or PM and turns the 12-hour time into 24 hours ("12:00:AM" is 0:00,
       // "3:30:PM" 15:30). Fewer than three parts throws.
       TimeSpan dripTime = new TimeSpan(Convert.ToInt32(timeSplitted[0]) % 12 + (timeSplitted[2].ToUpper() == "PM" ? 12 : 0), Convert.ToInt32(timeSplitted[1]), 0);
-      nextDripInMinutes = nextDripInMinutes.Date + dripTime;
-      var nextDripDateEpoched = Epoch.dateTimeToEpoch(nextDripInMinutes);
+      nextDripDate = nextDripDate.Date + dripTime;
+      var nextDripDateEpoched = Epoch.dateTimeToEpoch(nextDripDate);
 
           
           subscription.next_drip_id = _drips[0].id;
