@@ -129,7 +129,7 @@ public class CrmRecruit : ScratchBehaviour
 
     void submitRecruit()
     {
-        string messageKey = string.Empty; 
+        string message = string.Empty; 
 
         if (operation == "edit")
         {
@@ -145,8 +145,8 @@ public class CrmRecruit : ScratchBehaviour
           }
 
           Root.goBack(true);
-          messageKey = Language.getString("People.Contact") + " " + Language.getString("_Global.UpdateSuccessful");
-          Alert.show(root, messageKey, "OK", null, null, null);
+          message = Language.getString("People.Contact") + " " + Language.getString("_Global.UpdateSuccessful");
+          Alert.show(root, message, "OK", null, null, null);
         }
         else
         {
@@ -183,7 +183,7 @@ public class CrmRecruit : ScratchBehaviour
 
 
         // FAILURE CASE ONLY
-        string messageKey = string.Empty; ;
+        string message = string.Empty; ;
         int totalErrors = form.errors.Count;
         string delimiter = string.Empty;
         if (totalErrors > 0)
@@ -197,18 +197,18 @@ public class CrmRecruit : ScratchBehaviour
             {
                 Debug.Log(item.key + ": " + error);
 
-                if(messageKey.Contains(error))
+                if(message.Contains(error))
                 {
                   Debug.Log("Following message already exists in string: " + error);
                   continue;
                 }
                 
-                messageKey = messageKey + error + delimiter;
+                message = message + error + delimiter;
             }
         }
         
 
-        Alert.show(root, messageKey.ToString(), "OK", null, null, null);
+        Alert.show(root, message.ToString(), "OK", null, null, null);
         foreach (ValidatedForm.ValidatedItem obj in form.errors)
         {
             if (obj.fieldObject == null)
