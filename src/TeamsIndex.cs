@@ -40,7 +40,7 @@ public class TeamsIndex : ScratchBehaviour {
 		
 		LoadingIndicator.hide();
 		if (response != null) {
-			Dictionary<string, string>[] knownss = response.getEntity<Dictionary<string, string>[]>("known");
+			Dictionary<string, string>[] knownCounts = response.getEntity<Dictionary<string, string>[]>("known");
 			remoteTeams = response.getEntity<Team[]>("teams").ToList();
 
 			mergedTeams.AddRange(remoteTeams);
@@ -54,7 +54,7 @@ public class TeamsIndex : ScratchBehaviour {
 				}
 			}
 
-			foreach (Dictionary<string, string> known in knownss) {
+			foreach (Dictionary<string, string> known in knownCounts) {
 				// Single throws unless exactly one local team matches the key in each "known"
 				// entry.
 				Team myLocalSubscribedTeam = localTeams.Single(t => known.ContainsKey(t.id.ToString()));
