@@ -19,9 +19,9 @@ public class TeamMemberTile : LeaderboardTile
   public static event SubscriptionPermissionChange OnSubscriptionPermissionChanged;
   public static event SubscriptionRemove OnSubscriptionRemoved;
   /// <summary>
-  /// Despite the parameter name, TeamsView passes the subscription id, not a user id, here.
+  /// Called with the member's subscription id and the new level.
   /// </summary>
-  public delegate void SubscriptionPermissionChange(int userId, TeamSubscription.PermissionLevel permissionId);
+  public delegate void SubscriptionPermissionChange(int subscriptionId, TeamSubscription.PermissionLevel permissionId);
   public delegate void SubscriptionRemove(int subscriptionId);
 
   protected override void Begin (object[] args)
