@@ -101,7 +101,7 @@ public class CrmPeople : ScratchBehaviour
 		// Changes the key into a property name, e.g. "First Name" becomes "first_name", and keeps
 		// the contacts carrying the tag ("Untagged" or "#tag", as getHashTagsAsString writes them).
 		var prop = type.GetProperty (key.Replace (" ", "_").ToLower ());
-		sortedContacts = (Contact[])contacts.Where (c => tag == string.Empty || (c.getHashTagsAsString () + "#").ToLower ().Contains (tag.ToLower () + "#")).OrderBy (c => Convert.ToString (prop.GetValue (c, null))).ToArray ();
+		sortedContacts = contacts.Where (c => tag == string.Empty || (c.getHashTagsAsString () + "#").ToLower ().Contains (tag.ToLower () + "#")).OrderBy (c => Convert.ToString (prop.GetValue (c, null))).ToArray ();
 	}
 
 	void placeTiles ()

@@ -40,7 +40,7 @@ public class TeamsInvite : ScratchBehaviour {
 		IEnumerable<int?> users = CheckBoxTile<User>.getSelectedEntities(scrollView).Select(u => u.id).Distinct();
 		
 		// The team comes from TeamsView's current subscription, not from this page's args.
-		p.AddField("team_id", (int)TeamsView.mySubscription.team_id);
+		p.AddField("team_id", TeamsView.mySubscription.team_id);
 
 		foreach (int? user in users) {
 			p.AddField("user_ids[]", (int)user);
