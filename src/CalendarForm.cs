@@ -315,9 +315,7 @@ public class CalendarForm : ScratchBehaviour {
 				if(field.fieldObject == null)
 					continue;
 
-				iGUIElement iGUIField = field.fieldObject as iGUIElement;
-				
-				iGUIField.setLabelColor(Color.red);
+				field.fieldObject.setLabelColor(Color.red);
 			}
 		}	
 	}

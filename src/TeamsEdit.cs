@@ -95,8 +95,7 @@ public class TeamsEdit : ScratchBehaviour {
 				if (vi.fieldObject == null) {
 					continue;
 				}
-				iGUIElement ige = vi.fieldObject;
-				ige.setLabelColor(Color.red);
+				vi.fieldObject.setLabelColor(Color.red);
 			}
 		}
 	}
