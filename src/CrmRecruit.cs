@@ -183,7 +183,7 @@ public class CrmRecruit : ScratchBehaviour
 
 
         // FAILURE CASE ONLY
-        string message = string.Empty; ;
+        string message = string.Empty;
         int totalErrors = form.errors.Count;
         string delimiter = string.Empty;
         if (totalErrors > 0)
@@ -208,7 +208,7 @@ public class CrmRecruit : ScratchBehaviour
         }
         
 
-        Alert.show(root, message.ToString(), "OK", null, null, null);
+        Alert.show(root, message, "OK", null, null, null);
         foreach (ValidatedForm.ValidatedItem obj in form.errors)
         {
             if (obj.fieldObject == null)
