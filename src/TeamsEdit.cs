@@ -1,4 +1,3 @@
-using System.Runtime.InteropServices;
 using iGUI;
 using UnityEngine;
 
@@ -12,7 +11,6 @@ public class TeamsEdit : ScratchBehaviour {
 	public iGUIButton btnDelete;
 	public iGUIContainer cntDelete;
 
-	[StructLayout(LayoutKind.Sequential, Size = 1)]
 	public struct Args {
 		public Team team {
 			get;

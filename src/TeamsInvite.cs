@@ -1,12 +1,10 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Runtime.InteropServices;
 using iGUI;
 using UnityEngine;
 
 public class TeamsInvite : ScratchBehaviour {
 
-	[StructLayout(LayoutKind.Sequential, Size = 1)]
 	public struct Args {
 		public List<TeamSubscription> subscriptions {
 			get;
