@@ -139,14 +139,14 @@ public class CalendarForm : ScratchBehaviour {
 			// attendee list.
 			searchResult.onResultSelected += (c)=>
 			{
-				var success = this.loadPrefab<CalendarEventAttendeeTile>("Content Panels/calendar/etc/Calendar Event Attendee Tile");
+				var attendeeTile = this.loadPrefab<CalendarEventAttendeeTile>("Content Panels/calendar/etc/Calendar Event Attendee Tile");
 				
 				txtContactSearch.value = string.Empty;
 				
 				lstAttendees.enabled = true;
 				lstSearchResults.enabled = false;
 				
-				success.initialize(lstAttendees,c);
+				attendeeTile.initialize(lstAttendees,c);
 				
 				refresh();
 				lstAttendees.scrollToBottom();
@@ -282,12 +282,12 @@ public class CalendarForm : ScratchBehaviour {
 		{
 
 			string errorMessage = string.Empty;
-			// Every message is followed by a blank line; with errors present the offset is always
+			// Every message is followed by a blank line; with errors present the separator is always
 			// two newlines.
-			int displacement = form.errors.Count;
-			string offset = string.Empty;
-			if(displacement > 0)
-				offset = "\n\n";
+			int errorCount = form.errors.Count;
+			string separator = string.Empty;
+			if(errorCount > 0)
+				separator = "\n\n";
 
 			foreach(ValidatedForm.ValidatedItem field in form.errors)
 			{
@@ -303,7 +303,7 @@ public class CalendarForm : ScratchBehaviour {
 					}
 					else
 					{
-						errorMessage += (error + offset);
+						errorMessage += (error + separator);
 					}
 				}
 			}	
@@ -315,9 +315,7 @@ public class CalendarForm : ScratchBehaviour {
 				if(field.fieldObject == null)
 					continue;
 
-				iGUIElement iGUIField = field.fieldObject as iGUIElement;
-				
-				iGUIField.setLabelColor(Color.red);
+				field.fieldObject.setLabelColor(Color.red);
 			}
 		}	
 	}

@@ -1,12 +1,10 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Runtime.InteropServices;
 using iGUI;
 using UnityEngine;
 
 public class TeamsInvite : ScratchBehaviour {
 
-	[StructLayout(LayoutKind.Sequential, Size = 1)]
 	public struct Args {
 		public List<TeamSubscription> subscriptions {
 			get;
@@ -40,7 +38,7 @@ public class TeamsInvite : ScratchBehaviour {
 		IEnumerable<int?> users = CheckBoxTile<User>.getSelectedEntities(scrollView).Select(u => u.id).Distinct();
 		
 		// The team comes from TeamsView's current subscription, not from this page's args.
-		p.AddField("team_id", (int)TeamsView.mySubscription.team_id);
+		p.AddField("team_id", TeamsView.mySubscription.team_id);
 
 		foreach (int? user in users) {
 			p.AddField("user_ids[]", (int)user);
