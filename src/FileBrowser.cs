@@ -159,15 +159,15 @@ public class FileBrowser : MonoBehaviour
 		if(dummy.width >= outputDimensions.width)
 		{
 			float ratio = dummy.width / outputDimensions.width;
-			dummy.width = (float) Mathf.Floor(dummy.width / ratio);
-			dummy.height = (float) Mathf.Floor(dummy.height / ratio);
+			dummy.width = Mathf.Floor(dummy.width / ratio);
+			dummy.height = Mathf.Floor(dummy.height / ratio);
 		}
 
 		if(dummy.height >= outputDimensions.height)
 		{
 			float ratio = dummy.height / outputDimensions.height;
-			dummy.width = (float) Mathf.Floor(dummy.width / ratio);
-			dummy.height = (float) Mathf.Floor(dummy.height / ratio);
+			dummy.width = Mathf.Floor(dummy.width / ratio);
+			dummy.height = Mathf.Floor(dummy.height / ratio);
 		}
 
 		Utilities.TextureScale.Bilinear(img, (int)dummy.width, (int)dummy.height);
