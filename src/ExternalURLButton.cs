@@ -7,7 +7,7 @@ public class ExternalURLButton : MonoBehaviour
 	public string externalURL;
 
 	void Start () {
-		btnBeingClicked.clickCallback = (iGUIEventCallback)OnMouseDown;
+		btnBeingClicked.clickCallback = OnMouseDown;
 	}
 	
 	void OnMouseDown(iGUIElement caller)
