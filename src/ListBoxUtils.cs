@@ -331,7 +331,6 @@ public static class iGUIScrollViewExtensions {
                 return;
             }
             if (scrollView.getData <T> () != null) {
-                Data <T> existingData = scrollView.getData <T> ();
                 scrollView.setAreaSize (false, false, scrollView.getAbsoluteRect ().width, scrollView.getAbsoluteRect ().height);
                 scrollView.refreshRect ();
             }
