@@ -339,7 +339,7 @@ public static class iGUIScrollViewExtensions {
             // passed. A list whose items are all flagged got the "none found" label above.
             backingList = backingList.Where (x => x.requires_forward_delete == 0).ToList ();
             Data <T> data = scrollView.initData <T> (backingList);
-            Vector2 dummyTileSize = getDummyTile (scrollView, tilePrefab); //Get the tile size based on a spawned and destroyed dummy;
+            Vector2 dummyTileSize = getDummyTileSize (scrollView, tilePrefab); //Get the tile size based on a spawned and destroyed dummy;
             Rect absoluteRect = scrollView.getAbsoluteRect ();
             //Calculate and round up the number of maximum allowed tiles
             float maxTiles = absoluteRect.height / (dummyTileSize.y + scrollView.itemsMargin.vertical);
@@ -515,7 +515,7 @@ public static class iGUIScrollViewExtensions {
     /// size and then removing it from the scroll view. All tiles get this size, so a tile's size
     /// must not depend on its data.
     /// </summary>
-    private static Vector2 getDummyTile (iGUIScrollView scrollView, ListBoxPrefabTile modelTile) {
+    private static Vector2 getDummyTileSize (iGUIScrollView scrollView, ListBoxPrefabTile modelTile) {
         ListBoxPrefabTile temp = (ListBoxPrefabTile)GameObject.Instantiate (modelTile);
         temp.initialize (scrollView, new BaseEntity (), null);
         scrollView.refreshRect ();
