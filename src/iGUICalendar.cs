@@ -116,35 +116,35 @@ public class iGUICalendar : MonoBehaviour {
 	}
 	
 	/// <summary>
-	/// j is the starting column and i the first date. Returns the first date not placed, which ends
+	/// Fills a week from column on, starting at date. Returns the first date not placed, which ends
 	/// the loop once it falls in the next month.
 	/// </summary>
-	private DateTime addWeek(int j, DateTime i)
+	private DateTime addWeek(int column, DateTime date)
 	{
-		DateTime temp = i;
+		DateTime firstDate = date;
 		
 		iGUICalendarWeek week = this.loadPrefab<iGUICalendarWeek>("Custom Components/iGUI Calendar/Week");
 		week.name = currentWeek.ToString();
 		week.transform.parent = cntWeeks.transform;
 		cntWeeks.refreshRect();
 			
-		while(j <= 7)
+		while(column <= 7)
 		{
-			if(i.Month != temp.Month)
+			if(date.Month != firstDate.Month)
 				break;
 			
 			
 			// The week prefab needs children named "1" to "7"; Find returns null for a missing
 			// one.
-			iGUICalendarDay day = week.transform.Find(j.ToString()).GetComponent<iGUICalendarDay>();
-			day.initialize(this,i);
+			iGUICalendarDay day = week.transform.Find(column.ToString()).GetComponent<iGUICalendarDay>();
+			day.initialize(this,date);
 			
-			j++;
-			i = i.AddDays(1);
+			column++;
+			date = date.AddDays(1);
 		}
 		
 		currentWeek++;
-		return i;
+		return date;
 	}
 
 }
