@@ -43,7 +43,7 @@ public static class iGUIExtensions {
             parent.refreshRect ();
             element.passive = true;
             element.setOpacity (2);
-            button.clickCallback = new iGUIEventCallback ((elem) => {
+            button.clickCallback = (elem) => {
                 element.setLabelColor (Color.black);
                 if ((element.GetType ()) == typeof(iGUITextfield)) {
                     iGUITextfield el = (iGUITextfield)element;
@@ -114,7 +114,7 @@ public static class iGUIExtensions {
                     km.onKeyboardText += (text) => {el.setValue (string.IsNullOrEmpty (text) ? 0 : float.Parse (text));};
                     km.onKeyboardFinished += (text) => {el.setValue (string.IsNullOrEmpty (text) ? 0 : float.Parse (text));};
                 }
-            });
+            };
         }
     }
 
@@ -148,27 +148,27 @@ public static class iGUIExtensions {
         iGUIUserData userData = (iGUIUserData)element.userData;
         //Help with the placeholder text
         if (element.getEventNames ().Contains ("Focus") && element.getEventNames ().Contains ("Blur")) {
-            iGUIEventCallback focusCallback = new iGUIEventCallback ((elem) => {
+            iGUIEventCallback focusCallback = (elem) => {
                 // On focus, the placeholder is cleared so the user starts typing in an empty
                 // field.
                 if (element.getValue <string> () == userData.placeHolder) {
                     element.setValue<string> (string.Empty);
                 }
                 element.setLabelColor (Color.black);
-            });
-            iGUIEventCallback blurCallback = new iGUIEventCallback ((elem) => {
+            };
+            iGUIEventCallback blurCallback = (elem) => {
                 // On blur with empty text, ValueChange stores the empty text in the record before
                 // the placeholder is shown again.
                 if (element.getValue <string> () == string.Empty) {
                     element.triggerEvent ("ValueChange");
                     element.setValue<string> ((userData.placeHolder != null) ? userData.placeHolder : string.Empty);
                 }
-            });
+            };
             elemType.GetField ("focusCallback").SetValue (element, focusCallback);
             elemType.GetField ("blurCallback").SetValue (element, blurCallback);
         }
         //UpdateValue callback
-        iGUIEventCallback valueChangeCallback = new iGUIEventCallback ((elem) => {
+        iGUIEventCallback valueChangeCallback = (elem) => {
             object newValue;
             if (elemType != typeof(iGUIDropDownList)) {
                 newValue = elemType.GetField ("value").GetValue (element);
@@ -190,7 +190,7 @@ public static class iGUIExtensions {
                 newValue = ddl.options [ddl.selectedIndex].text;
             }
             fInfo.SetValue (userData.data, newValue, null);
-        });
+        };
         elemType.GetField ("valueChangeCallback").SetValue (element, valueChangeCallback);
         //Set a initial value to the widget
         if (elemType != typeof(iGUIDropDownList)) {

@@ -20,7 +20,7 @@ public class PanelItem : MonoBehaviour
 		cntElementContainer = transform.Find( "2-Element Container" ).GetComponent<iGUIContainer>();
 		btnButton = cntButtonContainer.transform.Find( "1-Button" ).GetComponent<iGUIButton>();
 		
-		btnButton.clickCallback += new iGUIEventCallback( this.btnButton_click );
+		btnButton.clickCallback += this.btnButton_click;
 	}
 	
 	private void btnButton_click( iGUIElement caller )
