@@ -43,7 +43,7 @@ public static class iGUIExtensions {
             parent.refreshRect ();
             element.passive = true;
             element.setOpacity (2);
-            button.clickCallback = new iGUIEventCallback ((elem) => {
+            button.clickCallback = (elem) => {
                 element.setLabelColor (Color.black);
                 if ((element.GetType ()) == typeof(iGUITextfield)) {
                     iGUITextfield el = (iGUITextfield)element;
@@ -114,7 +114,7 @@ public static class iGUIExtensions {
                     km.onKeyboardText += (text) => {el.setValue (string.IsNullOrEmpty (text) ? 0 : float.Parse (text));};
                     km.onKeyboardFinished += (text) => {el.setValue (string.IsNullOrEmpty (text) ? 0 : float.Parse (text));};
                 }
-            });
+            };
         }
     }
 
@@ -148,27 +148,27 @@ public static class iGUIExtensions {
         iGUIUserData userData = (iGUIUserData)element.userData;
         //Help with the placeholder text
         if (element.getEventNames ().Contains ("Focus") && element.getEventNames ().Contains ("Blur")) {
-            iGUIEventCallback focusCallback = new iGUIEventCallback ((elem) => {
+            iGUIEventCallback focusCallback = (elem) => {
                 // On focus, the placeholder is cleared so the user starts typing in an empty
                 // field.
                 if (element.getValue <string> () == userData.placeHolder) {
                     element.setValue<string> (string.Empty);
                 }
                 element.setLabelColor (Color.black);
-            });
-            iGUIEventCallback blurCallback = new iGUIEventCallback ((elem) => {
+            };
+            iGUIEventCallback blurCallback = (elem) => {
                 // On blur with empty text, ValueChange stores the empty text in the record before
                 // the placeholder is shown again.
                 if (element.getValue <string> () == string.Empty) {
                     element.triggerEvent ("ValueChange");
                     element.setValue<string> ((userData.placeHolder != null) ? userData.placeHolder : string.Empty);
                 }
-            });
+            };
             elemType.GetField ("focusCallback").SetValue (element, focusCallback);
             elemType.GetField ("blurCallback").SetValue (element, blurCallback);
         }
         //UpdateValue callback
-        iGUIEventCallback valueChangeCallback = new iGUIEventCallback ((elem) => {
+        iGUIEventCallback valueChangeCallback = (elem) => {
             object newValue;
             if (elemType != typeof(iGUIDropDownList)) {
                 newValue = elemType.GetField ("value").GetValue (element);
@@ -190,7 +190,7 @@ public static class iGUIExtensions {
                 newValue = ddl.options [ddl.selectedIndex].text;
             }
             fInfo.SetValue (userData.data, newValue, null);
-        });
+        };
         elemType.GetField ("valueChangeCallback").SetValue (element, valueChangeCallback);
         //Set a initial value to the widget
         if (elemType != typeof(iGUIDropDownList)) {
@@ -331,7 +331,6 @@ public static class iGUIScrollViewExtensions {
                 return;
             }
             if (scrollView.getData <T> () != null) {
-                Data <T> existingData = scrollView.getData <T> ();
                 scrollView.setAreaSize (false, false, scrollView.getAbsoluteRect ().width, scrollView.getAbsoluteRect ().height);
                 scrollView.refreshRect ();
             }
@@ -340,7 +339,7 @@ public static class iGUIScrollViewExtensions {
             // passed. A list whose items are all flagged got the "none found" label above.
             backingList = backingList.Where (x => x.requires_forward_delete == 0).ToList ();
             Data <T> data = scrollView.initData <T> (backingList);
-            Vector2 dummyTileSize = getDummyTile (scrollView, tilePrefab); //Get the tile size based on a spawned and destroyed dummy;
+            Vector2 dummyTileSize = getDummyTileSize (scrollView, tilePrefab); //Get the tile size based on a spawned and destroyed dummy;
             Rect absoluteRect = scrollView.getAbsoluteRect ();
             //Calculate and round up the number of maximum allowed tiles
             float maxTiles = absoluteRect.height / (dummyTileSize.y + scrollView.itemsMargin.vertical);
@@ -516,7 +515,7 @@ public static class iGUIScrollViewExtensions {
     /// size and then removing it from the scroll view. All tiles get this size, so a tile's size
     /// must not depend on its data.
     /// </summary>
-    private static Vector2 getDummyTile (iGUIScrollView scrollView, ListBoxPrefabTile modelTile) {
+    private static Vector2 getDummyTileSize (iGUIScrollView scrollView, ListBoxPrefabTile modelTile) {
         ListBoxPrefabTile temp = (ListBoxPrefabTile)GameObject.Instantiate (modelTile);
         temp.initialize (scrollView, new BaseEntity (), null);
         scrollView.refreshRect ();
